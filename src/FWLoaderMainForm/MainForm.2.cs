@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Threading;
-using FWTracking;
 
 
 namespace FWLoaderMainForm
@@ -303,6 +302,7 @@ namespace FWLoaderMainForm
 			Estimate_Total_Time_Init();
 
 			master_active_exist = false;
+			if(devices_to_update == null) devices_to_update = new device_data[12]; // no scan yet: Starting_Device_After_Update reads entry 0
 
 			// Broadcasts are stopped on every device before serial reads so replies are not mixed
 			// with periodic traffic.

@@ -5,8 +5,6 @@ using System.Threading;
 
 namespace FWLoaderMainForm
 {
-    using USBHandler;
-    using CommHandler;
     using Tracking;
 
     public partial class MainForm : Form

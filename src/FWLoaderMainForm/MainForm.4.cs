@@ -638,6 +638,55 @@ namespace FWLoaderMainForm
         }
 
         /// <summary>
+        /// Sends the words after the full 64-word blocks, or a whole section of up to 64 words,
+        /// packed as in a full block (4 packets per frame, 1 per frame on CAN; the last packet is
+        /// padded with 0xFFFF), then checks them as a block. Returns what Control_Write_Blocks
+        /// returns, or 0 when a frame still cannot be sent after 10 retries.
+        /// </summary>
+        unsafe int RemainWords_Function(ushort words, ushort start, ushort[] buf, int local_ID)
+        {
+            ulong CRC64_To_Send;
+            uint CRC32_To_Receive;
+            int packets = (words + 3) / 4;
+            int per_frame = (protocol == 0) ? 1 : 4;
+
+            BlockCheckSum = 0;
+            cmd = 0x29;
+            for (int p = 0; p < packets; p++)
+            {
+                ushort[] w = { 0xFFFF, 0xFFFF, 0xFFFF, 0xFFFF };
+                for (int h = 0; (h < 4) && (p * 4 + h < words); h++)
+                {
+                    w[h] = buf[start + p * 4 + h];
+                    BlockCheckSum = BlockCheckSum + w[h];
+                }
+                data_out[p % per_frame] = (ulong)w[1] << 48 | (ulong)w[0] << 32 | (ulong)w[3] << 16 | w[2];
+
+                if ((p % per_frame == per_frame - 1) || (p == packets - 1))
+                {
+                    Send_Command(8, 15, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
+                    int count_error = 0;
+                    while ((!FlagProgramOK) && (count_error < 10))
+                    {
+                        Show_and_Save_Log("Retry to send remaining words...\r\n", show_debug_messages);
+                        Thread.Sleep(250);
+                        FlagProgramOK = true;
+                        count_error++;
+                        Send_Command(8, 15, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
+                    }
+                    if (!FlagProgramOK) return 0;
+                }
+            }
+
+            fixed (ushort* ptrData16 = &buf[start])
+            {
+                CRC64_To_Send = CRC_Block_Calculus_To_Send(ptrData16, words);
+                CRC32_To_Receive = CRC_Block_Calculus_To_Receive(ptrData16, words);
+            }
+            return Control_Write_Blocks(CRC64_To_Send, CRC32_To_Receive, local_ID);
+        }
+
+        /// <summary>
         /// Returns 1 when the block is OK and 0 when programming must stop. Returns 2 when the same
         /// block should be resent; that only happens with FirmwareFixedVersion &gt; 1300.
         /// </summary>

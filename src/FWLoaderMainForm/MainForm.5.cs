@@ -195,6 +195,90 @@ namespace FWLoaderMainForm
 			}
 			return true;
 		}
+		// Request layouts (ID = txCmd<<14 | txNode<<5 | txPdo, each packet 8 bytes big-endian, n = txWords):
+		// protocol 2 (TCP), 4 (serial) and 1 with protocol_1_in_tcp: 0,0,0,0, (6+8n)>>8, 6+8n, SlaveModBusAddress, cob,
+		//   ID in 4 bytes, n packets.
+		// protocol 3 (TCP) and 1 (serial): SlaveModBusAddress, cob, 8n, ID in 3 bytes, n packets, CRC-16 low byte first.
+		// protocol 0 (CANUSB): one extended frame per packet, data bytes 0-3 = low word and 4-7 = high word, each big-endian.
+		// Replies have the same layouts; rxWords == 0 means no reply is awaited.
+		public bool Send_Command(int cob, int txPdo, int txNode, int txCmd, int txWords, ulong txData, ulong[] txArray, int rxPdo, int rxNode, int rxCmd, int rxWords, ulong[] rxData)
+		{
+			ulong[] tx = (txArray != null) ? txArray : new ulong[] { txData };
+			uint id = (uint)(txCmd << 14 | txNode << 5 | txPdo);
+			LAWICEL.CANMsg msg = new LAWICEL.CANMsg();
+			bool ok = false;
+			try
+			{
+				if (protocol == 0)
+				{
+					Flush_CAN();
+					for (int j = 0; j < txWords; j++)
+					{
+						msg.id = id; msg.flags = LAWICEL.CANMSG_EXTENDED; msg.len = 8; msg.data = Swap_CAN_Data(tx[j]);
+						if (LAWICEL.canusb_Write(handle, ref msg) != 1) throw new Exception("CANUSB write failed");
+					}
+				} else {
+					bool rtu = protocol == PROTOCOLO_CAN_NATIVE || (protocol == PROTOCOLO_MOD_RS232 && !protocol_1_in_tcp);
+					int h = rtu ? 6 : 12;
+					byte[] frame = new byte[h + 8 * txWords + (rtu ? 2 : 0)];
+					frame[h - 6] = SlaveModBusAddress;
+					frame[h - 5] = (byte)cob;
+					if (rtu) frame[2] = (byte)(8 * txWords);
+					else { frame[4] = (byte)((6 + 8 * txWords) >> 8); frame[5] = (byte)(6 + 8 * txWords); }
+					for (int i = 0; i < (rtu ? 3 : 4); i++) frame[h - 1 - i] = (byte)(id >> (8 * i));
+					for (int j = 0; j < txWords; j++)
+						for (int i = 0; i < 8; i++) frame[h + 8 * j + i] = (byte)(tx[j] >> (56 - 8 * i));
+					if (rtu)
+					{
+						ushort crc;
+						unsafe { fixed (byte* ptr = frame) crc = CalculateCRC(ptr, (byte)frame.Length); }
+						frame[frame.Length - 2] = (byte)crc;
+						frame[frame.Length - 1] = (byte)(crc >> 8);
+					}
+					if (protocol == PROTOCOLO_MOD_RS232 || protocol == PROTOCOLO_RS232_NOASD_DIRECT)
+					{
+						comPort.DiscardInBuffer();
+						SendData(frame);
+					} else {
+						while (_Socket.Available > 0) _Socket.Receive(bufferRx);
+						_Socket.Send(frame);
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				Show_and_Save_Log("Error sending command " + Convert.ToString(txCmd) + ": " + e.Message + "\r\n", show_debug_messages);
+				FlagProgramOK = false;
+				for (int j = 0; j < data_in.Length; j++) data_in[j] = 0x00;
+				return false;
+			}
+			if (rxWords == 0) return true;
+			if (protocol == 0)
+			{
+				int got = 0;
+				uint rx_id = (uint)(rxCmd << 14 | rxNode << 5 | rxPdo);
+				for (int ii = 0; ii < RECEPTION_MAX_TRIES && got < rxWords; ii++)
+				{
+					Thread.Sleep(RX_DELAY);
+					while (got < rxWords && LAWICEL.canusb_Read(handle, out msg) == 1)
+						if (msg.id == rx_id) data_in[got++] = Swap_CAN_Data(msg.data);
+				}
+				for (int j = got; j < rxWords; j++) data_in[j] = 0x00;
+				ok = got > 0;
+			} else ok = ReadIncomingData(rxWords);
+			if (!ok) for (int j = 0; j < data_in.Length; j++) data_in[j] = 0x00;
+			return ok;
+		}
+		/// <summary>
+		/// Turns a packet into CANMsg.data and back: bytes 0-3 carry the low word and bytes 4-7 the
+		/// high word, each big-endian, and data byte 0 is the least significant byte of the ulong.
+		/// </summary>
+		private static ulong Swap_CAN_Data(ulong v)
+		{
+			ulong r = 0;
+			for (int i = 0; i < 8; i++) r |= ((v >> (8 * i)) & 0xFF) << (8 * ((i & 4) + 3 - (i & 3)));
+			return r;
+		}
 		/// <summary>
 		/// Decodes a Modbus RTU reply into data_in. Over serial, the CRC must match first. Over TCP
 		/// there is no CRC, and 6 extra header bytes shift the payload to offset 12.

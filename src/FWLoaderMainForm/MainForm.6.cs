@@ -684,7 +684,7 @@ namespace FWLoaderMainForm
                 source.Text = source.Text + text;
             }
             
-            String Path_log = @"C:\temp\ASD LoadFirmware Tool\";
+            String Path_log = @"\temp\ASD LoadFirmware Tool\";
 
             // Determine whether the directory exists.
             if (!Directory.Exists(Path_log))
@@ -696,11 +696,11 @@ namespace FWLoaderMainForm
                 // Local tracking folders are created only when the public folder is unavailable.
                 // The check only looks at the parent folder, so a missing masters or modules
                 // subfolder is not recreated once the parent exists.
-                if (!Directory.Exists(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\"))
+                if (!Directory.Exists(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\"))
                 {
-                    Directory.CreateDirectory(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\");                    
-                    Directory.CreateDirectory(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\masters\");
-                    Directory.CreateDirectory(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\modules\");
+                    Directory.CreateDirectory(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");                    
+                    Directory.CreateDirectory(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\masters\");
+                    Directory.CreateDirectory(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\modules\");
                 }
             }
 

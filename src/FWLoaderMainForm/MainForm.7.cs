@@ -41,9 +41,9 @@ namespace FWLoaderMainForm
                 return;
             }
 
-            if (!File.Exists(@"J:\Factory\ATE\ASD\calibration\dataBase_defaults_modules.csv"))
+            if (!File.Exists(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv"))
             {
-                MessageBox.Show("No found file: dataBase_defaults_modules.csv", "Missing file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show("No found file: database_defaults_modules.csv", "Missing file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
@@ -59,9 +59,9 @@ namespace FWLoaderMainForm
                 return;
             }
 
-            if (!File.Exists(@"J:\Factory\ATE\ASD\calibration\dataBase_defaults_master.csv"))
+            if (!File.Exists(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv"))
             {
-                MessageBox.Show("No found file: dataBase_defaults_master.csv", "Missing file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show("No found file: database_defaults_master.csv", "Missing file", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
@@ -83,8 +83,8 @@ namespace FWLoaderMainForm
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
 
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_defaults_modules.csv", Application.StartupPath + "\\Calibration Files\\dataBase_defaults_modules.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_defaults_modules.csv", upper_directory + "\\Calibration Files\\dataBase_defaults_modules.csv", true);
+            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_modules.csv", true);
+            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", upper_directory + "\\Calibration Files\\database_defaults_modules.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\modules_eeprom_struct.csv", true);
             File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", upper_directory + "\\Calibration Files\\modules_eeprom_struct.csv", true);
@@ -92,8 +92,8 @@ namespace FWLoaderMainForm
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_master.csv", true);
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_master.csv", true);
 
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_defaults_master.csv", Application.StartupPath + "\\Calibration Files\\dataBase_defaults_master.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_defaults_master.csv", upper_directory + "\\Calibration Files\\dataBase_defaults_master.csv", true);
+            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_master.csv", true);
+            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", upper_directory + "\\Calibration Files\\database_defaults_master.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\master_eeprom_struct.csv", true);
             File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", upper_directory + "\\Calibration Files\\master_eeprom_struct.csv", true);
@@ -103,8 +103,8 @@ namespace FWLoaderMainForm
             // The version record is updated only after all twelve copies have succeeded. If any
             // copy throws, the method leaves before this point, so the recorded versions never get
             // ahead of the files on disk.
-            file_version_control.Update_Latest_Versions_File("master constants", @"J:\Factory\ATE\ASD\calibration\dataBase_defaults_master.csv");
-            file_version_control.Update_Latest_Versions_File("module constants", @"J:\Factory\ATE\ASD\calibration\dataBase_defaults_modules.csv");
+            file_version_control.Update_Latest_Versions_File("master constants", @"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv");
+            file_version_control.Update_Latest_Versions_File("module constants", @"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv");
         }
         #endregion
 
@@ -421,10 +421,10 @@ namespace FWLoaderMainForm
                     string FileName = string.Empty;
                     
                     if (Master_radioButton.Checked)
-                        FileName = Application.StartupPath+ "\\calibration files\\backups\\Calibration_and_Default_Backup_master";
+                        FileName = Application.StartupPath+ "\\Calibration Files\\backups\\Calibration_and_Default_Backup_master";
 
                     else
-                        FileName = Application.StartupPath + "\\calibration files\\backups\\Calibration_and_Default_Backup_module";
+                        FileName = Application.StartupPath + "\\Calibration Files\\backups\\Calibration_and_Default_Backup_module";
 
                     // In automatic mode the file name is built from the device type and the serial
                     // number held from the last read, for example
@@ -760,7 +760,7 @@ namespace FWLoaderMainForm
                     // public folder below is never taken.
                     FACTORY_MODE = false;
                     public_folder_exists = FACTORY_MODE;
-                    firmware_tracking = new Tracking.InfoTracking(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\");
+                    firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");
                     FactoryCommands(false);
                 }
                 else
@@ -769,7 +769,7 @@ namespace FWLoaderMainForm
                     public_folder_exists = FACTORY_MODE;
                     if (!public_folder_exists)
                     {
-                        firmware_tracking = new Tracking.InfoTracking(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\");
+                        firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");
                         MessageBox.Show("Public database not found, the program will continue using the local database");
                     }
                     else

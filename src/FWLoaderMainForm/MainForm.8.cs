@@ -417,13 +417,13 @@ namespace FWLoaderMainForm
                         module_main_file_name = x.Name.Replace(".out", "");
                     }
 
-                    string tempdir = "C:\\documents\\SSG";
+                    string tempdir = "\\documents\\SSG";
                     // Creates the fixed work folder and its tempHex2000 subfolder when they are
                     // missing. Both branches end with tempdir pointing at the subfolder.
                     if (System.IO.Directory.Exists(tempdir) == false)
                     {
                         System.IO.Directory.CreateDirectory(tempdir);
-                        tempdir = "C:\\documents\\SSG\\tempHex2000\\";
+                        tempdir = "\\documents\\SSG\\tempHex2000\\";
                         if (System.IO.Directory.Exists(tempdir) == false)
                         {
                             System.IO.Directory.CreateDirectory(tempdir);
@@ -431,7 +431,7 @@ namespace FWLoaderMainForm
                     }
                     else
                     {
-                        tempdir = "C:\\documents\\SSG\\tempHex2000\\";
+                        tempdir = "\\documents\\SSG\\tempHex2000\\";
                         if (System.IO.Directory.Exists(tempdir) == false)
                         {
                             System.IO.Directory.CreateDirectory(tempdir);

@@ -120,6 +120,44 @@ namespace FWLoaderMainForm
         private const uint STATUS_FAIL_VERIFY = 40;
         private const uint STATUS_BUSY = 999;
 
+        /* Communication definitions */
+        public const int COB_SERIAL_DEVICE_CMD = 8; //id_comm of the commands to a device
+        public const int TPDO1 = 15; //request cmd1
+        public const int RPDO1 = 31; //reply cmd1 (TPDO1 with the response bit)
+        public const int PROTOCOLO_MOD_RS232 = 1; //Modbus RTU on the serial port
+        public const int PROTOCOLO_STANDARD_CANU2 = 2; //Modbus-TCP
+        public const int PROTOCOLO_CAN_NATIVE = 3; //ModBus-RTU over TCP
+        public const int PROTOCOLO_RS232_NOASD_DIRECT = 4; //Modbus-TCP frame on the serial port
+        public const int TIMEOUT_TCP = 1000; //in milliseconds
+        public const int DEF_PORT = 502;
+        public const byte DEF_IP_0 = 127;
+        public const byte DEF_IP_1 = 0;
+        public const byte DEF_IP_2 = 0;
+        public const byte DEF_IP_3 = 1;
+        public enum DESTINY { ADDRESS = 15 }
+        public enum PACKET { N_WORD = 1, N_WORD_RECV = 31, READ_0_WORDS = 0, READ_1_WORD = 1, READ_6_WORDS = 6 }
+
+        /* Device commands */
+        public const int CMD_FIRMWARE_VERSION_AND_DEVICE_ID = 17;
+        public const int CMD_READ_MASTER_ACTIVE_STATUS_CONTROL = 27;
+        public const int CMD_WRITE_MASTER_ACTIVE_STATUS_CONTROL = 28;
+        public const int CMD_REQUEST_FIRMWARE_FIXED_VERSION = 39;
+        public const int CMD_READ_SERIAL_AND_DEVICE_ID = 50;
+        public const int CMD_WRITE_SERIAL_AND_DEVICE_ID = 51;
+        public const int CMD_RECOVER_SERIAL_FROM_EEPROM = 52;
+        public const int CMD_INT_SILENCE_CAN_ID = 55;
+        public const int CMD_INT_ENABLE_LISTEN_CAN_ID = 56;
+
+        /* Main firmware file names, without extension */
+        public static string master_main_file_name = "SSG_master";
+        public static string module_main_file_name = "SSG_module";
+
+        /// <summary>
+        /// Device types decoded from a device ID by GetDeviceType. The order matters: masters
+        /// compare them with greater than.
+        /// </summary>
+        public enum DeviceType { ASD, ASD40, ASD60, ASD80, ASD160, Master, PrimaryMaster28, FlexASD, FlexASD20, FlexASD40, FlexASD55, FlexASD60, FlexASD80, FlexASD160 }
+
         public MainForm.EEPROMPages currentWritePage; //To keep track of what EEPROM page we are writing to!
 
         /* Program file parsing */
@@ -484,7 +522,7 @@ namespace FWLoaderMainForm
             else
             {
                 
-                firmware_tracking = new Tracking.InfoTracking(@"C:\temp\ASD LoadFirmware Tool\Firmware Tracking\");
+                firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");
 
             }
             
@@ -980,5 +1018,36 @@ namespace FWLoaderMainForm
 
         }
 
+    }
+
+    /// <summary>
+    /// one device found during a scan
+    /// </summary>
+    public struct device_data
+    {
+        public int can_id;
+        public uint serial_number;
+        public uint device_id;
+        public uint firmware_version;
+        public int how_many; //devices sharing the same can_id
+        public bool flag_main_fixed;
+        public bool flag_update_done;
+        public bool flag_update_skipped;
+        public bool flag_calibration_done;
+        public bool flag_defaultMB_eraseFDR_done;
+    }
+
+    /// <summary>
+    /// keeps the parameter and the result of PathExists for its thread
+    /// </summary>
+    public class Runclass
+    {
+        public string path;
+        public bool exists;
+
+        public void Run()
+        {
+            exists = Directory.Exists(path);
+        }
     }
 }

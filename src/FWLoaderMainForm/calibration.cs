@@ -49,16 +49,16 @@ namespace FWLoaderMainForm
             if (what == "module")
             {
                 db_filename = "\\dataBase_calibration_modules.csv";
-                backup_db_filename = Application.StartupPath + "\\calibration files\\backups\\Calibration_and_Default_Backup_module";
-                db_defaults_filename = "\\dataBase_defaults_modules.csv";
+                backup_db_filename = Application.StartupPath + "\\Calibration Files\\backups\\Calibration_and_Default_Backup_module";
+                db_defaults_filename = "\\database_defaults_modules.csv";
                 struct_filename = root_dir + "\\modules_eeprom_struct.csv";
             }
             else if (what == "master")
             {
                 db_filename = "\\dataBase_calibration_master.csv";
-                backup_db_filename = Application.StartupPath + "\\calibration files\\backups\\Calibration_and_Default_Backup_master";
+                backup_db_filename = Application.StartupPath + "\\Calibration Files\\backups\\Calibration_and_Default_Backup_master";
 
-                db_defaults_filename = "\\dataBase_defaults_master.csv";
+                db_defaults_filename = "\\database_defaults_master.csv";
                 struct_filename = root_dir + "\\master_eeprom_struct.csv";
             }
 
@@ -483,7 +483,7 @@ namespace FWLoaderMainForm
                 if (Program.main_form.update_default_db)
                 {
                     if (Read_From_DB(dsp_default_ID, form_defaults_constants,
-                                  Application.StartupPath + "\\calibration files" + db_defaults_filename, "step0"))
+                                  Application.StartupPath + "\\Calibration Files" + db_defaults_filename, "step0"))
                     {
                         form_defaults_constants.constants.Update_Buffer(default_buffer);
 
@@ -532,7 +532,7 @@ namespace FWLoaderMainForm
                         if (Program.main_form.update_default_db)
                         {
                             if (Read_From_DB(dsp_default_ID, form_defaults_constants,
-                                          Application.StartupPath + "\\calibration files" + db_defaults_filename, "step0"))
+                                          Application.StartupPath + "\\Calibration Files" + db_defaults_filename, "step0"))
                             {
                                 form_defaults_constants.constants.Update_Buffer(default_buffer);
 
@@ -554,7 +554,7 @@ namespace FWLoaderMainForm
                         // With no factory row for the serial, the local default row supplies both
                         // the defaults and the calibration. Without one, the step fails.
                         if (Read_From_DB(dsp_default_ID, form_defaults_constants,
-                                      Application.StartupPath + "\\calibration files" + db_defaults_filename, "step0"))
+                                      Application.StartupPath + "\\Calibration Files" + db_defaults_filename, "step0"))
                         {
                             form_defaults_constants.constants.Update_Buffer(default_buffer);
 
@@ -576,7 +576,7 @@ namespace FWLoaderMainForm
                 else//database is not available
                 {
                     if (Read_From_DB(dsp_default_ID, form_defaults_constants,
-                                                  Application.StartupPath + "\\calibration files" + db_defaults_filename, "step0"))
+                                                  Application.StartupPath + "\\Calibration Files" + db_defaults_filename, "step0"))
                     {
                         form_defaults_constants.constants.Update_Buffer(default_buffer);
 
@@ -843,7 +843,7 @@ namespace FWLoaderMainForm
 
                // The first page creates the per-serial backup file by copying the defaults file.
                // Its name comes back through page2_name.
-               if (!Write_To_DB(serial_temp, dsp_ID, form_memory_constants, Application.StartupPath + "\\calibration files\\" +
+               if (!Write_To_DB(serial_temp, dsp_ID, form_memory_constants, Application.StartupPath + "\\Calibration Files\\" +
                     db_defaults_filename, backup_db_filename, ref page2_name))
                    MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
 
@@ -882,7 +882,7 @@ namespace FWLoaderMainForm
                 Program.main_form.Show_and_Save_Log("Read DSP: serial# " + serial_temp.ToString() +
                    ", ID# " + dsp_ID.ToString() + " OK\r\n", true);
 
-                if (!Write_To_DB(serial_number, dsp_ID, form_memory_constants, Application.StartupPath + "\\calibration files\\" +
+                if (!Write_To_DB(serial_number, dsp_ID, form_memory_constants, Application.StartupPath + "\\Calibration Files\\" +
                     db_defaults_filename, backup_db_filename, ref page2_name))
                     MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
             }

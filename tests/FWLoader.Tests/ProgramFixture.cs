@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using FWLoaderMainForm;
+using Xunit;
+
+namespace FWLoader.Tests
+{
+    /// <summary>
+    /// Starts the program as its Main does, on its own UI thread, and the device stand-in beside it.
+    /// Tests run the program's handlers on that thread and answer the dialogs it opens.
+    /// </summary>
+    public sealed class ProgramFixture : IDisposable
+    {
+        const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        public DeviceSim.Simulator Sim;
+        public MainForm Form;
+        public readonly List<string> Messages = new List<string>();
+        readonly Dictionary<string, Action<Form>> answers = new Dictionary<string, Action<Form>>();
+        System.Windows.Forms.Timer dialog_timer;
+
+        public ProgramFixture()
+        {
+            StartSim(false);
+            Program.main_form = null;
+            var ui = new Thread(() => typeof(Program).GetMethod("Main", ANY).Invoke(null, null));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            for (int i = 0; i < 600 && (Program.main_form == null || !Program.main_form.IsHandleCreated); i++) Thread.Sleep(100);
+            Form = Program.main_form;
+            Ui(() =>
+            {
+                dialog_timer = new System.Windows.Forms.Timer { Interval = 100 };
+                dialog_timer.Tick += (s, e) => AnswerDialogs();
+                dialog_timer.Start();
+            });
+        }
+
+        public void StartSim(bool modbus_tcp)
+        {
+            Sim?.Stop();
+            Sim = new DeviceSim.Simulator(IPAddress.Loopback, MainForm.DEF_PORT, MainForm.DEF_PORT + 1, modbus_tcp);
+            Sim.Start();
+        }
+
+        /// <summary>Runs f on the program's UI thread and waits for it.</summary>
+        public T Ui<T>(Func<T> f) => (T)Form.Invoke(f);
+        public void Ui(Action a) => Form.Invoke(a);
+
+        public object Get(string member) => Ui(() => Member(Form, member));
+        public T Get<T>(string member) => (T)Get(member);
+
+        public static object Member(object o, string name)
+        {
+            var f = o.GetType().GetField(name, ANY);
+            if (f != null) return f.GetValue(o);
+            return o.GetType().GetProperty(name, ANY).GetValue(o);
+        }
+
+        public static void Set(object o, string name, object value) => o.GetType().GetField(name, ANY).SetValue(o, value);
+
+        /// <summary>Clicks a button or menu item of the main window, as a user does; it must be shown and enabled.</summary>
+        public void Click(string control)
+        {
+            Ui(() =>
+            {
+                object c = Member(Form, control);
+                if (c is ToolStripItem item) item.PerformClick();
+                else
+                {
+                    var b = (Button)c;
+                    Assert.True(b.Visible && b.Enabled, control + " is not shown or not enabled");
+                    b.PerformClick();
+                }
+            });
+        }
+
+        /// <summary>Answers the next dialog of this type (or a message box whose class is named) with the action.</summary>
+        public void Answer(string form_type, Action<Form> fill) { lock (answers) answers[form_type] = fill; }
+
+        void AnswerDialogs()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (f == Form || !f.Visible || !f.Modal) continue;
+                Action<Form> fill;
+                lock (answers)
+                {
+                    if (!answers.TryGetValue(f.GetType().Name, out fill)) fill = null;
+                    else answers.Remove(f.GetType().Name);
+                }
+                if (fill != null) fill(f);
+                else if (f.GetType().Name == "MessageBoxForm")
+                {
+                    lock (Messages) Messages.Add(Texts(f));
+                    f.DialogResult = DialogResult.OK;
+                }
+            }
+        }
+
+        static string Texts(Control c) => c.Text + " " + string.Join(" ", c.Controls.Cast<Control>().Select(Texts));
+
+        /// <summary>Sets a control of a dialog by field name and presses one of its buttons.</summary>
+        public static void Press(Form f, string button)
+        {
+            var b = (Button)Member(f, button);
+            b.PerformClick();
+        }
+
+        public string Log => Ui(() => Form.source.Text);
+
+        public void Dispose()
+        {
+            try { Ui(() => Application.ExitThread()); } catch (Exception) { }
+            Sim?.Stop();
+        }
+    }
+
+    [CollectionDefinition("program")]
+    public class ProgramCollection : ICollectionFixture<ProgramFixture> { }
+}

@@ -1,7 +1,7 @@
-// A plain stand-in for one power unit (the master or a module) on the CAN bus, as the loader sees it:
-// its serial number, device ID, firmware versions, status flags, EEPROM pages, on/off state and fault
-// word, and whether it runs the main firmware or the bootloader. Every reply is computed from the
-// request and this state, as /work/shared/DEVICE.md section 4 lists the commands.
+// Part of a plain stand-in for the power units (a master with its modules): one unit on the CAN bus,
+// the master or a module, with its serial number, device ID, firmware versions, status flags, EEPROM
+// pages, on/off state and fault word, and whether it runs the main firmware or the bootloader. Every
+// reply is computed from the request and this state, for the commands the loader sends.
 // Commands 50-52 and 55-56 are the loader's CMD_READ/WRITE_SERIAL_AND_DEVICE_ID, CMD_RECOVER_SERIAL_FROM_EEPROM
 // and CMD_INT_SILENCE/ENABLE_LISTEN_CAN_ID; 17 is its CMD_FIRMWARE_VERSION_AND_DEVICE_ID and 39 its
 // CMD_REQUEST_FIRMWARE_FIXED_VERSION.

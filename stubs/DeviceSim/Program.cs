@@ -5,7 +5,7 @@
 //                      [--eeprom-words 16] [--trace]
 // --modbus-tcp starts the master in protocol 2 (Modbus-TCP) framing instead of protocol 3 (ModBus-RTU
 // over TCP). --eeprom-words is the size of each EEPROM page, which must match the EEPROM structure
-// files. --trace prints each request and its reply.
+// files (16 for src/Calibration Files/*_eeprom_struct.csv). --trace prints each request and its reply.
 using System;
 using System.Net;
 using System.Threading;

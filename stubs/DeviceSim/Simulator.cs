@@ -1,8 +1,8 @@
 // A plain stand-in for the power units (a master with its modules) behind the loader's links: the
 // master's Ethernet port (TCP, protocol 2 "Modbus-TCP" or protocol 3 "ModBus-RTU over TCP" frames,
 // switched by command 20) and the CAN bus as the LAWICEL stand-in carries it (TCP, 14-byte frames).
-// The framing is the one in /work/helpers/common.md. One client per port at a time: a new client
-// replaces the one before it.
+// A request gets a reply only where the device has one; there is no acknowledgement. One client per
+// port at a time: a new client replaces the one before it.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -20,6 +20,7 @@ namespace DeviceSim
         TcpListener tcp_listener, can_listener;
         Socket tcp_client, can_client;
         volatile bool running;
+        readonly ManualResetEvent stopping = new ManualResetEvent(false);
         readonly List<Thread> threads = new List<Thread>();
         internal bool trace;
 
@@ -41,6 +42,7 @@ namespace DeviceSim
         public void Start()
         {
             running = true;
+            stopping.Reset();
             tcp_listener = new TcpListener(address, tcp_port);
             can_listener = new TcpListener(address, can_port);
             tcp_listener.Start();
@@ -53,6 +55,7 @@ namespace DeviceSim
         public void Stop()
         {
             running = false;
+            stopping.Set();
             tcp_listener.Stop();
             can_listener.Stop();
             lock (devices)
@@ -243,9 +246,7 @@ namespace DeviceSim
         // serial in data bytes 0-3, until command 38 catches it.
         void Announce()
         {
-            while (running)
-            {
-                Thread.Sleep(1000);
+            while (!stopping.WaitOne(1000))
                 lock (devices)
                     foreach (Device d in devices)
                         if (d.in_boot && !d.caught && can_client != null)
@@ -256,7 +257,6 @@ namespace DeviceSim
                             catch (SocketException) { }
                             catch (ObjectDisposedException) { }
                         }
-            }
         }
     }
 }

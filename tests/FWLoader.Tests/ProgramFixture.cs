@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using FWLoaderMainForm;
@@ -23,15 +24,25 @@ namespace FWLoader.Tests
         readonly Dictionary<string, Action<Form>> answers = new Dictionary<string, Action<Form>>();
         System.Windows.Forms.Timer dialog_timer;
 
+        // Mono takes the program's folder (Application.StartupPath) from the first command-line argument.
+        [DllImport("__Internal")] static extern int mono_runtime_set_main_args(int argc, string[] argv);
+
         public ProgramFixture()
         {
+            mono_runtime_set_main_args(1, new[] { System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FWLoader.exe") });
             StartSim(false);
             Program.main_form = null;
-            var ui = new Thread(() => typeof(Program).GetMethod("Main", ANY).Invoke(null, null));
+            Exception failed = null;
+            var ui = new Thread(() =>
+            {
+                try { typeof(Program).GetMethod("Main", ANY).Invoke(null, null); }
+                catch (Exception e) { failed = e; }
+            });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
-            for (int i = 0; i < 600 && (Program.main_form == null || !Program.main_form.IsHandleCreated); i++) Thread.Sleep(100);
+            for (int i = 0; i < 600 && failed == null && (Program.main_form == null || !Program.main_form.IsHandleCreated); i++) Thread.Sleep(100);
+            if (failed != null) throw failed;
             Form = Program.main_form;
             Ui(() =>
             {

@@ -7,11 +7,9 @@ namespace FWLoaderMainForm
     {
         /// <summary>
         /// Shows the program information MainForm keeps and the versions of the firmware files,
-        /// in thousandths (3405 is shown as 3.405). The About menu passes the version read from
-        /// the master file first and the one from the module file second (MainForm.8.cs, the
-        /// variable names there are swapped).
+        /// in thousandths (3405 is shown as 3.405).
         /// </summary>
-        public AboutBox1(int master_version, int module_version)
+        public AboutBox1(int module_version, int master_version)
         {
             InitializeComponent();
 

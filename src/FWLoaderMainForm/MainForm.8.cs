@@ -222,15 +222,12 @@ namespace FWLoaderMainForm
             // relative to it. The folder is found by cutting the file name off the full path.
             System.IO.Directory.SetCurrentDirectory(openFileDialog1.FileName.Substring(0, openFileDialog1.FileName.Length - openFileDialog1.SafeFileName.Length));
             this.ProcessDataArchive();
-            // The first archive processed is the module file, yet its version is stored as
-            // master_new_version, and the second pair is swapped the same way. AboutBox1 receives
-            // them in that order.
-            master_new_version = version_temp;
+            module_new_version = version_temp;
             openFileDialog1.InitialDirectory = Application.StartupPath + "\\Master Firmware\\";
             openFileDialog1.FileName = openFileDialog1.InitialDirectory + "\\" + master_main_file_name + ".a00";
             System.IO.Directory.SetCurrentDirectory(openFileDialog1.FileName.Substring(0, openFileDialog1.FileName.Length - openFileDialog1.SafeFileName.Length));
             this.ProcessDataArchive();
-            module_new_version = version_temp;
+            master_new_version = version_temp;
             form_about = new AboutBox1(module_new_version, master_new_version);
             form_about.Show();
             // In module mode the module archive is loaded again, so the module file is the last

@@ -21,8 +21,7 @@ namespace FWLoaderMainForm
 
         /// <summary>
         /// Sets the protocol the caller connects with: 0 CANUSB, 1 serial port, 2 Modbus-TCP, 3
-        /// ModBus-RTU over TCP. An open interface is closed first, while protocol still names it,
-        /// so that the caller's connect opens the new one.
+        /// ModBus-RTU over TCP.
         /// </summary>
         private void ok_button_Click(object sender, EventArgs e)
         {
@@ -36,8 +35,6 @@ namespace FWLoaderMainForm
                 MessageBox.Show("Please select an interface");
                 return;
             }
-
-            if (Program.main_form.interface_connected) Program.main_form.Procedure_Connect_Disconnect(false);
 
             Program.main_form.protocol = protocol;
             Program.main_form.ethernet_interface = (protocol == 2) || (protocol == 3);

@@ -123,6 +123,34 @@ namespace FWLoader.Tests
             b.PerformClick();
         }
 
+        /// <summary>
+        /// Connects as a user does, through Advanced Tools, Interface Setting: protocol 0 (CANUSB),
+        /// 2 (Modbus-TCP) or 3 (ModBus-RTU over TCP), with the shown address and port.
+        /// </summary>
+        public bool Connect(int protocol)
+        {
+            Disconnect();
+            string[] choice = { "CANUSB_radioButton", "Serial_radioButton", "Ethernet_TCP_radioButton", "Ethernet_RTU_radioButton" };
+            Answer("form_Interface", f => { ((RadioButton)Member(f, choice[protocol])).Checked = true; Press(f, "ok_button"); });
+            Answer("form_EthernetSettings", f => Press(f, "ok_button"));
+            Answer("form_modbus_address", f => Press(f, "ok_button"));
+            Click("interfaceSettingToolStripMenuItem");
+            return Get<bool>("interface_connected");
+        }
+
+        public void Disconnect()
+        {
+            if (Get<bool>("interface_connected")) Ui(() => Form.Connect_Disconnect_To_Interface(false));
+        }
+
+        /// <summary>Shows the advanced tools, as the Advanced Tools menu does.</summary>
+        public void ShowAdvanced()
+        {
+            Ui(() => Form.Activate()); // the handler resizes the active form: the user's click makes it active
+            for (int i = 0; i < 50 && Ui(() => System.Windows.Forms.Form.ActiveForm) != Form; i++) Thread.Sleep(100);
+            if (Get<ToolStripMenuItem>("showAdvancedToolStripMenuItem").Text == "Show Advanced") Click("showAdvancedToolStripMenuItem");
+        }
+
         public string Log => Ui(() => Form.source.Text);
 
         public void Dispose()

@@ -504,10 +504,12 @@ namespace FWLoaderMainForm
 
                         // Master types above PrimaryMaster28 are updated twice from the same file.
                         // Each pass uses the original ID with its low 4 bits replaced by an
-                        // output-voltage code: first 60V, 55V or 160V, then 40V or 80V. Both
-                        // passes start from ID_Temp, so the first pass does not change the second.
+                        // output-voltage code: first 60V, 55V or 160V into the second page, then
+                        // 40V or 80V into the first. Both passes start from ID_Temp, so the first
+                        // pass does not change the second.
                         if (Master_radioButton.Checked && GetDeviceType(ID_read) > DeviceType.PrimaryMaster28)
                         {
+                            currentWritePage = EEPROMPages.Second;
                             if (Program.main_form.GetDeviceType(ID_read) == DeviceType.FlexASD60)
                                 ID_read = (ID_Temp & 0xFFFFFFF0) + VOUT_60V;
                             else if (Program.main_form.GetDeviceType(ID_read) == DeviceType.FlexASD55)
@@ -526,6 +528,7 @@ namespace FWLoaderMainForm
                                 Write_Flags_Fw_Update_Status(New_Active_CAN_ID, FLAG_FW_STATUS_2);
                             }
 
+                            currentWritePage = EEPROMPages.First;
                             if (Program.main_form.GetDeviceType(ID_Temp) == DeviceType.FlexASD40)
                                 ID_read = (ID_Temp & 0xFFFFFFF0) + VOUT_40V;
                             else 

@@ -361,9 +361,9 @@ namespace FWLoaderMainForm
                     }
                 }
             }
-            // Removes the last line of the source text box and ends it with a fresh line break; if
-            // the text has no '\n', LastIndexOf returns -1 and Substring throws.
-            source.Text = source.Text.Substring(0, source.Text.LastIndexOf('\n'));
+            // Removes the last line of the source text box and ends it with a fresh line break; a
+            // text with no '\n' (a cleared log) is removed whole.
+            source.Text = source.Text.Substring(0, Math.Max(0, source.Text.LastIndexOf('\n')));
             source.Text += "\r\n";
             Application.DoEvents();
             if (number_of_device > 0)

@@ -108,7 +108,7 @@ namespace FWLoader.Tests
                 if (fill != null) fill(f);
                 else if (f.GetType().Name == "MessageBoxForm")
                 {
-                    lock (Messages) Messages.Add(Texts(f));
+                    lock (Messages) Messages.Add(Member(f, "msgbox_text") + Texts(f)); // Mono draws the message itself: its text is a field
                     f.DialogResult = DialogResult.OK;
                 }
             }

@@ -124,6 +124,7 @@ namespace FWLoader.Tests
         public void Get_Project_copies_the_project_into_the_working_folders_and_reads_the_versions_again()
         {
             string project = Path.Combine(Startup, "Projects", "misc_test");
+            bool projects = Directory.Exists(Path.Combine(Startup, "Projects"));
             string backup = Backup();
             try
             {
@@ -148,7 +149,7 @@ namespace FWLoader.Tests
             }
             finally
             {
-                Directory.Delete(Path.Combine(Startup, "Projects"), true);
+                Directory.Delete(projects ? project : Path.Combine(Startup, "Projects"), true);
                 Restore(backup);
             }
         }

@@ -1,30 +1,33 @@
 using Xunit;
-using Xunit.Abstractions;
 
 namespace FWLoader.Tests
 {
-    /// <summary>Read Status: every master and module of the unit, with serial, ID, version and state.</summary>
+    /// <summary>
+    /// Read Status: every master and module of the unit, with serial, ID, version and state. The scan
+    /// runs twice over 16 master and 48 module addresses and waits its full 1 s reply window at every
+    /// address that does not answer, so each run takes minutes (about 3.5 over Ethernet, 6 over CANUSB).
+    /// </summary>
     [Collection("program")]
     public class StatusTests
     {
         readonly ProgramFixture p;
-        readonly ITestOutputHelper o;
-        public StatusTests(ProgramFixture fixture, ITestOutputHelper output) { p = fixture; o = output; }
+        public StatusTests(ProgramFixture fixture) { p = fixture; }
 
-        [Theory]
-        [InlineData(3)]
-        [InlineData(2)]
-        [InlineData(0)]
-        public void Read_Status_lists_the_master_and_the_modules(int protocol)
+        static string Line(int address, int id, int serial, string version) =>
+            string.Format("Address_ID: 0x{0:X3}  Device ID: {1}  Serial: {2}  Firmware: {3}  State: running in main firmware\r\n", address, id, serial, version);
+
+        [Theory, Trait("Duration", "Minutes")]
+        [InlineData(3, 0xFF)]
+        [InlineData(0, 0x101)]
+        public void Read_Status_lists_the_master_and_every_module_with_serial_ID_version_and_state(int protocol, int master_address)
         {
-            p.StartSim(protocol == 2);
+            p.StartSim(false);
             p.ShowAdvanced();
             Assert.True(p.Connect(protocol));
-            p.Ui(() => p.Form.source.Text = "");
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             p.Click("button_status");
-            o.WriteLine(sw.ElapsedMilliseconds + " ms");
-            o.WriteLine(p.Log);
+            string bar = new string('=', 90) + "\r\n";
+            Assert.EndsWith("Found master:\r\n" + bar + Line(master_address, 0x691, 21070001, "3.400") + bar
+                + "\r\nFound modules:\r\n" + bar + Line(1, 0xD1, 21070101, "3.300") + Line(2, 0xD1, 21070102, "3.300") + Line(3, 0xD1, 21070103, "3.300") + bar, p.Log);
         }
     }
 }

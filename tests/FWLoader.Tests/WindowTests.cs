@@ -72,6 +72,10 @@ namespace FWLoader.Tests
             try { p.Click("exit_button"); }
             finally { p.Ui(() => p.Form.FormClosing -= refuse); }
             Assert.Equal(CloseReason.ApplicationExitCall, asked);
+            System.Threading.Thread.Sleep(300);
+            p.Ui(() => p.Form.source.Text = "still running");
+            p.Click("Clear_Log_button");
+            Assert.Equal("", p.Log);
         }
     }
 }

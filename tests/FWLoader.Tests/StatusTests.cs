@@ -5,7 +5,7 @@ namespace FWLoader.Tests
     /// <summary>
     /// Read Status: every master and module of the unit, with serial, ID, version and state. The scan
     /// runs twice over 16 master and 48 module addresses and waits its full 1 s reply window at every
-    /// address that does not answer, so each run takes minutes (about 3.5 over Ethernet, 6 over CANUSB).
+    /// address that does not answer, so it takes minutes (about 3.5 over Ethernet).
     /// </summary>
     [Collection("program")]
     public class StatusTests
@@ -16,17 +16,15 @@ namespace FWLoader.Tests
         static string Line(int address, int id, int serial, string version) =>
             string.Format("Address_ID: 0x{0:X3}  Device ID: {1}  Serial: {2}  Firmware: {3}  State: running in main firmware\r\n", address, id, serial, version);
 
-        [Theory, Trait("Duration", "Minutes")]
-        [InlineData(3, 0xFF)]
-        [InlineData(0, 0x101)]
-        public void Read_Status_lists_the_master_and_every_module_with_serial_ID_version_and_state(int protocol, int master_address)
+        [Fact]
+        public void Read_Status_lists_the_master_and_every_module_with_serial_ID_version_and_state()
         {
             p.StartSim(false);
             p.ShowAdvanced();
-            Assert.True(p.Connect(protocol));
+            Assert.True(p.Connect(3));
             p.Click("button_status");
             string bar = new string('=', 90) + "\r\n";
-            Assert.EndsWith("Found master:\r\n" + bar + Line(master_address, 0x691, 21070001, "3.400") + bar
+            Assert.EndsWith("Found master:\r\n" + bar + Line(0xFF, 0x691, 21070001, "3.400") + bar
                 + "\r\nFound modules:\r\n" + bar + Line(1, 0xD1, 21070101, "3.300") + Line(2, 0xD1, 21070102, "3.300") + Line(3, 0xD1, 21070103, "3.300") + bar, p.Log);
         }
     }

@@ -34,7 +34,7 @@ namespace FWLoader.Tests
         }
 
         /// <summary>Types the path in the file dialog's name box and presses its Open (or Save) button.</summary>
-        public static void Choose_File(Form dialog, string path)
+        internal static void Choose_File(Form dialog, string path)
         {
             var all = All(dialog).ToList();
             all.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;

@@ -33,11 +33,11 @@ namespace FWLoaderMainForm
             interface_values = new uint[] { m.INTERFACE_SERIAL, m.INTERFACE_ETHERNET, m.INTERFACE_ETHERIP, m.INTERFACE_ETHERCAT, m.INTERFACE_None };
             hw_id_values = new uint[] { m.HW_ID_Pilot, m.HW_ID_ASD, m.HW_ID_FLEX_ASD40_60, m.HW_ID_FLEX_ASD40_55, m.HW_ID_FLEX_ASD80_160, m.HW_ID_None };
             default_config_values = new uint[] { m.DEFAULT_CONFIG_IMODE_ONLY, m.DEFAULT_CONFIG_STANDARD, m.DEFAULT_CONFIG_VMODE_ONLY, m.DEFAULT_CONFIG_NONE };
-            Fill_Field(VOUT_comboBox, new string[] { "40V", "55V", "60V", "80V", "160V", "None" }, vout_values, MainForm.MASTER_ID_VOUT_MASK, 0);
-            Fill_Field(VIN_comboBox, new string[] { "Wide Range", "400V", "480V", "None" }, vin_values, MainForm.MASTER_ID_VIN_MASK, 4);
-            Fill_Field(INTERFACE_comboBox, new string[] { "N1 / Serial", "Ethernet", "EtherNet/IP", "EtherCAT", "None" }, interface_values, MainForm.MASTER_ID_INTERFACE_MASK, 6);
-            Fill_Field(HW_ID_comboBox, new string[] { "Pilot", "ASD", "FlexASD 40/60", "FlexASD 40/55", "FlexASD 80/160", "None" }, hw_id_values, MainForm.MASTER_ID_HW_TYPE_MASK, 9);
-            Fill_Field(DEFAULT_CONFIG_comboBox, new string[] { "I-Mode Only", "Standard", "V-Mode Only", "None" }, default_config_values, MainForm.MASTER_ID_DEFAULT_CONFIG_MASK, 16);
+            Fill_Field(VOUT_comboBox, new string[] { "40V", "55V", "60V", "80V", "160V", "None" }, vout_values, device_id, MainForm.MASTER_ID_VOUT_MASK, 0);
+            Fill_Field(VIN_comboBox, new string[] { "Wide Range", "400V", "480V", "None" }, vin_values, device_id, MainForm.MASTER_ID_VIN_MASK, 4);
+            Fill_Field(INTERFACE_comboBox, new string[] { "N1 / Serial", "Ethernet", "EtherNet/IP", "EtherCAT", "None" }, interface_values, device_id, MainForm.MASTER_ID_INTERFACE_MASK, 6);
+            Fill_Field(HW_ID_comboBox, new string[] { "Pilot", "ASD", "FlexASD 40/60", "FlexASD 40/55", "FlexASD 80/160", "None" }, hw_id_values, device_id, MainForm.MASTER_ID_HW_TYPE_MASK, 9);
+            Fill_Field(DEFAULT_CONFIG_comboBox, new string[] { "I-Mode Only", "Standard", "V-Mode Only", "None" }, default_config_values, device_id, MainForm.MASTER_ID_DEFAULT_CONFIG_MASK, 16);
 
             // Hooked only after the fields are shown, so that opening leaves the ID as read.
             VOUT_comboBox.SelectedIndexChanged += Build_Device_ID;
@@ -49,8 +49,9 @@ namespace FWLoaderMainForm
 
         /// <summary>
         /// Selects the entry whose value the field holds in device_id, none if no entry matches.
+        /// The module dialog shares it.
         /// </summary>
-        private void Fill_Field(ComboBox box, string[] names, uint[] values, uint mask, int shift)
+        internal static void Fill_Field(ComboBox box, string[] names, uint[] values, uint device_id, uint mask, int shift)
         {
             box.Items.AddRange(names);
             box.SelectedIndex = Array.IndexOf(values, (device_id & mask) >> shift);
@@ -59,7 +60,7 @@ namespace FWLoaderMainForm
         /// <summary>
         /// A field with no entry selected keeps its bits of the ID the dialog opened with.
         /// </summary>
-        private uint Field(ComboBox box, uint[] values, uint mask, int shift)
+        internal static uint Field(ComboBox box, uint[] values, uint device_id, uint mask, int shift)
         {
             if (box.SelectedIndex < 0) return device_id & mask;
             return (values[box.SelectedIndex] << shift) & mask;
@@ -67,11 +68,11 @@ namespace FWLoaderMainForm
 
         private void Build_Device_ID(object sender, EventArgs e)
         {
-            New_ASD_Device_ID_textBox.Text = Convert.ToString(Field(VOUT_comboBox, vout_values, MainForm.MASTER_ID_VOUT_MASK, 0)
-                | Field(VIN_comboBox, vin_values, MainForm.MASTER_ID_VIN_MASK, 4)
-                | Field(INTERFACE_comboBox, interface_values, MainForm.MASTER_ID_INTERFACE_MASK, 6)
-                | Field(HW_ID_comboBox, hw_id_values, MainForm.MASTER_ID_HW_TYPE_MASK, 9)
-                | Field(DEFAULT_CONFIG_comboBox, default_config_values, MainForm.MASTER_ID_DEFAULT_CONFIG_MASK, 16));
+            New_ASD_Device_ID_textBox.Text = Convert.ToString(Field(VOUT_comboBox, vout_values, device_id, MainForm.MASTER_ID_VOUT_MASK, 0)
+                | Field(VIN_comboBox, vin_values, device_id, MainForm.MASTER_ID_VIN_MASK, 4)
+                | Field(INTERFACE_comboBox, interface_values, device_id, MainForm.MASTER_ID_INTERFACE_MASK, 6)
+                | Field(HW_ID_comboBox, hw_id_values, device_id, MainForm.MASTER_ID_HW_TYPE_MASK, 9)
+                | Field(DEFAULT_CONFIG_comboBox, default_config_values, device_id, MainForm.MASTER_ID_DEFAULT_CONFIG_MASK, 16));
         }
 
         /// <summary>
@@ -81,30 +82,39 @@ namespace FWLoaderMainForm
         /// </summary>
         private void ok_button_Click(object sender, EventArgs e)
         {
+            if (Write_Serial_And_ID(Serial_textBox.Text, New_ASD_Device_ID_textBox.Text, can_id, update_asd_device_ID)) this.DialogResult = DialogResult.OK;
+        }
+
+        /// <summary>
+        /// The write of both serial dialogs: true when the unit at can_id took the serial number
+        /// and device ID, which MainForm then keeps as its comments describe.
+        /// </summary>
+        internal static bool Write_Serial_And_ID(string serial_text, string device_id_text, int can_id, bool update_asd_device_ID)
+        {
             uint serial, new_device_id;
-            if (!uint.TryParse(Serial_textBox.Text.Trim(), out serial) || serial == 0)
+            if (!uint.TryParse(serial_text.Trim(), out serial) || serial == 0)
             {
-                MessageBox.Show("Invalid serial number: " + Serial_textBox.Text);
-                return;
+                MessageBox.Show("Invalid serial number: " + serial_text);
+                return false;
             }
-            if (!uint.TryParse(New_ASD_Device_ID_textBox.Text.Trim(), out new_device_id) || new_device_id == 0)
+            if (!uint.TryParse(device_id_text.Trim(), out new_device_id) || new_device_id == 0)
             {
-                MessageBox.Show("Invalid device ID: " + New_ASD_Device_ID_textBox.Text);
-                return;
+                MessageBox.Show("Invalid device ID: " + device_id_text);
+                return false;
             }
 
             Program.main_form.Write_Serial_Device(new_device_id, serial, can_id);
             if (Program.main_form.ID_read != new_device_id)
             {
                 MessageBox.Show("Serial number and device ID write failed");
-                return;
+                return false;
             }
 
             Program.main_form.DeviceID_texBox.Text = Convert.ToString(new_device_id);
             Program.main_form.New_ASD_Serial_Num = serial;
             Program.main_form.New_ASD_Device_ID = new_device_id;
             if (update_asd_device_ID) Program.main_form.Update_ASD_Device_ID = true;
-            this.DialogResult = DialogResult.OK;
+            return true;
         }
     }
 }

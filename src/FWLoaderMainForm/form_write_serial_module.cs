@@ -31,9 +31,9 @@ namespace FWLoaderMainForm
             vout_values = new uint[] { m.VOUT_40V, m.VOUT_55V, m.VOUT_60V, m.VOUT_80V, m.VOUT_160V, m.VOUT_None };
             vin_values = new uint[] { m.VIN_WR, m.VIN_400V, m.VIN_480V, m.VIN_None };
             hw_id_values = new uint[] { m.HW_ID_Pilot, m.HW_ID_ASD, m.HW_ID_FLEX_ASD40_60, m.HW_ID_FLEX_ASD40_55, m.HW_ID_FLEX_ASD80_160, m.HW_ID_None };
-            Fill_Field(VOUT_comboBox, new string[] { "40V", "55V", "60V", "80V", "160V", "None" }, vout_values, MainForm.MODULE_ID_VOUT_MASK, 0);
-            Fill_Field(VIN_comboBox, new string[] { "Wide Range", "400V", "480V", "None" }, vin_values, MainForm.MODULE_ID_VIN_MASK, 4);
-            Fill_Field(HW_ID_comboBox, new string[] { "Pilot", "ASD", "FlexASD 40/60", "FlexASD 40/55", "FlexASD 80/160", "None" }, hw_id_values, MainForm.MODULE_ID_HW_TYPE_MASK, 6);
+            form_write_serial_master.Fill_Field(VOUT_comboBox, new string[] { "40V", "55V", "60V", "80V", "160V", "None" }, vout_values, device_id, MainForm.MODULE_ID_VOUT_MASK, 0);
+            form_write_serial_master.Fill_Field(VIN_comboBox, new string[] { "Wide Range", "400V", "480V", "None" }, vin_values, device_id, MainForm.MODULE_ID_VIN_MASK, 4);
+            form_write_serial_master.Fill_Field(HW_ID_comboBox, new string[] { "Pilot", "ASD", "FlexASD 40/60", "FlexASD 40/55", "FlexASD 80/160", "None" }, hw_id_values, device_id, MainForm.MODULE_ID_HW_TYPE_MASK, 6);
 
             // Hooked only after the fields are shown, so that opening leaves the ID as read.
             VOUT_comboBox.SelectedIndexChanged += Build_Device_ID;
@@ -41,62 +41,19 @@ namespace FWLoaderMainForm
             HW_ID_comboBox.SelectedIndexChanged += Build_Device_ID;
         }
 
-        /// <summary>
-        /// Selects the entry whose value the field holds in device_id, none if no entry matches.
-        /// </summary>
-        private void Fill_Field(ComboBox box, string[] names, uint[] values, uint mask, int shift)
-        {
-            box.Items.AddRange(names);
-            box.SelectedIndex = Array.IndexOf(values, (device_id & mask) >> shift);
-        }
-
-        /// <summary>
-        /// A field with no entry selected keeps its bits of the ID the dialog opened with.
-        /// </summary>
-        private uint Field(ComboBox box, uint[] values, uint mask, int shift)
-        {
-            if (box.SelectedIndex < 0) return device_id & mask;
-            return (values[box.SelectedIndex] << shift) & mask;
-        }
-
         private void Build_Device_ID(object sender, EventArgs e)
         {
-            New_ASD_Device_ID_textBox.Text = Convert.ToString(Field(VOUT_comboBox, vout_values, MainForm.MODULE_ID_VOUT_MASK, 0)
-                | Field(VIN_comboBox, vin_values, MainForm.MODULE_ID_VIN_MASK, 4)
-                | Field(HW_ID_comboBox, hw_id_values, MainForm.MODULE_ID_HW_TYPE_MASK, 6));
+            New_ASD_Device_ID_textBox.Text = Convert.ToString(form_write_serial_master.Field(VOUT_comboBox, vout_values, device_id, MainForm.MODULE_ID_VOUT_MASK, 0)
+                | form_write_serial_master.Field(VIN_comboBox, vin_values, device_id, MainForm.MODULE_ID_VIN_MASK, 4)
+                | form_write_serial_master.Field(HW_ID_comboBox, hw_id_values, device_id, MainForm.MODULE_ID_HW_TYPE_MASK, 6));
         }
 
         /// <summary>
-        /// Writes the serial number and device ID to the module. Write_Serial_Device leaves them in
-        /// serial_read and ID_read when the unit echoes them, and zeros otherwise; a failed write
-        /// is reported and the dialog stays open.
+        /// Writes the serial number and device ID to the module, as the master dialog does.
         /// </summary>
         private void ok_button_Click(object sender, EventArgs e)
         {
-            uint serial, new_device_id;
-            if (!uint.TryParse(Serial_textBox.Text.Trim(), out serial) || serial == 0)
-            {
-                MessageBox.Show("Invalid serial number: " + Serial_textBox.Text);
-                return;
-            }
-            if (!uint.TryParse(New_ASD_Device_ID_textBox.Text.Trim(), out new_device_id) || new_device_id == 0)
-            {
-                MessageBox.Show("Invalid device ID: " + New_ASD_Device_ID_textBox.Text);
-                return;
-            }
-
-            Program.main_form.Write_Serial_Device(new_device_id, serial, can_id);
-            if (Program.main_form.ID_read != new_device_id)
-            {
-                MessageBox.Show("Serial number and device ID write failed");
-                return;
-            }
-
-            Program.main_form.DeviceID_texBox.Text = Convert.ToString(new_device_id);
-            Program.main_form.New_ASD_Serial_Num = serial;
-            Program.main_form.New_ASD_Device_ID = new_device_id;
-            if (update_asd_device_ID) Program.main_form.Update_ASD_Device_ID = true;
-            this.DialogResult = DialogResult.OK;
+            if (form_write_serial_master.Write_Serial_And_ID(Serial_textBox.Text, New_ASD_Device_ID_textBox.Text, can_id, update_asd_device_ID)) this.DialogResult = DialogResult.OK;
         }
     }
 }

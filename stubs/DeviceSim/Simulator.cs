@@ -156,9 +156,16 @@ namespace DeviceSim
             if (data[2] < 8 || data[2] > 48 || data[2] % 8 != 0) return -1;
             length = 8 + data[2];
             if (data.Count < length) return 0;
-            ushort crc = 0xFFFF;
-            for (int i = 0; i < length - 2; i++) crc = Device.CRC_Byte(crc, data[i]);
+            ushort crc = CRC(data, length - 2);
             return data[length - 2] == (byte)crc && data[length - 1] == (byte)(crc >> 8) ? length : -1;
+        }
+
+        // CRC-16/Modbus of the first count bytes.
+        static ushort CRC(IList<byte> data, int count)
+        {
+            ushort crc = 0xFFFF;
+            for (int i = 0; i < count; i++) crc = Device.CRC_Byte(crc, data[i]);
+            return crc;
         }
 
         byte[] TCP_Reply(byte[] f, bool modbus_tcp)
@@ -192,8 +199,7 @@ namespace DeviceSim
                 for (int k = 0; k < 8; k++) r[head + 8 * j + k] = (byte)(replies[j] >> (56 - 8 * k));
             if (!modbus_tcp)
             {
-                ushort crc = 0xFFFF;
-                for (int i = 0; i < r.Length - 2; i++) crc = Device.CRC_Byte(crc, r[i]);
+                ushort crc = CRC(r, r.Length - 2);
                 r[r.Length - 2] = (byte)crc;
                 r[r.Length - 1] = (byte)(crc >> 8);
             }

@@ -1,6 +1,6 @@
+using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using FWLoaderMainForm;
 using Xunit;
@@ -14,23 +14,13 @@ namespace FWLoader.Tests
         readonly ProgramFixture p;
         public ManualUpdateTests(ProgramFixture fixture) { p = fixture; }
 
-        // Loads the shipped file as Load File does once its dialog returns OK (the dialog itself is
-        // another test's job), the way Read_Firmware_Version_From_Files does at start-up: the file
-        // name set, its folder made current, then both archives read. Start-up reads only the data
-        // archive and leaves flag_file_ready false, so this is needed before Start.
+        // Loads the shipped file of the kind through Load File (advanced view), choosing it in the dialog.
         void Load_File(bool master)
         {
-            p.Ui(() =>
-            {
-                var f = p.Form;
-                var folder = Application.StartupPath + (master ? "\\Master Firmware\\" : "\\Module Firmware\\");
-                ((RadioButton)ProgramFixture.Member(f, master ? "Master_radioButton" : "Module_radioButton")).Checked = true;
-                ((OpenFileDialog)ProgramFixture.Member(f, "openFileDialog1")).FileName = folder + (master ? MainForm.master_main_file_name : MainForm.module_main_file_name) + ".a00";
-                Directory.SetCurrentDirectory(folder);
-                foreach (var m in new[] { "ProcessProgramArchive", "ProcessDataArchive" })
-                    typeof(MainForm).GetMethod(m, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, null);
-                f.flag_file_ready = true;
-            });
+            p.Ui(() => ((RadioButton)ProgramFixture.Member(p.Form, master ? "Master_radioButton" : "Module_radioButton")).Checked = true);
+            string file = master ? Path.Combine("Master Firmware", MainForm.master_main_file_name) : Path.Combine("Module Firmware", MainForm.module_main_file_name);
+            p.Answer("DialogForm", f => FileTests.Choose_File(f, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file + ".a00")));
+            p.Click("Load_File_button");
         }
 
         // Updates unit 1 of the kind from its loaded file through Start (Manual Update group) and
@@ -78,10 +68,9 @@ namespace FWLoader.Tests
             Load_File(true);
             p.Ui(() => ((RadioButton)ProgramFixture.Member(p.Form, "Module_radioButton")).Checked = true);
             p.Click("Clear_Log_button");
-            string shown = null; // Mono's message box keeps its text in a field, not in a control
-            p.Answer("MessageBoxForm", f => { shown = (string)ProgramFixture.Member(f, "msgbox_text"); f.DialogResult = DialogResult.OK; });
+            lock (p.Messages) p.Messages.Clear();
             p.Click("Start_Manual_Uploading_button");
-            Assert.StartsWith("The selected file is not a module firmware file", shown);
+            Assert.Contains(p.Messages, m => m.StartsWith("The selected file is not a module firmware file"));
             Assert.DoesNotContain("update starting", p.Log);
         }
     }

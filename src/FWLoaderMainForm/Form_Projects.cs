@@ -19,13 +19,12 @@ namespace FWLoaderMainForm
 
             try
             {
-                // GetDirectories returns full paths. GetFileNameWithoutExtension keeps only the
-                // last segment and would cut at a dot. This is why create replaces dots with
-                // underscores.
+                // GetDirectories returns full paths. GetFileName keeps only the last segment,
+                // whole, so a name with a dot is listed as it is on disk.
                 System.String[] folders = System.IO.Directory.GetDirectories(Application.StartupPath + "\\Projects\\");
                 foreach (string folder in folders)
                 {
-                    checkedListBoxProjects.Items.Add(System.IO.Path.GetFileNameWithoutExtension(folder));
+                    checkedListBoxProjects.Items.Add(System.IO.Path.GetFileName(folder));
                 }
             }
             catch
@@ -56,8 +55,8 @@ namespace FWLoaderMainForm
                 // both ignored.
                 if (new_project != "")
                 {
-                    // A dot would be cut off when the list is rebuilt from folder names at
-                    // startup. For example, "v1.2" is stored as "v1_2" so it shows back unchanged.
+                    // Dots are stored as underscores. For example, "v1.2" is stored and listed
+                    // as "v1_2".
                     new_project = new_project.Replace('.', '_');
 
                     bool break_out = false;

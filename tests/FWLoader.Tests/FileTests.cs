@@ -120,10 +120,12 @@ namespace FWLoader.Tests
             }
         }
 
-        [Fact]
-        public void Get_Project_copies_the_project_into_the_working_folders_and_reads_the_versions_again()
+        [Theory]
+        [InlineData("misc_test")]
+        [InlineData("misc.v2")]
+        public void Get_Project_copies_the_project_into_the_working_folders_and_reads_the_versions_again(string name)
         {
-            string project = Path.Combine(Startup, "Projects", "misc_test");
+            string project = Path.Combine(Startup, "Projects", name);
             bool projects = Directory.Exists(Path.Combine(Startup, "Projects"));
             string backup = Backup();
             try
@@ -138,8 +140,9 @@ namespace FWLoader.Tests
                 p.Answer("Form_Projects", f =>
                 {
                     var list = (CheckedListBox)ProgramFixture.Member(f, "checkedListBoxProjects");
-                    list.SelectedIndex = list.Items.IndexOf("misc_test");
+                    list.SelectedIndex = list.Items.IndexOf(name);
                     ProgramFixture.Press(f, "get_project_button");
+                    ProgramFixture.Press(f, "exit_project_button");
                 });
                 p.Click("manageProjectsToolStripMenuItem");
                 Assert.Equal("3.480", p.Get<TextBox>("Version_Master_textBox").Text);

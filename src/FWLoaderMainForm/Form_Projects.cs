@@ -148,6 +148,7 @@ namespace FWLoaderMainForm
             }
             catch
             {
+                MessageBox.Show("Can not delete the selected project");
             }
         }
 

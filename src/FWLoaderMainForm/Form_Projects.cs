@@ -389,10 +389,10 @@ namespace FWLoaderMainForm
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
                     FileInfo file = new FileInfo(openFileDialog1.FileName);
-                    string source_dir = Application.StartupPath + @"\Projects";
+                    string target_dir = Application.StartupPath + @"\Projects";
 
-                    DirectoryInfo source = new DirectoryInfo(source_dir);
-                    DirectoryInfo target = new DirectoryInfo(file.DirectoryName);
+                    DirectoryInfo source = new DirectoryInfo(file.DirectoryName);
+                    DirectoryInfo target = new DirectoryInfo(target_dir);
 
                     CopyAll(source, target);
                 }

@@ -403,8 +403,8 @@ namespace FWLoaderMainForm
 
 
         /// <summary>
-        /// Copies only the top-level files of source into target, overwriting them. Subfolders, and
-        /// so each project folder under Projects, are not copied.
+        /// Copies the files and subfolders of source into target, overwriting files, so each
+        /// project folder under Projects is copied whole.
         /// </summary>
         private static void CopyAll(DirectoryInfo source, DirectoryInfo target)
         {
@@ -425,6 +425,13 @@ namespace FWLoaderMainForm
             foreach (FileInfo fi in source.GetFiles())
             {
                 fi.CopyTo(Path.Combine(target.ToString(), fi.Name), true);
+            }
+
+            // Copy each subfolder the same way, except one that holds target, which would copy into itself.
+            foreach (DirectoryInfo di in source.GetDirectories())
+            {
+                if (!(target.FullName + Path.DirectorySeparatorChar).ToLower().StartsWith(di.FullName.ToLower() + Path.DirectorySeparatorChar))
+                    CopyAll(di, target.CreateSubdirectory(di.Name));
             }
         }
         /// <summary>

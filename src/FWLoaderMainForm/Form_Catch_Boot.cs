@@ -134,16 +134,15 @@ namespace FWLoaderMainForm
                                     {
                                         send_message_to_catch (CAN_ID_out); // request the node to stop in boot
 
+                                        // Each board is stored once, while one of the eight slots
+                                        // is free. A board that announces again is not stored again.
+                                        if (counter < array_boards.Length && Array.FindIndex(array_boards, 0, counter, b => b.can_id_catched == CAN_ID_out) < 0)
+                                        {
                                         array_boards[counter].can_id_catched = CAN_ID_out;
                                         array_boards[counter].serial_number_catched = (Int32)Convert.ToUInt32(temp_64 & 0xFFFFFFFF);
 
                                         counter++;
-                                        // The counter is held at 7 so the index stays inside the
-                                        // eight-slot array, and every later detection rewrites
-                                        // slot 7. A board that announces again is stored again,
-                                        // because nothing here drops repeats.
-                                        if (counter > 7)
-                                            counter = 7;
+                                        }
 
                                     }
 

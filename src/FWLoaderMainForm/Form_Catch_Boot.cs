@@ -264,7 +264,11 @@ namespace FWLoaderMainForm
             Program.main_form.protocol = 0;
 
             if (!Program.main_form.Procedure_Connect_Disconnect(true))
+            {
+                process_capture_button.Enabled = true;
+                catch_boot_button.Enabled = true;
                 return;
+            }
             
             Boolean flag_cancel_master = false;
             Boolean flag_cancel_module = false;

@@ -484,6 +484,13 @@ namespace FWLoaderMainForm
             if (Program.main_form.handle != 0)
             {
                     int i = LAWICEL.canusb_Close(Program.main_form.handle);
+                    // As the main form's own close does, a closed handle is cleared and the
+                    // interface counted as disconnected, so the next use opens it again.
+                    if (1 == i)
+                    {
+                        Program.main_form.handle = 0;
+                        Program.main_form.interface_connected = false;
+                    }
             }
         }
     }

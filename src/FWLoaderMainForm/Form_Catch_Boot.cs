@@ -459,7 +459,7 @@ namespace FWLoaderMainForm
             ack = false;
 
             // The serial is the low 32 bits of the swapped payload stored during capture.
-            data_in = (UInt64)serial;
+            data_in = (UInt64)(UInt32)serial;
 
            // This reply form of Send_Command is the only place data_in[0] is read. The board
            // counts as held only when it answers and the returned word is exactly 0. No answer or

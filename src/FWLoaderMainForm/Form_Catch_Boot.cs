@@ -134,16 +134,15 @@ namespace FWLoaderMainForm
                                     {
                                         send_message_to_catch (CAN_ID_out); // request the node to stop in boot
 
+                                        // Each board is stored once, while one of the eight slots
+                                        // is free. A board that announces again is not stored again.
+                                        if (counter < array_boards.Length && Array.FindIndex(array_boards, 0, counter, b => b.can_id_catched == CAN_ID_out) < 0)
+                                        {
                                         array_boards[counter].can_id_catched = CAN_ID_out;
                                         array_boards[counter].serial_number_catched = (Int32)Convert.ToUInt32(temp_64 & 0xFFFFFFFF);
 
                                         counter++;
-                                        // The counter is held at 7 so the index stays inside the
-                                        // eight-slot array, and every later detection rewrites
-                                        // slot 7. A board that announces again is stored again,
-                                        // because nothing here drops repeats.
-                                        if (counter > 7)
-                                            counter = 7;
+                                        }
 
                                     }
 
@@ -265,7 +264,11 @@ namespace FWLoaderMainForm
             Program.main_form.protocol = 0;
 
             if (!Program.main_form.Procedure_Connect_Disconnect(true))
+            {
+                process_capture_button.Enabled = true;
+                catch_boot_button.Enabled = true;
                 return;
+            }
             
             Boolean flag_cancel_master = false;
             Boolean flag_cancel_module = false;
@@ -456,7 +459,7 @@ namespace FWLoaderMainForm
             ack = false;
 
             // The serial is the low 32 bits of the swapped payload stored during capture.
-            data_in = (UInt64)serial;
+            data_in = (UInt64)(UInt32)serial;
 
            // This reply form of Send_Command is the only place data_in[0] is read. The board
            // counts as held only when it answers and the returned word is exactly 0. No answer or
@@ -481,6 +484,13 @@ namespace FWLoaderMainForm
             if (Program.main_form.handle != 0)
             {
                     int i = LAWICEL.canusb_Close(Program.main_form.handle);
+                    // As the main form's own close does, a closed handle is cleared and the
+                    // interface counted as disconnected, so the next use opens it again.
+                    if (1 == i)
+                    {
+                        Program.main_form.handle = 0;
+                        Program.main_form.interface_connected = false;
+                    }
             }
         }
     }

@@ -19,13 +19,12 @@ namespace FWLoaderMainForm
 
             try
             {
-                // GetDirectories returns full paths. GetFileNameWithoutExtension keeps only the
-                // last segment and would cut at a dot. This is why create replaces dots with
-                // underscores.
+                // GetDirectories returns full paths. GetFileName keeps only the last segment,
+                // whole, so a name with a dot is listed as it is on disk.
                 System.String[] folders = System.IO.Directory.GetDirectories(Application.StartupPath + "\\Projects\\");
                 foreach (string folder in folders)
                 {
-                    checkedListBoxProjects.Items.Add(System.IO.Path.GetFileNameWithoutExtension(folder));
+                    checkedListBoxProjects.Items.Add(System.IO.Path.GetFileName(folder));
                 }
             }
             catch
@@ -56,8 +55,8 @@ namespace FWLoaderMainForm
                 // both ignored.
                 if (new_project != "")
                 {
-                    // A dot would be cut off when the list is rebuilt from folder names at
-                    // startup. For example, "v1.2" is stored as "v1_2" so it shows back unchanged.
+                    // Dots are stored as underscores. For example, "v1.2" is stored and listed
+                    // as "v1_2".
                     new_project = new_project.Replace('.', '_');
 
                     bool break_out = false;
@@ -149,6 +148,7 @@ namespace FWLoaderMainForm
             }
             catch
             {
+                MessageBox.Show("Can not delete the selected project");
             }
         }
 
@@ -389,10 +389,10 @@ namespace FWLoaderMainForm
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
                     FileInfo file = new FileInfo(openFileDialog1.FileName);
-                    string source_dir = Application.StartupPath + @"\Projects";
+                    string target_dir = Application.StartupPath + @"\Projects";
 
-                    DirectoryInfo source = new DirectoryInfo(source_dir);
-                    DirectoryInfo target = new DirectoryInfo(file.DirectoryName);
+                    DirectoryInfo source = new DirectoryInfo(file.DirectoryName);
+                    DirectoryInfo target = new DirectoryInfo(target_dir);
 
                     CopyAll(source, target);
                 }
@@ -403,8 +403,8 @@ namespace FWLoaderMainForm
 
 
         /// <summary>
-        /// Copies only the top-level files of source into target, overwriting them. Subfolders, and
-        /// so each project folder under Projects, are not copied.
+        /// Copies the files and subfolders of source into target, overwriting files, so each
+        /// project folder under Projects is copied whole.
         /// </summary>
         private static void CopyAll(DirectoryInfo source, DirectoryInfo target)
         {
@@ -425,6 +425,13 @@ namespace FWLoaderMainForm
             foreach (FileInfo fi in source.GetFiles())
             {
                 fi.CopyTo(Path.Combine(target.ToString(), fi.Name), true);
+            }
+
+            // Copy each subfolder the same way, except one that holds target, which would copy into itself.
+            foreach (DirectoryInfo di in source.GetDirectories())
+            {
+                if (!(target.FullName + Path.DirectorySeparatorChar).ToLower().StartsWith(di.FullName.ToLower() + Path.DirectorySeparatorChar))
+                    CopyAll(di, target.CreateSubdirectory(di.Name));
             }
         }
         /// <summary>

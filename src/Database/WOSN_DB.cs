@@ -49,8 +49,9 @@ namespace Database
                 serial_number = serial_number.Substring(1, 10);
             }
             // Normalizes a zero in the fifth character to 'A', so only serials with 'A' or 'a'
-            // there are accepted. A serial shorter than five characters throws instead of
-            // returning false.
+            // there are accepted. A serial shorter than five characters is not an ASD board.
+            if (serial_number.Length < 5)
+                return false;
             if (serial_number.Substring(4, 1) == "0")
                 serial_number = serial_number.Substring(0, 4) + "A" + serial_number.Substring(5, serial_number.Length-5);
             if (serial_number.Substring(4, 1) != "a" && serial_number.Substring(4, 1) != "A")

@@ -12,6 +12,8 @@ namespace FWLoader.Tests
         [InlineData("2107000001", true, "2107A00001")]    // a 0 in the fifth place becomes A
         [InlineData("2107a00001", true, "2107a00001")]
         [InlineData("2107B00001", false, "2107B00001")]
+        [InlineData("2107", false, "2107")]               // too short to have a fifth place
+        [InlineData("", false, "")]
         public void Process_Serial_Number_accepts_an_A_in_the_fifth_place(string serial, bool asd, string normalised)
         {
             Assert.Equal(asd, new WOSN_DB().Process_Serial_Number(ref serial));

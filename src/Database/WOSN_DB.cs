@@ -26,7 +26,14 @@ namespace Database
             // A parameter is used instead of building the query text, and a null serial is sent as
             // an empty string.
             WOSN_DataAdapter.SelectCommand.Parameters.AddWithValue("@SerialNo", serial_number ?? "");
-            WOSN_DataAdapter.Fill(WOSN_DataSet, "WOSN");
+            try
+            {
+                WOSN_DataAdapter.Fill(WOSN_DataSet, "WOSN");
+            }
+            finally
+            {
+                myConnection.Close();
+            }
             if (WOSN_DataSet.Tables["WOSN"].Rows.Count > 0)
             {
                 DataRow working_data_row;
@@ -36,7 +43,6 @@ namespace Database
                 part_number = working_data_row.ItemArray.GetValue(1).ToString().Trim();				        
                 rev = working_data_row.ItemArray.GetValue(2).ToString().Trim();
             }
-            myConnection.Close();
         }
 
         //  Processes the serial_number - returns true if the the serial_number is an ASD board

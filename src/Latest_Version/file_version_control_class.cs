@@ -39,7 +39,7 @@ namespace Latest_Version
         /// </summary>
         public void Check_Latest_Versions(string masterFile, string moduleFile)
         {
-            StreamReader file_reader;
+            StreamReader file_reader = null;
             int i;
             number_of_files = 4;  // two files for firmware and two for constant file
 
@@ -60,6 +60,7 @@ namespace Latest_Version
             }
             catch (Exception ex)
             {
+                if (file_reader != null) file_reader.Close();
                 MessageBox.Show(Convert.ToString(ex), "Problem with the latest versions file:" + path +"\\"+ filename);
                 return;
             }
@@ -123,6 +124,7 @@ namespace Latest_Version
             }
             catch (Exception ex)
             {
+                file_reader.Close();
                 MessageBox.Show(Convert.ToString(ex), "Problem with the firmware or contant file(s) in " + path +"\\");
             }
 

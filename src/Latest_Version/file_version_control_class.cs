@@ -125,6 +125,7 @@ namespace Latest_Version
             catch (Exception ex)
             {
                 file_reader.Close();
+                files = null;
                 MessageBox.Show(Convert.ToString(ex), "Problem with the firmware or contant file(s) in " + path +"\\");
             }
 
@@ -140,8 +141,9 @@ namespace Latest_Version
             try
             {
 
-                // CreateText truncates the file first. If files is unset, the exception leaves it
-                // empty.
+                // CreateText truncates the file first, so it is left as it is while files is unset,
+                // that is while it could not be read.
+                if (files == null) return true;
                 StreamWriter file_writer = File.CreateText(path + "\\" + filename);
                 for (int i = 0; i < number_of_files; i++)
                 {

@@ -153,5 +153,53 @@ namespace FWLoader.Tests
                 Restore(backup);
             }
         }
+
+        static string Versions => Path.Combine(Startup, "latest_versions.txt");
+
+        /// <summary>A versions file of four lines, each "directory,date".</summary>
+        static string Lines(string date) => string.Concat(Enumerable.Repeat("C:\\fw\\4551069-01," + date + "\r\n", 4));
+
+        /// <summary>
+        /// Makes this program the factory build with the public folder in use, writes the versions
+        /// file, and has Update All Masters read it (the interface choice that follows is cancelled).
+        /// </summary>
+        void Read_Versions(string text)
+        {
+            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
+            File.WriteAllText(Versions, text);
+            lock (p.Messages) p.Messages.Clear();
+            p.Disconnect();
+            p.ShowAdvanced();
+            p.Answer("form_Interface", f => ProgramFixture.Press(f, "cancel_button"));
+            p.Click("Update_Master");
+        }
+
+        void Factory_Off()
+        {
+            p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+            MainForm.master_main_file_name = "SSG_master";
+            File.Delete(Versions);
+        }
+
+        [Fact]
+        public void Get_Firmware_keeps_a_versions_file_whose_dates_could_not_be_read()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "fwloader_out_" + Guid.NewGuid().ToString("N"));
+            string backup = Backup();
+            try
+            {
+                Read_Versions(Lines("no date"));
+                Assert.Contains(p.Messages, m => m.Contains("Problem with the firmware or contant file(s)"));
+                p.Answer("DialogForm", f => Choose_File(f, Make_Out(folder, "SSG_master", 3460)));
+                p.Click("generate_file_button");
+                Assert.Equal(Lines("no date"), File.ReadAllText(Versions));
+            }
+            finally
+            {
+                Factory_Off();
+                Directory.Delete(folder, true);
+                Restore(backup);
+            }
+        }
     }
 }

@@ -228,8 +228,10 @@ namespace Latest_Version
             }
             catch 
             {
-                // Any exception counts as success, and current_version keeps its old value.
-                return true;
+                // The path holds the name without ".out" but not the whole file name, so the cut
+                // fails. current_version keeps its old value.
+                MessageBox.Show("Filename does not match", "Error");
+                return false;
             }
         }
 

@@ -201,5 +201,25 @@ namespace FWLoader.Tests
                 Restore(backup);
             }
         }
+
+        [Fact]
+        public void Get_Firmware_says_when_the_versions_file_cannot_record_a_master_file_of_another_name()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "fwloader_out_" + Guid.NewGuid().ToString("N"));
+            string backup = Backup();
+            try
+            {
+                Read_Versions(Lines("12/1/2026 8:00:00 AM"));
+                p.Answer("DialogForm", f => Choose_File(f, Make_Out(folder, "SSG_master_x", 3460)));
+                p.Click("generate_file_button");
+                Assert.Contains(p.Messages, m => m.Contains("Filename does not match"));
+            }
+            finally
+            {
+                Factory_Off();
+                Directory.Delete(folder, true);
+                Restore(backup);
+            }
+        }
     }
 }

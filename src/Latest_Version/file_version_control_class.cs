@@ -283,7 +283,7 @@ namespace Latest_Version
                                                 current_version,
                                                 last_version,
                                                 file_name,
-                                                current_date_time.ToString());
+                                                last_date_modified);
                 MessageBox.Show(warning, "Warning");
                 return false;
             }

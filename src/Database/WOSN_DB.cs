@@ -26,7 +26,14 @@ namespace Database
             // A parameter is used instead of building the query text, and a null serial is sent as
             // an empty string.
             WOSN_DataAdapter.SelectCommand.Parameters.AddWithValue("@SerialNo", serial_number ?? "");
-            WOSN_DataAdapter.Fill(WOSN_DataSet, "WOSN");
+            try
+            {
+                WOSN_DataAdapter.Fill(WOSN_DataSet, "WOSN");
+            }
+            finally
+            {
+                myConnection.Close();
+            }
             if (WOSN_DataSet.Tables["WOSN"].Rows.Count > 0)
             {
                 DataRow working_data_row;
@@ -36,7 +43,6 @@ namespace Database
                 part_number = working_data_row.ItemArray.GetValue(1).ToString().Trim();				        
                 rev = working_data_row.ItemArray.GetValue(2).ToString().Trim();
             }
-            myConnection.Close();
         }
 
         //  Processes the serial_number - returns true if the the serial_number is an ASD board
@@ -49,8 +55,9 @@ namespace Database
                 serial_number = serial_number.Substring(1, 10);
             }
             // Normalizes a zero in the fifth character to 'A', so only serials with 'A' or 'a'
-            // there are accepted. A serial shorter than five characters throws instead of
-            // returning false.
+            // there are accepted. A serial shorter than five characters is not an ASD board.
+            if (serial_number.Length < 5)
+                return false;
             if (serial_number.Substring(4, 1) == "0")
                 serial_number = serial_number.Substring(0, 4) + "A" + serial_number.Substring(5, serial_number.Length-5);
             if (serial_number.Substring(4, 1) != "a" && serial_number.Substring(4, 1) != "A")

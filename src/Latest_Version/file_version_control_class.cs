@@ -39,7 +39,7 @@ namespace Latest_Version
         /// </summary>
         public void Check_Latest_Versions(string masterFile, string moduleFile)
         {
-            StreamReader file_reader;
+            StreamReader file_reader = null;
             int i;
             number_of_files = 4;  // two files for firmware and two for constant file
 
@@ -60,6 +60,7 @@ namespace Latest_Version
             }
             catch (Exception ex)
             {
+                if (file_reader != null) file_reader.Close();
                 MessageBox.Show(Convert.ToString(ex), "Problem with the latest versions file:" + path +"\\"+ filename);
                 return;
             }
@@ -123,6 +124,8 @@ namespace Latest_Version
             }
             catch (Exception ex)
             {
+                file_reader.Close();
+                files = null;
                 MessageBox.Show(Convert.ToString(ex), "Problem with the firmware or contant file(s) in " + path +"\\");
             }
 
@@ -138,8 +141,9 @@ namespace Latest_Version
             try
             {
 
-                // CreateText truncates the file first. If files is unset, the exception leaves it
-                // empty.
+                // CreateText truncates the file first, so it is left as it is while files is unset,
+                // that is while it could not be read.
+                if (files == null) return true;
                 StreamWriter file_writer = File.CreateText(path + "\\" + filename);
                 for (int i = 0; i < number_of_files; i++)
                 {
@@ -224,8 +228,10 @@ namespace Latest_Version
             }
             catch 
             {
-                // Any exception counts as success, and current_version keeps its old value.
-                return true;
+                // The path holds the name without ".out" but not the whole file name, so the cut
+                // fails. current_version keeps its old value.
+                MessageBox.Show("Filename does not match", "Error");
+                return false;
             }
         }
 
@@ -277,7 +283,7 @@ namespace Latest_Version
                                                 current_version,
                                                 last_version,
                                                 file_name,
-                                                current_date_time.ToString());
+                                                last_date_modified);
                 MessageBox.Show(warning, "Warning");
                 return false;
             }

@@ -902,7 +902,7 @@ namespace FWLoaderMainForm
             }
 
             // FOR THE LAST PROGRAM BLOCK!!! 
-            if (j > 1 && temp < 0x3F6000)
+            if (j >= 1 && temp < 0x3F6000)
             {
                 LengthProgData_Sectors[j - 1] = length_words;
                 Show_and_Save_Log("Flash Program Section " + Convert.ToString(temp, 16) + "  Words: 0x" + Convert.ToString(length_words, 16) + "\r\n",true);

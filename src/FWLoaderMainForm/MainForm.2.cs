@@ -94,7 +94,7 @@ namespace FWLoaderMainForm
 			
 			// The last sector has no following header, so its length is stored here after the file
 			// ends, under the same address limit as inside the loop.
-			if(iterator_32b > 1 && address_temp < 0x3F2000)
+			if(iterator_32b >= 1 && address_temp < 0x3F2000)
 			{
 				LengthData_Sectors[iterator_32b-1] = length_words;
 				if(!about_form_flag && !init_version_flag) 

@@ -153,5 +153,55 @@ namespace FWLoader.Tests
                 Restore(backup);
             }
         }
+
+        [Fact]
+        public void Load_File_reads_a_pair_of_one_section_each()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "fwloader_one_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "SSG_master_one.a00"), "$A3F0000,\r\n0D 7A 00 01\r\n");
+            File.WriteAllText(Path.Combine(folder, "SSG_master_one.a10"), "$A3EC000,\r\n0D 7A\r\n");
+            try
+            {
+                p.ShowAdvanced();
+                p.Click("Clear_Log_button");
+                p.Answer("DialogForm", f => Choose_File(f, Path.Combine(folder, "SSG_master_one.a00")));
+                p.Click("Load_File_button");
+                Assert.Contains("Flash Program Section 3f0000  Words: 0x2", p.Log);
+                Assert.Equal("3.450", p.Get<TextBox>("Version_Master_textBox").Text);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                p.Ui(() => p.Form.Read_Firmware_Version_From_Files());
+            }
+        }
+
+        // A file Load File could not read can be mended and loaded again.
+        [Theory]
+        [InlineData(".a00")]
+        [InlineData(".a10")]
+        public void Load_File_lets_go_of_a_file_it_could_not_read(string extension)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "fwloader_bad_" + Guid.NewGuid().ToString("N"));
+            Make_Pair(folder, "SSG_master_bad", 3450);
+            string file = Path.Combine(folder, "SSG_master_bad" + extension), good = File.ReadAllText(file);
+            File.WriteAllText(file, good.Replace("$A3", "$A3X"));
+            try
+            {
+                p.ShowAdvanced();
+                p.Answer("DialogForm", f => Choose_File(f, Path.Combine(folder, "SSG_master_bad.a00")));
+                p.Click("Load_File_button");
+                File.WriteAllText(file, good);
+                p.Answer("DialogForm", f => Choose_File(f, Path.Combine(folder, "SSG_master_bad.a00")));
+                p.Click("Load_File_button");
+                Assert.Equal("3.450", p.Get<TextBox>("Version_Master_textBox").Text);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+                p.Ui(() => p.Form.Read_Firmware_Version_From_Files());
+            }
+        }
     }
 }

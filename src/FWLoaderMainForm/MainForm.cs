@@ -810,6 +810,8 @@ namespace FWLoaderMainForm
 
             // Create an instance of StreamReader to read from our file.
             System.IO.TextReader FileReader = f.OpenText();
+            try
+            {
 
             // Calculate length to allocate memory!
             length_words = 0;
@@ -1013,8 +1015,11 @@ namespace FWLoaderMainForm
                 // Read the next line!
                 LineReaded = FileReader.ReadLine();
             }
-
-            FileReader.Close();
+            }
+            finally
+            {
+                FileReader.Close();
+            }
 
         }
 

@@ -19,6 +19,8 @@ namespace FWLoaderMainForm
 			string fileNameData_hex = openFileDialog1.FileName.Substring(0,openFileDialog1.FileName.Length - 3) + "a10";
 			FileInfo FileInfo_1 = new FileInfo(fileNameData_hex);
             TextReader stream_1 = FileInfo_1.OpenText();
+			try
+			{
 
 			length_words =0; // iterator of words in data processor
 			length_line =0; 
@@ -207,7 +209,11 @@ namespace FWLoaderMainForm
 				else if(Module_radioButton.Checked)
 					Version_Module_textBox.Text = string.Format("{0:0.000}",(double)version_temp/1000);
 			}
-			stream_1.Close();
+			}
+			finally
+			{
+				stream_1.Close();
+			}
 		}//END void ProcessDataArchive()
 
 

@@ -726,7 +726,7 @@ namespace FWLoaderMainForm
 			Show_and_Save_Log("\r\nChecking version and flags of the modules connected...\r\n", true);
 			// Modules without a reply are ignored; the first one below the last module version or
 			// with any of the low three flag bits set fails the check.
-			for(int CAN_ID_temp=1;CAN_ID_temp<MAX_NUMBER_OF_DEVICES;CAN_ID_temp++)
+			for(int CAN_ID_temp=1;CAN_ID_temp<=MAX_NUMBER_OF_DEVICES;CAN_ID_temp++)
 			{
 				Thread.Sleep(10);
 				if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null,31, CAN_ID_temp, cmd, 1, data_in))

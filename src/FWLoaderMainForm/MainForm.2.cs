@@ -1082,8 +1082,9 @@ namespace FWLoaderMainForm
 				}
 				return -1;
 			}
-			catch
+			catch(Exception err)
 			{
+				Show_and_Save_Log("\r\nError restarting the device: " + err.Message + "\r\n", true);
 				return -1;
 			}
 		}

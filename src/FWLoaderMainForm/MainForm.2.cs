@@ -308,7 +308,6 @@ namespace FWLoaderMainForm
 			Estimate_Total_Time_Init();
 
 			master_active_exist = false;
-			if(devices_to_update == null) devices_to_update = new device_data[12]; // no scan yet: Starting_Device_After_Update reads entry 0
 
 			// Broadcasts are stopped on every device before serial reads so replies are not mixed
 			// with periodic traffic.
@@ -386,7 +385,7 @@ namespace FWLoaderMainForm
 					{
 						//Beginning of the Main Firmware program execution
 
-						int ret_val = Starting_Device_After_Update(previus_protocol, previus_slave_address, ref CAN_ID_temp, 0);
+						int ret_val = Starting_Device_After_Update(previus_protocol, previus_slave_address, ref CAN_ID_temp, -1);
 						if(ret_val<0)
 						{
 							// A result of 2 can never satisfy ret_val < 0, so every negative
@@ -900,7 +899,7 @@ namespace FWLoaderMainForm
 		{
 			try
 			{
-				if(devices_to_update != null) // filled
+				if(devices_to_update != null && index_device >= 0) // filled
 				{
 					// For a master whose main part is not fixed, the active version is assumed to
 					// equal the file version.
@@ -950,11 +949,11 @@ namespace FWLoaderMainForm
 				bool search_device;
 				// The serial or device ID counts as missing when it is all ones, or zero when the
 				// public folder exists or the main part is fixed; then the device is searched for
-				// and its identity rewritten.
-				if(!public_folder_exists && !devices_to_update[index_device].flag_main_fixed)
-					search_device = serial_read == 0xFFFFFFFF || (devices_to_update[index_device].device_id == 0xFFFFFFFF && !checkBox_new_hwdID.Checked);
+				// and its identity rewritten. A manual run has no device entry, so only its serial counts.
+				if(!public_folder_exists && (index_device < 0 || !devices_to_update[index_device].flag_main_fixed))
+					search_device = serial_read == 0xFFFFFFFF || (index_device >= 0 && devices_to_update[index_device].device_id == 0xFFFFFFFF && !checkBox_new_hwdID.Checked);
 				else
-					search_device = serial_read == 0 || (devices_to_update[index_device].device_id == 0 && !checkBox_new_hwdID.Checked);
+					search_device = serial_read == 0 || (index_device >= 0 && devices_to_update[index_device].device_id == 0 && !checkBox_new_hwdID.Checked);
 				if(search_device)
 				{
 					if(CAN_ID_temp != 255)

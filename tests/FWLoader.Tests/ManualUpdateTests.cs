@@ -25,11 +25,12 @@ namespace FWLoader.Tests
 
         // Updates unit 1 of the kind from its loaded file through Start (Manual Update group) and
         // returns the new lines of that kind's tracking file.
-        string[] Update(int protocol, bool master)
+        string[] Update(int protocol, bool master, uint serial = 21070001)
         {
             var file = TRACKING + (master ? "masters/masters_tracking.csv" : "modules/modules_tracking.csv");
             int lines = File.Exists(file) ? File.ReadAllLines(file).Length : 0;
             p.StartSim(false);
+            ProgramFixture.Set(ProgramFixture.Member(p.Sim, "master"), "serial", serial);
             p.ShowAdvanced();
             Assert.True(p.Connect(protocol));
             Load_File(master);
@@ -48,6 +49,15 @@ namespace FWLoader.Tests
             var tracked = Update(protocol, true);
             Assert.Matches("restarting signal sent[^=]*Device ID: 0x00000691  Firmware Version: 3.401", p.Log);
             Assert.Contains(tracked, l => l.Contains(",21070001,3401,0x691,FirmwareUpdate Successful"));
+        }
+
+        // A master whose serial number reads all ones gets back the one its EEPROM holds, not an empty device entry's.
+        [Fact]
+        public void Manual_update_of_a_master_without_serial_number_recovers_it_from_the_EEPROM()
+        {
+            var tracked = Update(3, true, 0xFFFFFFFF);
+            Assert.Contains("Recovering serial number and device ID from EEPROM OK", p.Log);
+            Assert.Contains(tracked, l => l.Contains(",4294967295,3401,0x691,FirmwareUpdate Successful"));
         }
 
         // The module path has no protocol branch of its own.

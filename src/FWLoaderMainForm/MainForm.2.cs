@@ -19,6 +19,8 @@ namespace FWLoaderMainForm
 			string fileNameData_hex = openFileDialog1.FileName.Substring(0,openFileDialog1.FileName.Length - 3) + "a10";
 			FileInfo FileInfo_1 = new FileInfo(fileNameData_hex);
             TextReader stream_1 = FileInfo_1.OpenText();
+			try
+			{
 
 			length_words =0; // iterator of words in data processor
 			length_line =0; 
@@ -94,7 +96,7 @@ namespace FWLoaderMainForm
 			
 			// The last sector has no following header, so its length is stored here after the file
 			// ends, under the same address limit as inside the loop.
-			if(iterator_32b > 1 && address_temp < 0x3F2000)
+			if(iterator_32b >= 1 && address_temp < 0x3F2000)
 			{
 				LengthData_Sectors[iterator_32b-1] = length_words;
 				if(!about_form_flag && !init_version_flag) 
@@ -207,7 +209,11 @@ namespace FWLoaderMainForm
 				else if(Module_radioButton.Checked)
 					Version_Module_textBox.Text = string.Format("{0:0.000}",(double)version_temp/1000);
 			}
-			stream_1.Close();
+			}
+			finally
+			{
+				stream_1.Close();
+			}
 		}//END void ProcessDataArchive()
 
 
@@ -302,7 +308,6 @@ namespace FWLoaderMainForm
 			Estimate_Total_Time_Init();
 
 			master_active_exist = false;
-			if(devices_to_update == null) devices_to_update = new device_data[12]; // no scan yet: Starting_Device_After_Update reads entry 0
 
 			// Broadcasts are stopped on every device before serial reads so replies are not mixed
 			// with periodic traffic.
@@ -380,7 +385,7 @@ namespace FWLoaderMainForm
 					{
 						//Beginning of the Main Firmware program execution
 
-						int ret_val = Starting_Device_After_Update(previus_protocol, previus_slave_address, ref CAN_ID_temp, 0);
+						int ret_val = Starting_Device_After_Update(previus_protocol, previus_slave_address, ref CAN_ID_temp, -1);
 						if(ret_val<0)
 						{
 							// A result of 2 can never satisfy ret_val < 0, so every negative
@@ -720,7 +725,7 @@ namespace FWLoaderMainForm
 			Show_and_Save_Log("\r\nChecking version and flags of the modules connected...\r\n", true);
 			// Modules without a reply are ignored; the first one below the last module version or
 			// with any of the low three flag bits set fails the check.
-			for(int CAN_ID_temp=1;CAN_ID_temp<MAX_NUMBER_OF_DEVICES;CAN_ID_temp++)
+			for(int CAN_ID_temp=1;CAN_ID_temp<=MAX_NUMBER_OF_DEVICES;CAN_ID_temp++)
 			{
 				Thread.Sleep(10);
 				if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null,31, CAN_ID_temp, cmd, 1, data_in))
@@ -894,7 +899,7 @@ namespace FWLoaderMainForm
 		{
 			try
 			{
-				if(devices_to_update != null) // filled
+				if(devices_to_update != null && index_device >= 0) // filled
 				{
 					// For a master whose main part is not fixed, the active version is assumed to
 					// equal the file version.
@@ -944,11 +949,11 @@ namespace FWLoaderMainForm
 				bool search_device;
 				// The serial or device ID counts as missing when it is all ones, or zero when the
 				// public folder exists or the main part is fixed; then the device is searched for
-				// and its identity rewritten.
-				if(!public_folder_exists && !devices_to_update[index_device].flag_main_fixed)
-					search_device = serial_read == 0xFFFFFFFF || (devices_to_update[index_device].device_id == 0xFFFFFFFF && !checkBox_new_hwdID.Checked);
+				// and its identity rewritten. A manual run has no device entry, so only its serial counts.
+				if(!public_folder_exists && (index_device < 0 || !devices_to_update[index_device].flag_main_fixed))
+					search_device = serial_read == 0xFFFFFFFF || (index_device >= 0 && devices_to_update[index_device].device_id == 0xFFFFFFFF && !checkBox_new_hwdID.Checked);
 				else
-					search_device = serial_read == 0 || (devices_to_update[index_device].device_id == 0 && !checkBox_new_hwdID.Checked);
+					search_device = serial_read == 0 || (index_device >= 0 && devices_to_update[index_device].device_id == 0 && !checkBox_new_hwdID.Checked);
 				if(search_device)
 				{
 					if(CAN_ID_temp != 255)
@@ -1076,8 +1081,9 @@ namespace FWLoaderMainForm
 				}
 				return -1;
 			}
-			catch
+			catch(Exception err)
 			{
+				Show_and_Save_Log("\r\nError restarting the device: " + err.Message + "\r\n", true);
 				return -1;
 			}
 		}

@@ -810,6 +810,8 @@ namespace FWLoaderMainForm
 
             // Create an instance of StreamReader to read from our file.
             System.IO.TextReader FileReader = f.OpenText();
+            try
+            {
 
             // Calculate length to allocate memory!
             length_words = 0;
@@ -902,7 +904,7 @@ namespace FWLoaderMainForm
             }
 
             // FOR THE LAST PROGRAM BLOCK!!! 
-            if (j > 1 && temp < 0x3F6000)
+            if (j >= 1 && temp < 0x3F6000)
             {
                 LengthProgData_Sectors[j - 1] = length_words;
                 Show_and_Save_Log("Flash Program Section " + Convert.ToString(temp, 16) + "  Words: 0x" + Convert.ToString(length_words, 16) + "\r\n",true);
@@ -1013,8 +1015,11 @@ namespace FWLoaderMainForm
                 // Read the next line!
                 LineReaded = FileReader.ReadLine();
             }
-
-            FileReader.Close();
+            }
+            finally
+            {
+                FileReader.Close();
+            }
 
         }
 

@@ -845,7 +845,11 @@ namespace FWLoaderMainForm
                // Its name comes back through page2_name.
                if (!Write_To_DB(serial_temp, dsp_ID, form_memory_constants, Application.StartupPath + "\\Calibration Files\\" +
                     db_defaults_filename, backup_db_filename, ref page2_name))
+               {
                    MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
+                   calibration_FormsClosing();
+                   return false;
+               }
 
                 // to enable SNJB for the master page 2
                 Program.main_form.currentWritePage = MainForm.EEPROMPages.Second;
@@ -865,7 +869,11 @@ namespace FWLoaderMainForm
 
                 //page2_name: because it internally writes inside this reference
                 if (!Write_To_DB(serial_temp, dsp_ID, form_memory_constants, page2_name, backup_db_filename, ref page2_name))
+                {
                     MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
+                    calibration_FormsClosing();
+                    return false;
+                }
             }
             else
             {
@@ -884,7 +892,11 @@ namespace FWLoaderMainForm
 
                 if (!Write_To_DB(serial_number, dsp_ID, form_memory_constants, Application.StartupPath + "\\Calibration Files\\" +
                     db_defaults_filename, backup_db_filename, ref page2_name))
+                {
                     MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
+                    calibration_FormsClosing();
+                    return false;
+                }
             }
 
             calibration_FormsClosing();
@@ -925,11 +937,12 @@ namespace FWLoaderMainForm
                     timeout_listening = false;//gets out of while
                 }
             }
-            // A failed read is only logged. The form is then filled from whatever memory_buffer
-            // already holds.
+            // A failed read is logged and fails the read, so no backup row is made from whatever
+            // memory_buffer already holds.
             if (time_counter >= 10)
             {
                 Program.main_form.Show_and_Save_Log("Problem reading the data\r\n", Program.main_form.show_debug_messages);
+                return false;
             }
 
             form_memory_constants = Open_Constants_Form(form_memory_constants, "Memory");

@@ -117,5 +117,38 @@ namespace FWLoader.Tests
                 File.Delete(Path.Combine(Backups, MASTER_BACKUP));
             }
         }
+
+        static string Calibration_Files => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Calibration Files");
+
+        /// <summary>A unit of the stand-in: 0 is the master, 1 to 3 the modules.</summary>
+        object Unit(int index) => ((System.Collections.IList)ProgramFixture.Member(p.Sim, "devices"))[index];
+
+        [Fact]
+        public void Backup_of_a_module_whose_EEPROM_read_fails_fails_and_writes_no_row()
+        {
+            Start(false);
+            foreach (ushort[] page in (ushort[][])ProgramFixture.Member(Unit(1), "eeprom")) page[0] = 0; // it reports no words
+            try
+            {
+                p.Click("backup_constants_button");
+                Assert.Contains("Reading defaults and calibration failed", p.Log);
+                Assert.False(File.Exists(Path.Combine(Backups, MODULE_BACKUP)));
+            }
+            finally { File.Delete(Path.Combine(Backups, MODULE_BACKUP)); }
+        }
+
+        [Fact]
+        public void Backup_that_cannot_write_its_file_is_reported_as_failed()
+        {
+            Start(false);
+            string taken = Path.Combine(Backups, MODULE_BACKUP);
+            Directory.CreateDirectory(taken); // the backup's name is taken by a folder
+            try
+            {
+                p.Click("backup_constants_button");
+                Assert.Contains("Reading defaults and calibration failed", p.Log);
+            }
+            finally { Directory.Delete(taken); }
+        }
     }
 }

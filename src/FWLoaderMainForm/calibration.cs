@@ -1334,8 +1334,7 @@ namespace FWLoaderMainForm
             }
 
             // The header line is read into the loop and tested like the others. A first field that
-            // does not parse leaves serial_db at 0, so a key of 0 matches the first non-numeric
-            // row, which is often the header.
+            // does not parse, as in the header or a blank line, matches no key, not even 0.
             line = sr_temp.ReadLine(); //jumps the first line
 
             line_num = 1;//it start from second line
@@ -1343,8 +1342,7 @@ namespace FWLoaderMainForm
             while (line != null)
             {
                 temp = Get_Next_Element(ref line);
-                uint.TryParse(temp, out serial_db);
-                if (serial_db == serial)
+                if (uint.TryParse(temp, out serial_db) && serial_db == serial)
                 {
                     found = true;
                     break;

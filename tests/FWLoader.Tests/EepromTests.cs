@@ -150,5 +150,15 @@ namespace FWLoader.Tests
             }
             finally { Directory.Delete(taken); }
         }
+
+        [Fact]
+        public void Step2_of_a_module_whose_ID_has_zero_low_bits_finds_no_defaults_row_and_keeps_its_own_data()
+        {
+            Start(false);
+            ProgramFixture.Set(Unit(1), "device_id", 0x400u);
+            p.Click("step2_button");
+            Assert.Contains("Not found the default data for the hardware device ID = 0000000000", p.Log);
+            Assert.Equal(1, Count(p.Log, "Data verification successful"));
+        }
     }
 }

@@ -361,9 +361,9 @@ namespace FWLoaderMainForm
                 }
                 else// master
                 {
-                    if ( (Program.main_form.currentWritePage == MainForm.EEPROMPages.Second && Math.Abs(ID_at_boot-dsp_ID) > 1))
+                    if ( (Program.main_form.currentWritePage == MainForm.EEPROMPages.Second && Math.Abs((long)ID_at_boot - dsp_ID) > 1))
                     {
-                        long diff = Math.Abs(ID_at_boot - dsp_ID);
+                        long diff = Math.Abs((long)ID_at_boot - dsp_ID);
                         Program.main_form.Show_and_Save_Log("After reboot the dsp_ID read does not match with the previous in PC.\r\n", true);
                     }
                 }

@@ -160,5 +160,16 @@ namespace FWLoader.Tests
             Assert.Contains("Not found the default data for the hardware device ID = 0000000000", p.Log);
             Assert.Equal(1, Count(p.Log, "Data verification successful"));
         }
+
+        [Fact]
+        public void Step2_of_a_master_reporting_its_ID_one_below_the_second_page_passes_the_reboot_check()
+        {
+            Start(true);
+            ProgramFixture.Set(Unit(0), "device_id", 0x690u);
+            p.Click("step2_button");
+            Assert.Equal(2, Count(p.Log, "Data verification successful"));
+            // The second page's ID is 0x691: its reboot check allows the difference of one.
+            Assert.DoesNotContain("does not match", p.Log.Substring(p.Log.LastIndexOf("Step 1: done")));
+        }
     }
 }

@@ -1089,8 +1089,6 @@ namespace FWLoaderMainForm
         {
             try
             {
-            StreamReader sr = File.OpenText(filename);
-
             ArrayList lines = new ArrayList();//Lines will have the whole table organized by lines
             string[] temp_fields;
             String line;
@@ -1102,6 +1100,7 @@ namespace FWLoaderMainForm
                 return false;
             }
             search_key = search_key.ToLower();
+            StreamReader sr = File.OpenText(filename);
 
             while ((line = sr.ReadLine()) != null)
             {

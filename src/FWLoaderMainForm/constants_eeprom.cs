@@ -166,7 +166,7 @@ namespace FWLoaderMainForm
                         buffer[buffer_index] = (Int16)data;
                         buffer[buffer_index + 1] = (Int16)(data >> 16);
                     }
-                    else
+                    else if (size_in_words == 1)
                         buffer[buffer_index] = (Int16)data;
                 }
                 Refresh_Grid();

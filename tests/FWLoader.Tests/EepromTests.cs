@@ -171,5 +171,28 @@ namespace FWLoader.Tests
             // The second page's ID is 0x691: its reboot check allows the difference of one.
             Assert.DoesNotContain("does not match", p.Log.Substring(p.Log.LastIndexOf("Step 1: done")));
         }
+
+        [Fact]
+        public void Step2_with_a_layout_line_of_unknown_type_keeps_the_next_constant_from_the_defaults()
+        {
+            Start(false);
+            string layout = Path.Combine(Calibration_Files, "modules_eeprom_struct.csv"), defaults = Path.Combine(Calibration_Files, "database_defaults_modules.csv");
+            string[] layout_lines = File.ReadAllLines(layout), defaults_lines = File.ReadAllLines(defaults);
+            try
+            {
+                File.WriteAllLines(layout, layout_lines.Select(l => l.StartsWith("long,current_limit,") ? "char,spare,false,false,0,1\n" + l : l));
+                File.WriteAllLines(defaults, defaults_lines.Select(l => l.Insert(l.LastIndexOf(','), l.StartsWith("device_id_key") ? ",spare" : ",")));
+                p.Click("step2_button");
+                Assert.Equal(1, Count(p.Log, "Data verification successful"));
+                p.Click("backup_constants_button");
+                Assert.Equal(new double[] { 16, 0, 1, 0, 21070101, 0xD1, 0, 0, 0, 20000 }, Row(MODULE_BACKUP, 0xD1));
+            }
+            finally
+            {
+                File.WriteAllLines(layout, layout_lines);
+                File.WriteAllLines(defaults, defaults_lines);
+                File.Delete(Path.Combine(Backups, MODULE_BACKUP));
+            }
+        }
     }
 }

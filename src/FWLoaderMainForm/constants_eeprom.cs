@@ -483,6 +483,10 @@ namespace FWLoaderMainForm
                 // it like any other element.
                 elements[0] = new EEPROM_variable("uint", "calibrated", constants_and_cal_buffer, 1, false, false, 0, this.datagrid, 1);
 
+                // A line that does not parse throws out of the constructor, and the file is closed
+                // on the way out.
+                try
+                {
                 for (int i = 1; i < element_qty; i++)
                 {
                     read_line = EEPROM_structure_file.ReadLine();
@@ -506,6 +510,11 @@ namespace FWLoaderMainForm
                     // before it.
                     index = elements[i].buffer_index + elements[i].size_in_words;
                 }
+                }
+                finally
+                {
+                    EEPROM_structure_file.Close();
+                }
                 size_in_words = elements[element_qty-1].buffer_index + elements[element_qty-1].size_in_words;
                 // The total is rounded up to an even number of words. For example, a last element
                 // ending at word 13 gives a size of 14.
@@ -514,7 +523,6 @@ namespace FWLoaderMainForm
                 // The word count is stored at word 0, so it becomes part of every image.
                 constants_and_cal_buffer[0] = (Int16)(size_in_words);
                 constants_and_cal_buffer[1] = (Int16)(0);
-                EEPROM_structure_file.Close();
             }
 
             public Boolean Write_Code_File(string filename)

@@ -194,5 +194,27 @@ namespace FWLoader.Tests
                 File.Delete(Path.Combine(Backups, MODULE_BACKUP));
             }
         }
+
+        [Fact]
+        public void A_layout_line_that_does_not_parse_leaves_the_layout_file_free_to_be_replaced()
+        {
+            Start(false);
+            string layout = Path.Combine(Calibration_Files, "modules_eeprom_struct.csv");
+            string[] layout_lines = File.ReadAllLines(layout);
+            try
+            {
+                File.WriteAllLines(layout, layout_lines.Select(l => l.StartsWith("int,vout_trim,") ? "int,vout_trim,false,false,x,1" : l));
+                p.Click("backup_constants_button");
+                Assert.Contains("Calibration data couldn't be backuped", p.Log);
+                File.WriteAllLines(layout, layout_lines); // the corrected layout, as Load File copies it
+            }
+            finally
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                File.WriteAllLines(layout, layout_lines);
+                File.Delete(Path.Combine(Backups, MODULE_BACKUP));
+            }
+        }
     }
 }

@@ -699,15 +699,19 @@ namespace FWLoaderMainForm
             }
 
             /// <summary>
-            /// The test uses the word index i as an index into a per-element table, so the two
-            /// match only where word and element numbers line up. Word 0, the size, always comes
-            /// from the calibration buffer.
+            /// Each word takes the default when it lies inside an element whose merge flag is set.
+            /// Word 0, the size, and word 1, the calibrated flag, always come from the calibration
+            /// buffer.
             /// </summary>
             public void Merge_Default_Buffer(Int16[] output_buffer, Int16[] calibration_buffer, Int16[] default_buffer)
             {
                 for (int i = 0; i < size_in_words; i++)
                 {
-                    if (i > 0 && merge_default_constants[i])
+                    // k is the last element starting at or before word i, the one word i can lie in.
+                    int k = element_qty - 1;
+                    while (k > 0 && elements[k].buffer_index > i)
+                        k--;
+                    if (k > 0 && i < elements[k].buffer_index + elements[k].size_in_words && merge_default_constants[k])
                         output_buffer[i] = default_buffer[i];
                     else
                         output_buffer[i] = calibration_buffer[i];

@@ -746,12 +746,22 @@ namespace FWLoaderMainForm
         public EEPROM_structure constants;
 
         /// <summary>
-        /// Only the value column is converted back into the buffer.
+        /// Only the value column is converted back into the buffer. A value that does not
+        /// convert, a cleared cell or the blank new-row line is reported and the grid shows the
+        /// held values again.
         /// </summary>
         private void datagrid_EEPROM_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 1)
-                constants.Update_From_Grid(e.RowIndex);
+            try
+            {
+                if (e.ColumnIndex == 1)
+                    constants.Update_From_Grid(e.RowIndex);
+            }
+            catch (Exception Ex)
+            {
+                MessageBox.Show("Number conversion error (Update_From_Grid): " + Ex.Message);
+                constants.Refresh_Grid();
+            }
         }
 
         private void button_download_Click(object sender, EventArgs e)

@@ -361,9 +361,9 @@ namespace FWLoaderMainForm
                 }
                 else// master
                 {
-                    if ( (Program.main_form.currentWritePage == MainForm.EEPROMPages.Second && Math.Abs(ID_at_boot-dsp_ID) > 1))
+                    if ( (Program.main_form.currentWritePage == MainForm.EEPROMPages.Second && Math.Abs((long)ID_at_boot - dsp_ID) > 1))
                     {
-                        long diff = Math.Abs(ID_at_boot - dsp_ID);
+                        long diff = Math.Abs((long)ID_at_boot - dsp_ID);
                         Program.main_form.Show_and_Save_Log("After reboot the dsp_ID read does not match with the previous in PC.\r\n", true);
                     }
                 }
@@ -845,7 +845,11 @@ namespace FWLoaderMainForm
                // Its name comes back through page2_name.
                if (!Write_To_DB(serial_temp, dsp_ID, form_memory_constants, Application.StartupPath + "\\Calibration Files\\" +
                     db_defaults_filename, backup_db_filename, ref page2_name))
+               {
                    MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
+                   calibration_FormsClosing();
+                   return false;
+               }
 
                 // to enable SNJB for the master page 2
                 Program.main_form.currentWritePage = MainForm.EEPROMPages.Second;
@@ -865,7 +869,11 @@ namespace FWLoaderMainForm
 
                 //page2_name: because it internally writes inside this reference
                 if (!Write_To_DB(serial_temp, dsp_ID, form_memory_constants, page2_name, backup_db_filename, ref page2_name))
+                {
                     MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
+                    calibration_FormsClosing();
+                    return false;
+                }
             }
             else
             {
@@ -884,7 +892,11 @@ namespace FWLoaderMainForm
 
                 if (!Write_To_DB(serial_number, dsp_ID, form_memory_constants, Application.StartupPath + "\\Calibration Files\\" +
                     db_defaults_filename, backup_db_filename, ref page2_name))
+                {
                     MessageBox.Show("Backup failed. Check connection or file write access right.", "ASD Firmware Loader Message");
+                    calibration_FormsClosing();
+                    return false;
+                }
             }
 
             calibration_FormsClosing();
@@ -925,11 +937,12 @@ namespace FWLoaderMainForm
                     timeout_listening = false;//gets out of while
                 }
             }
-            // A failed read is only logged. The form is then filled from whatever memory_buffer
-            // already holds.
+            // A failed read is logged and fails the read, so no backup row is made from whatever
+            // memory_buffer already holds.
             if (time_counter >= 10)
             {
                 Program.main_form.Show_and_Save_Log("Problem reading the data\r\n", Program.main_form.show_debug_messages);
+                return false;
             }
 
             form_memory_constants = Open_Constants_Form(form_memory_constants, "Memory");
@@ -1076,8 +1089,6 @@ namespace FWLoaderMainForm
         {
             try
             {
-            StreamReader sr = File.OpenText(filename);
-
             ArrayList lines = new ArrayList();//Lines will have the whole table organized by lines
             string[] temp_fields;
             String line;
@@ -1089,6 +1100,7 @@ namespace FWLoaderMainForm
                 return false;
             }
             search_key = search_key.ToLower();
+            StreamReader sr = File.OpenText(filename);
 
             while ((line = sr.ReadLine()) != null)
             {
@@ -1321,8 +1333,7 @@ namespace FWLoaderMainForm
             }
 
             // The header line is read into the loop and tested like the others. A first field that
-            // does not parse leaves serial_db at 0, so a key of 0 matches the first non-numeric
-            // row, which is often the header.
+            // does not parse, as in the header or a blank line, matches no key, not even 0.
             line = sr_temp.ReadLine(); //jumps the first line
 
             line_num = 1;//it start from second line
@@ -1330,8 +1341,7 @@ namespace FWLoaderMainForm
             while (line != null)
             {
                 temp = Get_Next_Element(ref line);
-                uint.TryParse(temp, out serial_db);
-                if (serial_db == serial)
+                if (uint.TryParse(temp, out serial_db) && serial_db == serial)
                 {
                     found = true;
                     break;

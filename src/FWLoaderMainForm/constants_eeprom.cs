@@ -166,7 +166,7 @@ namespace FWLoaderMainForm
                         buffer[buffer_index] = (Int16)data;
                         buffer[buffer_index + 1] = (Int16)(data >> 16);
                     }
-                    else
+                    else if (size_in_words == 1)
                         buffer[buffer_index] = (Int16)data;
                 }
                 Refresh_Grid();
@@ -483,6 +483,10 @@ namespace FWLoaderMainForm
                 // it like any other element.
                 elements[0] = new EEPROM_variable("uint", "calibrated", constants_and_cal_buffer, 1, false, false, 0, this.datagrid, 1);
 
+                // A line that does not parse throws out of the constructor, and the file is closed
+                // on the way out.
+                try
+                {
                 for (int i = 1; i < element_qty; i++)
                 {
                     read_line = EEPROM_structure_file.ReadLine();
@@ -506,6 +510,11 @@ namespace FWLoaderMainForm
                     // before it.
                     index = elements[i].buffer_index + elements[i].size_in_words;
                 }
+                }
+                finally
+                {
+                    EEPROM_structure_file.Close();
+                }
                 size_in_words = elements[element_qty-1].buffer_index + elements[element_qty-1].size_in_words;
                 // The total is rounded up to an even number of words. For example, a last element
                 // ending at word 13 gives a size of 14.
@@ -514,7 +523,6 @@ namespace FWLoaderMainForm
                 // The word count is stored at word 0, so it becomes part of every image.
                 constants_and_cal_buffer[0] = (Int16)(size_in_words);
                 constants_and_cal_buffer[1] = (Int16)(0);
-                EEPROM_structure_file.Close();
             }
 
             public Boolean Write_Code_File(string filename)
@@ -691,15 +699,19 @@ namespace FWLoaderMainForm
             }
 
             /// <summary>
-            /// The test uses the word index i as an index into a per-element table, so the two
-            /// match only where word and element numbers line up. Word 0, the size, always comes
-            /// from the calibration buffer.
+            /// Each word takes the default when it lies inside an element whose merge flag is set.
+            /// Word 0, the size, and word 1, the calibrated flag, always come from the calibration
+            /// buffer.
             /// </summary>
             public void Merge_Default_Buffer(Int16[] output_buffer, Int16[] calibration_buffer, Int16[] default_buffer)
             {
                 for (int i = 0; i < size_in_words; i++)
                 {
-                    if (i > 0 && merge_default_constants[i])
+                    // k is the last element starting at or before word i, the one word i can lie in.
+                    int k = element_qty - 1;
+                    while (k > 0 && elements[k].buffer_index > i)
+                        k--;
+                    if (k > 0 && i < elements[k].buffer_index + elements[k].size_in_words && merge_default_constants[k])
                         output_buffer[i] = default_buffer[i];
                     else
                         output_buffer[i] = calibration_buffer[i];
@@ -734,12 +746,22 @@ namespace FWLoaderMainForm
         public EEPROM_structure constants;
 
         /// <summary>
-        /// Only the value column is converted back into the buffer.
+        /// Only the value column is converted back into the buffer. A value that does not
+        /// convert, a cleared cell or the blank new-row line is reported and the grid shows the
+        /// held values again.
         /// </summary>
         private void datagrid_EEPROM_CellEndEdit(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == 1)
-                constants.Update_From_Grid(e.RowIndex);
+            try
+            {
+                if (e.ColumnIndex == 1)
+                    constants.Update_From_Grid(e.RowIndex);
+            }
+            catch (Exception Ex)
+            {
+                MessageBox.Show("Number conversion error (Update_From_Grid): " + Ex.Message);
+                constants.Refresh_Grid();
+            }
         }
 
         private void button_download_Click(object sender, EventArgs e)

@@ -117,5 +117,104 @@ namespace FWLoader.Tests
                 File.Delete(Path.Combine(Backups, MASTER_BACKUP));
             }
         }
+
+        static string Calibration_Files => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Calibration Files");
+
+        /// <summary>A unit of the stand-in: 0 is the master, 1 to 3 the modules.</summary>
+        object Unit(int index) => ((System.Collections.IList)ProgramFixture.Member(p.Sim, "devices"))[index];
+
+        [Fact]
+        public void Backup_of_a_module_whose_EEPROM_read_fails_fails_and_writes_no_row()
+        {
+            Start(false);
+            foreach (ushort[] page in (ushort[][])ProgramFixture.Member(Unit(1), "eeprom")) page[0] = 0; // it reports no words
+            try
+            {
+                p.Click("backup_constants_button");
+                Assert.Contains("Reading defaults and calibration failed", p.Log);
+                Assert.False(File.Exists(Path.Combine(Backups, MODULE_BACKUP)));
+            }
+            finally { File.Delete(Path.Combine(Backups, MODULE_BACKUP)); }
+        }
+
+        [Fact]
+        public void Backup_that_cannot_write_its_file_is_reported_as_failed()
+        {
+            Start(false);
+            string taken = Path.Combine(Backups, MODULE_BACKUP);
+            Directory.CreateDirectory(taken); // the backup's name is taken by a folder
+            try
+            {
+                p.Click("backup_constants_button");
+                Assert.Contains("Reading defaults and calibration failed", p.Log);
+            }
+            finally { Directory.Delete(taken); }
+        }
+
+        [Fact]
+        public void Step2_of_a_module_whose_ID_has_zero_low_bits_finds_no_defaults_row_and_keeps_its_own_data()
+        {
+            Start(false);
+            ProgramFixture.Set(Unit(1), "device_id", 0x400u);
+            p.Click("step2_button");
+            Assert.Contains("Not found the default data for the hardware device ID = 0000000000", p.Log);
+            Assert.Equal(1, Count(p.Log, "Data verification successful"));
+        }
+
+        [Fact]
+        public void Step2_of_a_master_reporting_its_ID_one_below_the_second_page_passes_the_reboot_check()
+        {
+            Start(true);
+            ProgramFixture.Set(Unit(0), "device_id", 0x690u);
+            p.Click("step2_button");
+            Assert.Equal(2, Count(p.Log, "Data verification successful"));
+            // The second page's ID is 0x691: its reboot check allows the difference of one.
+            Assert.DoesNotContain("does not match", p.Log.Substring(p.Log.LastIndexOf("Step 1: done")));
+        }
+
+        [Fact]
+        public void Step2_with_a_layout_line_of_unknown_type_keeps_the_next_constant_from_the_defaults()
+        {
+            Start(false);
+            string layout = Path.Combine(Calibration_Files, "modules_eeprom_struct.csv"), defaults = Path.Combine(Calibration_Files, "database_defaults_modules.csv");
+            string[] layout_lines = File.ReadAllLines(layout), defaults_lines = File.ReadAllLines(defaults);
+            try
+            {
+                File.WriteAllLines(layout, layout_lines.Select(l => l.StartsWith("long,current_limit,") ? "char,spare,false,false,0,1\n" + l : l));
+                File.WriteAllLines(defaults, defaults_lines.Select(l => l.Insert(l.LastIndexOf(','), l.StartsWith("device_id_key") ? ",spare" : ",")));
+                p.Click("step2_button");
+                Assert.Equal(1, Count(p.Log, "Data verification successful"));
+                p.Click("backup_constants_button");
+                Assert.Equal(new double[] { 16, 0, 1, 0, 21070101, 0xD1, 0, 0, 0, 20000 }, Row(MODULE_BACKUP, 0xD1));
+            }
+            finally
+            {
+                File.WriteAllLines(layout, layout_lines);
+                File.WriteAllLines(defaults, defaults_lines);
+                File.Delete(Path.Combine(Backups, MODULE_BACKUP));
+            }
+        }
+
+        [Fact]
+        public void A_layout_line_that_does_not_parse_leaves_the_layout_file_free_to_be_replaced()
+        {
+            Start(false);
+            string layout = Path.Combine(Calibration_Files, "modules_eeprom_struct.csv");
+            string[] layout_lines = File.ReadAllLines(layout);
+            try
+            {
+                File.WriteAllLines(layout, layout_lines.Select(l => l.StartsWith("int,vout_trim,") ? "int,vout_trim,false,false,x,1" : l));
+                p.Click("backup_constants_button");
+                Assert.Contains("Calibration data couldn't be backuped", p.Log);
+                File.WriteAllLines(layout, layout_lines); // the corrected layout, as Load File copies it
+            }
+            finally
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                File.WriteAllLines(layout, layout_lines);
+                File.Delete(Path.Combine(Backups, MODULE_BACKUP));
+            }
+        }
     }
 }

@@ -75,32 +75,33 @@ namespace FWLoaderMainForm
             // --------------
 
             string upper_directory = Application.StartupPath.Substring(0, Application.StartupPath.Length - 14);
+            bool upper_exists = Directory.Exists(upper_directory + "\\Calibration Files");
 
-            // Each shared file is copied twice: into the Calibration Files folder under the
-            // startup path, and into the one under upper_directory, which is the startup path with
-            // its last 14 characters cut off. If the startup path is shorter than 14 characters,
-            // Substring throws, and no copy has been made yet.
+            // Each shared file is copied into the Calibration Files folder under the startup path,
+            // and also into the one under upper_directory, which is the startup path with its last
+            // 14 characters cut off, when that folder is there. If the startup path is shorter
+            // than 14 characters, Substring throws, and no copy has been made yet.
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_modules.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", upper_directory + "\\Calibration Files\\database_defaults_modules.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", upper_directory + "\\Calibration Files\\database_defaults_modules.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\modules_eeprom_struct.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", upper_directory + "\\Calibration Files\\modules_eeprom_struct.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", upper_directory + "\\Calibration Files\\modules_eeprom_struct.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_master.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_master.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_master.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_master.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", upper_directory + "\\Calibration Files\\database_defaults_master.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", upper_directory + "\\Calibration Files\\database_defaults_master.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\master_eeprom_struct.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", upper_directory + "\\Calibration Files\\master_eeprom_struct.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", upper_directory + "\\Calibration Files\\master_eeprom_struct.csv", true);
 
             Show_and_Save_Log("Calibration files were updated from the public folder - OK \r\n", true);
 
-            // The version record is updated only after all twelve copies have succeeded. If any
+            // The version record is updated only after all the copies have succeeded. If any
             // copy throws, the method leaves before this point, so the recorded versions never get
             // ahead of the files on disk.
             file_version_control.Update_Latest_Versions_File("master constants", @"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv");

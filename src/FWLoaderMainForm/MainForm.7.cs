@@ -152,7 +152,7 @@ namespace FWLoaderMainForm
                     // defaults file and the EEPROM struct file always travel together. If the
                     // other file of the pair is missing in that folder, File.Copy throws and the
                     // catch below reports it.
-                    if (File_upd.Name.Contains("database_defaults_master") || File_upd.Name.Contains("master_eeprom_struct"))
+                    if (File_upd.Name.ToLower().Contains("database_defaults_master") || File_upd.Name.ToLower().Contains("master_eeprom_struct"))
                     {
                         File.Copy(File_upd.Directory + "\\database_defaults_master.csv", initial_path+ "\\Calibration Files\\database_defaults_master.csv", true);
                         File.Copy(File_upd.Directory + "\\master_eeprom_struct.csv", initial_path+ "\\Calibration Files\\master_eeprom_struct.csv", true);
@@ -160,7 +160,7 @@ namespace FWLoaderMainForm
                         // folder is in use. Offline, the local calibration file is kept as it is.
                         if (public_folder_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_master.csv", true);
 
-                        if (File_upd.Name.Contains("database_defaults_master"))
+                        if (File_upd.Name.ToLower().Contains("database_defaults_master"))
                         {
                             // The version is read from the local copy that was just written, so
                             // the text box shows what the loader will actually use.
@@ -179,13 +179,13 @@ namespace FWLoaderMainForm
 
                         Show_and_Save_Log("Master constant files succesfully copied\r\n", true);
                     }
-                    else if (File_upd.Name.Contains("database_defaults_modules") || File_upd.Name.Contains("modules_eeprom_struct"))
+                    else if (File_upd.Name.ToLower().Contains("database_defaults_modules") || File_upd.Name.ToLower().Contains("modules_eeprom_struct"))
                     {
                         File.Copy(File_upd.Directory + "\\database_defaults_modules.csv", initial_path + "\\Calibration Files\\database_defaults_modules.csv", true);
                         File.Copy(File_upd.Directory + "\\modules_eeprom_struct.csv", initial_path + "\\Calibration Files\\modules_eeprom_struct.csv", true);
                         if (public_folder_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
 
-                        if (File_upd.Name.Contains("database_defaults_modules"))
+                        if (File_upd.Name.ToLower().Contains("database_defaults_modules"))
                         {
                             if (calibration.Read_From_EEPROM("device_id_key", initial_path + "\\Calibration Files\\database_defaults_modules.csv", "version", out dat))
                             {

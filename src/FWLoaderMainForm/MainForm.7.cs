@@ -365,7 +365,7 @@ namespace FWLoaderMainForm
                 // last backup occured > 5min ago
                 bool show_use_file = true;
                 // The prompt is skipped when a backup was made less than 5 minutes ago. Answering
-                // Yes, which means skip the backup, cancels the restore and returns false.
+                // No, which means do not skip the backup, cancels the restore and returns false.
                 if (currentTime.Subtract(lastBackupTime).TotalMinutes < 5)
                 {
                     show_use_file = false;
@@ -377,7 +377,7 @@ namespace FWLoaderMainForm
                             "\r\nIt's highly recommended to do a backup first by clicking on the [Backup] " 
                             +"button on the master or module(s) to be updated" 
                             +"\r\nDo you really want to skip backup?",
-                        "ASD Firmware Loader Message", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
+                        "ASD Firmware Loader Message", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
                     {
                         return false;
                     }

@@ -493,11 +493,11 @@ namespace FWLoaderMainForm
                     serial_read = 0;
                     Read_Serial_Device(New_Active_CAN_ID, false);
                     UInt32 ID_Temp = ID_read;
-                    // A unit matches when its serial number appears anywhere in the file path. A
-                    // serial of 0 from a unit that did not answer matches any path containing a 0.
-                    // Because only the first match is restored, later units in the range are never
-                    // updated.
-                    if (FileBackup.FullName.Contains(serial_read.ToString()))
+                    // A unit matches when its serial number appears in the file name as a whole
+                    // number, not as part of a longer one. A unit that did not answer (serial 0)
+                    // never matches. Because only the first match is restored, later units in the
+                    // range are never updated.
+                    if (serial_read != 0 && System.Text.RegularExpressions.Regex.IsMatch(FileBackup.Name, "(?<![0-9])" + serial_read + "(?![0-9])"))
                     {
                         found_one_csv = true;
                         Show_and_Save_Log("\r\nUpdating defaults and calibration for Address_ID: "+string.Format("0x{0:X3}", Found_ID) + "\r\n", true);

@@ -718,6 +718,7 @@ namespace FWLoaderMainForm
             {
                 form_projects = new Form_Projects();
                 form_projects.ShowDialog();
+                form_projects.Dispose();
                 Application.DoEvents();
 
             }

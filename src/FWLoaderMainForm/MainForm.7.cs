@@ -843,8 +843,10 @@ namespace FWLoaderMainForm
                         if (!SetInterface())
                         {
                             Show_and_Save_Log("Cancel update\r\n", true);
-                            // Cancelling here returns with the button still reading "Stop Unit
-                            // Test", the flag still set and both groups still disabled.
+                            LoopUnit_Test_button.Text = "Loop Unit Test";
+                            loop_unit_test_flag = false;
+                            Auto_Update_groupBox.Enabled = true;
+                            Manual_Update_groupBox.Enabled = true;
                             return;
                         }
                     }

@@ -761,8 +761,8 @@ namespace FWLoaderMainForm
                 if (choose_database_checkBox.Checked)
                 {
                     // Checked means local mode, where the public folder is treated as absent.
-                    // Unchecked sets public_folder_exists to true, so the branch for a missing
-                    // public folder below is never taken.
+                    // Unchecked looks for the public calibration folder, and without it the local
+                    // database stays in use.
                     FACTORY_MODE = false;
                     public_folder_exists = FACTORY_MODE;
                     firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");
@@ -771,7 +771,7 @@ namespace FWLoaderMainForm
                 else
                 {
                     FACTORY_MODE = true;
-                    public_folder_exists = FACTORY_MODE;
+                    public_folder_exists = PathExists(PUBLIC_CALIBRATION_DIRECTORY);
                     if (!public_folder_exists)
                     {
                         firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");

@@ -117,5 +117,67 @@ namespace FWLoader.Tests
                 File.Delete(Path.Combine(Backups, MASTER_BACKUP));
             }
         }
+
+        [Fact]
+        public void Restore_without_a_recent_backup_goes_on_when_Yes_answers_skip_backup()
+        {
+            Start(true);
+            try
+            {
+                p.Click("backup_constants_button");
+                p.Ui(() => ProgramFixture.Set(p.Form, "lastBackupTime", DateTime.Now.AddMinutes(-10)));
+                p.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Yes);
+                p.Answer("DialogForm", f => FileTests.Choose_File(f, Path.Combine(Backups, MASTER_BACKUP)));
+                p.Click("restore_constants_button");
+                Assert.Equal(2, Count(p.Log, "Data verification successful"));
+            }
+            finally { File.Delete(Path.Combine(Backups, MASTER_BACKUP)); }
+        }
+
+        [Fact]
+        public void Restore_writes_the_backup_only_to_the_module_whose_serial_is_in_the_file_name()
+        {
+            Start(false);
+            string folder = Path.Combine(Backups, "21070101 old"), file = Path.Combine(folder, "Calibration_and_Default_Backup_module_21070102.csv");
+            try
+            {
+                p.Ui(() => { p.Get<TextBox>("EndCAN_IDtextBox").Text = "2"; p.Get<TextBox>("InitCAN_IDtextBox").Text = "2"; });
+                p.Click("backup_constants_button");
+                Directory.CreateDirectory(folder);
+                File.Move(Path.Combine(Backups, "Calibration_and_Default_Backup_module_21070102.csv"), file);
+                p.Ui(() => p.Get<TextBox>("InitCAN_IDtextBox").Text = "1");
+                p.Answer("DialogForm", f => FileTests.Choose_File(f, file));
+                p.Click("restore_constants_button");
+                Assert.DoesNotContain("Updating defaults and calibration for Address_ID: 0x001", p.Log);
+                Assert.Contains("Updating defaults and calibration for Address_ID: 0x002", p.Log);
+            }
+            finally { Directory.Delete(folder, true); }
+        }
+
+        /// <summary>Picking the defaults file under the name with a capital B; the folder also holds it under the lower-case name, as Windows finds it.</summary>
+        [Fact]
+        public void Get_Public_Calibration_copies_the_master_defaults_picked_as_dataBase_defaults_master()
+        {
+            string startup = AppDomain.CurrentDomain.BaseDirectory, folder = Path.Combine(Path.GetTempPath(), "fwloader_public_" + Guid.NewGuid().ToString("N"));
+            bool versions_file = File.Exists(Path.Combine(startup, "latest_versions.txt"));
+            Directory.CreateDirectory(folder);
+            foreach (string name in new[] { "database_defaults_master.csv", "master_eeprom_struct.csv", "dataBase_defaults_master.csv" })
+                File.Copy(Path.Combine(startup, "Calibration Files", name.ToLower()), Path.Combine(folder, name));
+            p.ShowAdvanced();
+            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
+            try
+            {
+                p.Click("Clear_Log_button");
+                p.Answer("DialogForm", f => FileTests.Choose_File(f, Path.Combine(folder, "dataBase_defaults_master.csv")));
+                p.Click("get_public_calibration_button");
+                Assert.Contains("Master constant files succesfully copied", p.Log);
+            }
+            finally
+            {
+                p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+                if (!versions_file) File.Delete(Path.Combine(startup, "latest_versions.txt"));
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

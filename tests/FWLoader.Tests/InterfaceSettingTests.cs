@@ -69,7 +69,8 @@ namespace FWLoader.Tests
         /// <summary>
         /// Neither button that opens a serial/ID dialog is shown in this build: Write never is, and
         /// Create Device ID only in the factory build (FULL_VERSION), with the local database box
-        /// unticked. The test makes this program the factory build for its run.
+        /// unticked. The test makes this program the factory build, with the factory's shared folder
+        /// (which isn't here) found, for its run.
         /// </summary>
         [Fact]
         public void Create_Device_ID_writes_a_new_serial_number_that_Read_then_shows()
@@ -77,7 +78,7 @@ namespace FWLoader.Tests
             p.StartSim(false);
             p.ShowAdvanced();
             Assert.True(p.Connect(3));
-            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
+            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; ProgramFixture.Set(p.Form, "public_folder_exists", true); });
             try
             {
                 p.Click("GetDeviceSerial_button");
@@ -98,6 +99,15 @@ namespace FWLoader.Tests
                 p.Disconnect();
                 p.StartSim(false);
             }
+        }
+
+        [Fact]
+        public void Unticking_the_local_database_without_the_shared_folder_keeps_the_local_database()
+        {
+            lock (p.Messages) p.Messages.Clear();
+            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
+            p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+            Assert.Contains(p.Messages, m => m.Contains("Public database not found, the program will continue using the local database"));
         }
     }
 }

@@ -77,5 +77,14 @@ namespace FWLoader.Tests
             p.Click("Clear_Log_button");
             Assert.Equal("", p.Log);
         }
+
+        [Fact]
+        public void Manage_Projects_window_is_disposed_once_closed()
+        {
+            Form projects = null;
+            p.Answer("Form_Projects", f => { projects = f; ProgramFixture.Press(f, "exit_project_button"); });
+            p.Click("manageProjectsToolStripMenuItem");
+            Assert.True(projects.IsDisposed);
+        }
     }
 }

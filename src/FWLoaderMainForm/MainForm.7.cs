@@ -75,32 +75,33 @@ namespace FWLoaderMainForm
             // --------------
 
             string upper_directory = Application.StartupPath.Substring(0, Application.StartupPath.Length - 14);
+            bool upper_exists = Directory.Exists(upper_directory + "\\Calibration Files");
 
-            // Each shared file is copied twice: into the Calibration Files folder under the
-            // startup path, and into the one under upper_directory, which is the startup path with
-            // its last 14 characters cut off. If the startup path is shorter than 14 characters,
-            // Substring throws, and no copy has been made yet.
+            // Each shared file is copied into the Calibration Files folder under the startup path,
+            // and also into the one under upper_directory, which is the startup path with its last
+            // 14 characters cut off, when that folder is there. If the startup path is shorter
+            // than 14 characters, Substring throws, and no copy has been made yet.
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_modules.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", upper_directory + "\\Calibration Files\\database_defaults_modules.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_modules.csv", upper_directory + "\\Calibration Files\\database_defaults_modules.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\modules_eeprom_struct.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", upper_directory + "\\Calibration Files\\modules_eeprom_struct.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\modules_eeprom_struct.csv", upper_directory + "\\Calibration Files\\modules_eeprom_struct.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_master.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_master.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", upper_directory + "\\Calibration Files\\dataBase_calibration_master.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_master.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", upper_directory + "\\Calibration Files\\database_defaults_master.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv", upper_directory + "\\Calibration Files\\database_defaults_master.csv", true);
 
             File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\master_eeprom_struct.csv", true);
-            File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", upper_directory + "\\Calibration Files\\master_eeprom_struct.csv", true);
+            if (upper_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\master_eeprom_struct.csv", upper_directory + "\\Calibration Files\\master_eeprom_struct.csv", true);
 
             Show_and_Save_Log("Calibration files were updated from the public folder - OK \r\n", true);
 
-            // The version record is updated only after all twelve copies have succeeded. If any
+            // The version record is updated only after all the copies have succeeded. If any
             // copy throws, the method leaves before this point, so the recorded versions never get
             // ahead of the files on disk.
             file_version_control.Update_Latest_Versions_File("master constants", @"J:\Factory\ATE\ASD\calibration\database_defaults_master.csv");
@@ -151,7 +152,7 @@ namespace FWLoaderMainForm
                     // defaults file and the EEPROM struct file always travel together. If the
                     // other file of the pair is missing in that folder, File.Copy throws and the
                     // catch below reports it.
-                    if (File_upd.Name.Contains("database_defaults_master") || File_upd.Name.Contains("master_eeprom_struct"))
+                    if (File_upd.Name.ToLower().Contains("database_defaults_master") || File_upd.Name.ToLower().Contains("master_eeprom_struct"))
                     {
                         File.Copy(File_upd.Directory + "\\database_defaults_master.csv", initial_path+ "\\Calibration Files\\database_defaults_master.csv", true);
                         File.Copy(File_upd.Directory + "\\master_eeprom_struct.csv", initial_path+ "\\Calibration Files\\master_eeprom_struct.csv", true);
@@ -159,7 +160,7 @@ namespace FWLoaderMainForm
                         // folder is in use. Offline, the local calibration file is kept as it is.
                         if (public_folder_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_master.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_master.csv", true);
 
-                        if (File_upd.Name.Contains("database_defaults_master"))
+                        if (File_upd.Name.ToLower().Contains("database_defaults_master"))
                         {
                             // The version is read from the local copy that was just written, so
                             // the text box shows what the loader will actually use.
@@ -178,13 +179,13 @@ namespace FWLoaderMainForm
 
                         Show_and_Save_Log("Master constant files succesfully copied\r\n", true);
                     }
-                    else if (File_upd.Name.Contains("database_defaults_modules") || File_upd.Name.Contains("modules_eeprom_struct"))
+                    else if (File_upd.Name.ToLower().Contains("database_defaults_modules") || File_upd.Name.ToLower().Contains("modules_eeprom_struct"))
                     {
                         File.Copy(File_upd.Directory + "\\database_defaults_modules.csv", initial_path + "\\Calibration Files\\database_defaults_modules.csv", true);
                         File.Copy(File_upd.Directory + "\\modules_eeprom_struct.csv", initial_path + "\\Calibration Files\\modules_eeprom_struct.csv", true);
                         if (public_folder_exists) File.Copy(@"J:\Factory\ATE\ASD\calibration\dataBase_calibration_modules.csv", Application.StartupPath + "\\Calibration Files\\dataBase_calibration_modules.csv", true);
 
-                        if (File_upd.Name.Contains("database_defaults_modules"))
+                        if (File_upd.Name.ToLower().Contains("database_defaults_modules"))
                         {
                             if (calibration.Read_From_EEPROM("device_id_key", initial_path + "\\Calibration Files\\database_defaults_modules.csv", "version", out dat))
                             {
@@ -364,7 +365,7 @@ namespace FWLoaderMainForm
                 // last backup occured > 5min ago
                 bool show_use_file = true;
                 // The prompt is skipped when a backup was made less than 5 minutes ago. Answering
-                // Yes, which means skip the backup, cancels the restore and returns false.
+                // No, which means do not skip the backup, cancels the restore and returns false.
                 if (currentTime.Subtract(lastBackupTime).TotalMinutes < 5)
                 {
                     show_use_file = false;
@@ -376,7 +377,7 @@ namespace FWLoaderMainForm
                             "\r\nIt's highly recommended to do a backup first by clicking on the [Backup] " 
                             +"button on the master or module(s) to be updated" 
                             +"\r\nDo you really want to skip backup?",
-                        "ASD Firmware Loader Message", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
+                        "ASD Firmware Loader Message", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
                     {
                         return false;
                     }
@@ -492,11 +493,11 @@ namespace FWLoaderMainForm
                     serial_read = 0;
                     Read_Serial_Device(New_Active_CAN_ID, false);
                     UInt32 ID_Temp = ID_read;
-                    // A unit matches when its serial number appears anywhere in the file path. A
-                    // serial of 0 from a unit that did not answer matches any path containing a 0.
-                    // Because only the first match is restored, later units in the range are never
-                    // updated.
-                    if (FileBackup.FullName.Contains(serial_read.ToString()))
+                    // A unit matches when its serial number appears in the file name as a whole
+                    // number, not as part of a longer one. A unit that did not answer (serial 0)
+                    // never matches. Because only the first match is restored, later units in the
+                    // range are never updated.
+                    if (serial_read != 0 && System.Text.RegularExpressions.Regex.IsMatch(FileBackup.Name, "(?<![0-9])" + serial_read + "(?![0-9])"))
                     {
                         found_one_csv = true;
                         Show_and_Save_Log("\r\nUpdating defaults and calibration for Address_ID: "+string.Format("0x{0:X3}", Found_ID) + "\r\n", true);
@@ -717,6 +718,7 @@ namespace FWLoaderMainForm
             {
                 form_projects = new Form_Projects();
                 form_projects.ShowDialog();
+                form_projects.Dispose();
                 Application.DoEvents();
 
             }
@@ -759,8 +761,8 @@ namespace FWLoaderMainForm
                 if (choose_database_checkBox.Checked)
                 {
                     // Checked means local mode, where the public folder is treated as absent.
-                    // Unchecked sets public_folder_exists to true, so the branch for a missing
-                    // public folder below is never taken.
+                    // Unchecked looks for the public calibration folder, and without it the local
+                    // database stays in use.
                     FACTORY_MODE = false;
                     public_folder_exists = FACTORY_MODE;
                     firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");
@@ -769,7 +771,7 @@ namespace FWLoaderMainForm
                 else
                 {
                     FACTORY_MODE = true;
-                    public_folder_exists = FACTORY_MODE;
+                    public_folder_exists = PathExists(PUBLIC_CALIBRATION_DIRECTORY);
                     if (!public_folder_exists)
                     {
                         firmware_tracking = new Tracking.InfoTracking(@"\temp\ASD LoadFirmware Tool\Firmware Tracking\");
@@ -841,8 +843,10 @@ namespace FWLoaderMainForm
                         if (!SetInterface())
                         {
                             Show_and_Save_Log("Cancel update\r\n", true);
-                            // Cancelling here returns with the button still reading "Stop Unit
-                            // Test", the flag still set and both groups still disabled.
+                            LoopUnit_Test_button.Text = "Loop Unit Test";
+                            loop_unit_test_flag = false;
+                            Auto_Update_groupBox.Enabled = true;
+                            Manual_Update_groupBox.Enabled = true;
                             return;
                         }
                     }

@@ -164,11 +164,11 @@ namespace FWLoader.Tests
 
         /// <summary>
         /// Makes this program the factory build with the public folder in use, writes the versions
-        /// file, and has Update All Masters read it (the interface choice that follows is cancelled).
+        /// file (the shared folder is taken as there), and has Update All Masters read it (the interface choice that follows is cancelled).
         /// </summary>
         void Read_Versions(string text)
         {
-            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
+            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; ProgramFixture.Set(p.Form, "public_folder_exists", true); });
             File.WriteAllText(Versions, text);
             lock (p.Messages) p.Messages.Clear();
             p.Disconnect();

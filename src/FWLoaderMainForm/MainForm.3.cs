@@ -243,6 +243,7 @@ namespace FWLoaderMainForm
                                     // the whole search aborts with zero.
                                     if (i != j)
                                     {
+                                        Enable_Listen_CAN_Devices_MainFirm(0, master_module_offset > 0 ? "master" : "module");
                                         return 0;
                                     }
                                     // Each answering device gets its own entry with the same CAN
@@ -553,6 +554,7 @@ namespace FWLoaderMainForm
                                         }
                                         if (i != j)
                                         {
+                                            Enable_Listen_CAN_Devices_MainFirm(0, master_module_offset > 0 ? "master" : "module");
                                             return 0;
                                         }
                                         for (int control = 0; control < j; control++)

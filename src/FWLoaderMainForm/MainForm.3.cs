@@ -22,10 +22,9 @@ namespace FWLoaderMainForm
             uint[] HW_Version = new uint[2];
 
             long number_of_device = 0;
-            // The result table is rebuilt on every call and holds at most 12 entries;
-            // number_of_device indexes into it, so one scan that finds more than 12 devices
-            // (several answering on the same CAN ID) would run past the end of the array.
-            devices_to_update = new device_data[12];
+            // The result table is rebuilt on every call and holds one entry for each device the
+            // program supports; number_of_device indexes into it.
+            devices_to_update = new device_data[MAX_NUMBER_OF_DEVICES];
             //Search for master
 
             // Search and rescue if is the active master
@@ -302,7 +301,7 @@ namespace FWLoaderMainForm
                             // The version from the first reply word is copied into every entry
                             // about to be added for this ID, and those entries are filled in
                             // below. These slots are written before number_of_device advances, so
-                            // they must stay within the 12-entry table.
+                            // they must stay within the table.
                             devices_to_update[number_of_device + j].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFF);
                         }
 
@@ -409,7 +408,7 @@ namespace FWLoaderMainForm
             uint[] HW_Version = new uint[2];
 
             long number_of_device = 0;
-            devices_to_update = new device_data[12];
+            devices_to_update = new device_data[MAX_NUMBER_OF_DEVICES];
             //Search for master
 
             // Search and rescue if is the active master

@@ -892,7 +892,7 @@ namespace FWLoaderMainForm
                         /*Check the version main fixed */
                         error = 0;
                         number_same_ID = j;
-                        while ((devices_to_update[j].flag_main_fixed == true) && (devices_to_update[number_same_ID + 1].flag_main_fixed == true) && (number_same_ID < number_devices - 1)) number_same_ID++;
+                        while ((number_same_ID < number_devices - 1) && (devices_to_update[j].flag_main_fixed == true) && (devices_to_update[number_same_ID + 1].flag_main_fixed == true) && (devices_to_update[number_same_ID + 1].can_id == devices_to_update[j].can_id)) number_same_ID++;
                         // Converts the end index to a length; for example j=2 ending at 4 gives 3.
                         number_same_ID = number_same_ID - j + 1;
                         if (number_same_ID > 1)
@@ -946,14 +946,14 @@ namespace FWLoaderMainForm
                                 Show_and_Save_Log("\r\nThere are a least 2 devices with Address_ID:" + string.Format("0x{0:X3}", devices_to_update[j].can_id) + " and old firmware versions in main_fixed \r\nIt is not possible update the devices, operation cancelled.\r\n", true);
                                 return false;
                             }
-                            // Skips past the run; the loop's own j++ then adds one more.
-                            j += number_same_ID;
+                            // Moves to the run's last entry; the loop's own j++ then goes to the next one.
+                            j += number_same_ID - 1;
                             number_same_ID = 0;
                         }
 
                         /*Check the version main if fixed is obsolete*/
                         number_same_ID = j;
-                        while ((devices_to_update[j].flag_main_fixed == false) && (devices_to_update[number_same_ID + 1].flag_main_fixed == false) && (number_same_ID < number_devices - 1)) number_same_ID++;
+                        while ((number_same_ID < number_devices - 1) && (devices_to_update[j].flag_main_fixed == false) && (devices_to_update[number_same_ID + 1].flag_main_fixed == false) && (devices_to_update[number_same_ID + 1].can_id == devices_to_update[j].can_id)) number_same_ID++;
                         number_same_ID = number_same_ID - j + 1;
                         if (number_same_ID > 1)
                         {
@@ -992,7 +992,7 @@ namespace FWLoaderMainForm
                                 Show_and_Save_Log("\r\nThere are a least 2 devices with Address_ID:" + string.Format("0x{0:X3}", devices_to_update[j].can_id) + " and old firmware versions in main firmware \r\nIt is not possible update the devices, operation cancelled.\r\n", true);
                                 return false;
                             }
-                            j += number_same_ID;
+                            j += number_same_ID - 1;
                             number_same_ID = 0;
                         }
                     }

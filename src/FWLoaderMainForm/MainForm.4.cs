@@ -447,9 +447,9 @@ namespace FWLoaderMainForm
                         data_in[0] = data_in[0] & 0xFFFFFFFF;
                         count_error++;
                     }
-                    // This also fires when the marker arrives on the fourth poll itself, because
-                    // count_error has already reached 4 by then.
-                    if (count_error >= 4)
+                    // Only a loop that ended without the marker is a failure; the marker may
+                    // arrive on the fourth poll itself.
+                    if (data_in[0] != 2882400000)
                     {
                         Show_and_Save_Log("\r\nDSP did not respond to the erase attempt (new main_fixed)\r\n", true);
                         FlagProgramOK = false;

@@ -835,10 +835,11 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("Device ID: " + "0x" + ID_read.ToString("X8") + "  Firmware Version: " + ((double)(FirmwareVersionRead/1000d)).ToString("0.000") + " \r\n",true);
                         
                     }
+					if(FirmwareVersionRead==0) number_iterations++;
 				}else
 				{
-					// Only a missing reply counts toward max_retries. The loop ends once a
-					// non-zero version is read.
+					// A missing reply, like a zero version, counts toward max_retries. The loop
+					// ends once a non-zero version is read.
 					number_iterations++;
 					if(number_iterations < max_retries)
 					{
@@ -866,6 +867,7 @@ namespace FWLoaderMainForm
 				{
 					FirmwareFixedVersion=(uint)	(data_in[0]>>32 & 0xffffffff);
 					Show_and_Save_Log("Boot loader version: " + ((double)(FirmwareFixedVersion/1000d)).ToString("0.000") + " \r\n",true);
+					if(FirmwareFixedVersion==0) number_iterations++;
 				}else
 				{
 					number_iterations++;

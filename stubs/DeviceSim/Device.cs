@@ -23,9 +23,10 @@ namespace DeviceSim
         public uint serial, device_id;
         public bool in_boot, caught;
         public int interface_mode;          // the master's Ethernet framing: 2 = Modbus-TCP, 1 = ModBus-RTU over TCP
+        public int erase_polls;             // erase status polls the next section erase leaves unanswered
 
         int version;                        // main firmware version x1000
-        readonly int boot_version;
+        int boot_version;                   // 0: an older boot loader, which answers a section header itself
         bool silent;                        // main: after a silence command; boot: another serial was selected (37)
         uint flags = 0xFFFFFFFF;
         bool on = true, can0_disabled;
@@ -164,8 +165,16 @@ namespace DeviceSim
                     replies.Add((ulong)boot_version << 32);
                     break;
                 case 40:  // a section header (address, length) starts its erase; a zero length asks the erase status
-                    if ((v & 0xFFFFFFFF) == 0) replies.Add(0xABCDEF00);
-                    else Start_Section((uint)(v >> 32), (int)(v & 0xFFFFFFFF));
+                    if ((v & 0xFFFFFFFF) == 0)
+                    {
+                        if (sections.Count == 0 || erase_polls == 0) replies.Add(0xABCDEF00);
+                        else erase_polls--;
+                    }
+                    else
+                    {
+                        Start_Section((uint)(v >> 32), (int)(v & 0xFFFFFFFF));
+                        if (boot_version == 0) replies.Add(0xABCDEF00);
+                    }
                     break;
                 case 41:  // each packet carries words 1, 0, 3, 2 from high to low
                     foreach (ulong p in packets)
@@ -202,6 +211,12 @@ namespace DeviceSim
                     Write_Serial(v, replies);
                     break;
             }
+        }
+
+        public void Zero_Version(bool boot_loader)
+        {
+            if (boot_loader) boot_version = 0;
+            else version = 0;
         }
 
         void Write_Serial(ulong v, List<ulong> replies)

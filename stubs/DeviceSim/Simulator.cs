@@ -24,10 +24,10 @@ namespace DeviceSim
         readonly List<Thread> threads = new List<Thread>();
         internal bool trace;
 
-        // The master (0x101, also 255) and modules 1..3, all in their main firmware. Device IDs follow
-        // MainForm.cs:65-97: master 0x691 = hardware type 3 (FlexASD 40/60), Ethernet interface, Vin 400 V,
-        // Vout 60 V; module 0xD1 = hardware type 3, Vin 400 V, Vout 60 V.
-        public Simulator(IPAddress address, int tcpPort, int canPort, bool modbusTcp, int eepromWords = 16)
+        // The master (0x101, also 255) and modules 1..3 (or 1..modules), all in their main firmware. Device
+        // IDs follow MainForm.cs:65-97: master 0x691 = hardware type 3 (FlexASD 40/60), Ethernet interface,
+        // Vin 400 V, Vout 60 V; module 0xD1 = hardware type 3, Vin 400 V, Vout 60 V.
+        public Simulator(IPAddress address, int tcpPort, int canPort, bool modbusTcp, int eepromWords = 16, int modules = 3)
         {
             this.address = address;
             tcp_port = tcpPort;
@@ -35,8 +35,25 @@ namespace DeviceSim
             master = new Device(true, 0x101, 21070001, 0x691, 3400, 1350, eepromWords);
             master.interface_mode = modbusTcp ? 2 : 1;
             devices.Add(master);
-            for (int i = 1; i <= 3; i++)
+            for (int i = 1; i <= modules; i++)
                 devices.Add(new Device(false, i, 21070100 + (uint)i, 0xD1, 3300, 1320, eepromWords));
+        }
+
+        // The modules report a zero version field, as a unit may: for their main firmware (command 17)
+        // until it is programmed, or for their boot loader (command 39).
+        public void Zero_Module_Version(bool boot_loader)
+        {
+            lock (devices)
+                foreach (Device d in devices)
+                    if (!d.master) d.Zero_Version(boot_loader);
+        }
+
+        // The next section erase of each unit takes this many erase status polls, unanswered while it
+        // runs, before it reports done, as a large section may.
+        public void Slow_Erase(int polls)
+        {
+            lock (devices)
+                foreach (Device d in devices) d.erase_polls = polls;
         }
 
         public void Start()

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using FWLoaderMainForm;
 using Xunit;
@@ -72,6 +73,43 @@ namespace FWLoader.Tests
             p.Click("Start_Manual_Uploading_button");
             Assert.Contains(p.Messages, m => m.StartsWith("The selected file is not a module firmware file"));
             Assert.DoesNotContain("update starting", p.Log);
+        }
+
+        // Updates module 1 from the module file through Start over CANUSB, with the stand-in set up
+        // as given; a run still going after 3 minutes is ended by stopping the stand-in.
+        void Update_Module(Action<DeviceSim.Simulator> units)
+        {
+            p.StartSim(false);
+            units(p.Sim);
+            p.ShowAdvanced();
+            Assert.True(p.Connect(0));
+            Load_File(false);
+            p.Ui(() => { p.Form.InitCAN_IDtextBox.Text = "1"; p.Form.EndCAN_IDtextBox.Text = "1"; });
+            p.Click("Clear_Log_button");
+            var run = Task.Run(() => p.Click("Start_Manual_Uploading_button"));
+            if (!run.Wait(TimeSpan.FromMinutes(3))) p.Sim.Stop();
+            run.Wait();
+            Assert.Contains("Manual modules firmware update finished", p.Log);
+            Assert.Matches("restart signal sent[^=]*Device ID: 0x000000D1  Firmware Version: 3.402", p.Log);
+        }
+
+        [Fact]
+        public void Manual_update_of_a_module_answering_a_zero_firmware_version_updates_it()
+        {
+            Update_Module(sim => sim.Zero_Module_Version(false));
+        }
+
+        // A boot loader answering a zero version is taken for an older one.
+        [Fact]
+        public void Manual_update_of_a_module_whose_boot_loader_answers_a_zero_version_updates_it()
+        {
+            Update_Module(sim => sim.Zero_Module_Version(true));
+        }
+
+        [Fact]
+        public void Manual_update_of_a_module_whose_erase_is_reported_done_on_the_fourth_poll_updates_it()
+        {
+            Update_Module(sim => sim.Slow_Erase(3));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Net;
+using FWLoaderMainForm;
 using Xunit;
 
 namespace FWLoader.Tests
@@ -26,6 +28,20 @@ namespace FWLoader.Tests
             string bar = new string('=', 90) + "\r\n";
             Assert.EndsWith("Found master:\r\n" + bar + Line(0xFF, 0x691, 21070001, "3.400") + bar
                 + "\r\nFound modules:\r\n" + bar + Line(1, 0xD1, 21070101, "3.300") + Line(2, 0xD1, 21070102, "3.300") + Line(3, 0xD1, 21070103, "3.300") + bar, p.Log);
+        }
+
+        [Fact]
+        public void Read_Status_lists_thirteen_modules()
+        {
+            p.Sim.Stop();
+            p.Sim = new DeviceSim.Simulator(IPAddress.Loopback, MainForm.DEF_PORT, MainForm.DEF_PORT + 1, false, modules: 13);
+            p.Sim.Start();
+            p.ShowAdvanced();
+            Assert.True(p.Connect(3));
+            p.Click("button_status");
+            string bar = new string('=', 90) + "\r\n", modules = "";
+            for (int i = 1; i <= 13; i++) modules += Line(i, 0xD1, 21070100 + i, "3.300");
+            Assert.EndsWith("\r\nFound modules:\r\n" + bar + modules + bar, p.Log);
         }
     }
 }

@@ -22,10 +22,9 @@ namespace FWLoaderMainForm
             uint[] HW_Version = new uint[2];
 
             long number_of_device = 0;
-            // The result table is rebuilt on every call and holds at most 12 entries;
-            // number_of_device indexes into it, so one scan that finds more than 12 devices
-            // (several answering on the same CAN ID) would run past the end of the array.
-            devices_to_update = new device_data[12];
+            // The result table is rebuilt on every call and holds one entry for each device the
+            // program supports; number_of_device indexes into it.
+            devices_to_update = new device_data[MAX_NUMBER_OF_DEVICES];
             //Search for master
 
             // Search and rescue if is the active master
@@ -243,6 +242,7 @@ namespace FWLoaderMainForm
                                     // the whole search aborts with zero.
                                     if (i != j)
                                     {
+                                        Enable_Listen_CAN_Devices_MainFirm(0, master_module_offset > 0 ? "master" : "module");
                                         return 0;
                                     }
                                     // Each answering device gets its own entry with the same CAN
@@ -301,7 +301,7 @@ namespace FWLoaderMainForm
                             // The version from the first reply word is copied into every entry
                             // about to be added for this ID, and those entries are filled in
                             // below. These slots are written before number_of_device advances, so
-                            // they must stay within the 12-entry table.
+                            // they must stay within the table.
                             devices_to_update[number_of_device + j].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFF);
                         }
 
@@ -408,7 +408,7 @@ namespace FWLoaderMainForm
             uint[] HW_Version = new uint[2];
 
             long number_of_device = 0;
-            devices_to_update = new device_data[12];
+            devices_to_update = new device_data[MAX_NUMBER_OF_DEVICES];
             //Search for master
 
             // Search and rescue if is the active master
@@ -553,6 +553,7 @@ namespace FWLoaderMainForm
                                         }
                                         if (i != j)
                                         {
+                                            Enable_Listen_CAN_Devices_MainFirm(0, master_module_offset > 0 ? "master" : "module");
                                             return 0;
                                         }
                                         for (int control = 0; control < j; control++)
@@ -891,7 +892,7 @@ namespace FWLoaderMainForm
                         /*Check the version main fixed */
                         error = 0;
                         number_same_ID = j;
-                        while ((devices_to_update[j].flag_main_fixed == true) && (devices_to_update[number_same_ID + 1].flag_main_fixed == true) && (number_same_ID < number_devices - 1)) number_same_ID++;
+                        while ((number_same_ID < number_devices - 1) && (devices_to_update[j].flag_main_fixed == true) && (devices_to_update[number_same_ID + 1].flag_main_fixed == true) && (devices_to_update[number_same_ID + 1].can_id == devices_to_update[j].can_id)) number_same_ID++;
                         // Converts the end index to a length; for example j=2 ending at 4 gives 3.
                         number_same_ID = number_same_ID - j + 1;
                         if (number_same_ID > 1)
@@ -945,14 +946,14 @@ namespace FWLoaderMainForm
                                 Show_and_Save_Log("\r\nThere are a least 2 devices with Address_ID:" + string.Format("0x{0:X3}", devices_to_update[j].can_id) + " and old firmware versions in main_fixed \r\nIt is not possible update the devices, operation cancelled.\r\n", true);
                                 return false;
                             }
-                            // Skips past the run; the loop's own j++ then adds one more.
-                            j += number_same_ID;
+                            // Moves to the run's last entry; the loop's own j++ then goes to the next one.
+                            j += number_same_ID - 1;
                             number_same_ID = 0;
                         }
 
                         /*Check the version main if fixed is obsolete*/
                         number_same_ID = j;
-                        while ((devices_to_update[j].flag_main_fixed == false) && (devices_to_update[number_same_ID + 1].flag_main_fixed == false) && (number_same_ID < number_devices - 1)) number_same_ID++;
+                        while ((number_same_ID < number_devices - 1) && (devices_to_update[j].flag_main_fixed == false) && (devices_to_update[number_same_ID + 1].flag_main_fixed == false) && (devices_to_update[number_same_ID + 1].can_id == devices_to_update[j].can_id)) number_same_ID++;
                         number_same_ID = number_same_ID - j + 1;
                         if (number_same_ID > 1)
                         {
@@ -991,7 +992,7 @@ namespace FWLoaderMainForm
                                 Show_and_Save_Log("\r\nThere are a least 2 devices with Address_ID:" + string.Format("0x{0:X3}", devices_to_update[j].can_id) + " and old firmware versions in main firmware \r\nIt is not possible update the devices, operation cancelled.\r\n", true);
                                 return false;
                             }
-                            j += number_same_ID;
+                            j += number_same_ID - 1;
                             number_same_ID = 0;
                         }
                     }

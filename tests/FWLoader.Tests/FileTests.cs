@@ -78,6 +78,7 @@ namespace FWLoader.Tests
             try
             {
                 p.ShowAdvanced();
+                p.Ui(() => p.Get<RadioButton>("Master_radioButton").Checked = true);
                 p.Answer("DialogForm", f => Choose_File(f, Path.Combine(folder, "SSG_master_test.a00")));
                 p.Click("Load_File_button");
                 Assert.Equal("SSG_master_test.a00", p.Get<TextBox>("fileName").Text);
@@ -235,6 +236,7 @@ namespace FWLoader.Tests
             try
             {
                 p.ShowAdvanced();
+                p.Ui(() => p.Get<RadioButton>("Master_radioButton").Checked = true);
                 p.Click("Clear_Log_button");
                 p.Answer("DialogForm", f => Choose_File(f, Path.Combine(folder, "SSG_master_one.a00")));
                 p.Click("Load_File_button");
@@ -261,6 +263,7 @@ namespace FWLoader.Tests
             try
             {
                 p.ShowAdvanced();
+                p.Ui(() => p.Get<RadioButton>("Master_radioButton").Checked = true);
                 p.Answer("DialogForm", f => Choose_File(f, Path.Combine(folder, "SSG_master_bad.a00")));
                 p.Click("Load_File_button");
                 File.WriteAllText(file, good);

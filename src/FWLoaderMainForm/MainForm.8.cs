@@ -838,9 +838,9 @@ namespace FWLoaderMainForm
                     {
                         if (Master_radioButton.Checked)
                         {
-                            // Only the 256 offset is applied here, with no Ethernet case, unlike
-                            // the other write paths.
-                            local_canId += 256;
+                            // The same master offset as the other write paths: 254 over
+                            // Ethernet and 256 otherwise.
+                            local_canId += ethernet_interface ? 254 : 256;
                         }
                         Write_Serial_Device((uint)Convert.ToUInt32(DeviceID_texBox.Text), Convert.ToUInt32(Serial_textBox.Text), local_canId);
                         new_device_ID_to_wirte = 0;

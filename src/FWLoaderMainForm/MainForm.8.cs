@@ -796,12 +796,11 @@ namespace FWLoaderMainForm
         {
 
             int local_canId;
-            int local_initCanId, local_endCanId;
+            string local_initCanId, local_endCanId;
             // The original range is saved before anything changes, and the finally block restores
-            // it after step 2 narrowed it to one device. A bad number here throws before the try
-            // block and is not caught.
-            local_initCanId = Convert.ToInt32(InitCAN_IDtextBox.Text);
-            local_endCanId = Convert.ToInt32(EndCAN_IDtextBox.Text);
+            // it after step 2 narrowed it to one device.
+            local_initCanId = InitCAN_IDtextBox.Text;
+            local_endCanId = EndCAN_IDtextBox.Text;
             try
             {
                 Show_and_Save_Log("\r\n", show_debug_messages);
@@ -865,8 +864,8 @@ namespace FWLoaderMainForm
             finally
             {
                 new_device_ID_to_wirte = 0;
-                InitCAN_IDtextBox.Text = local_initCanId.ToString();
-                EndCAN_IDtextBox.Text = local_endCanId.ToString();
+                InitCAN_IDtextBox.Text = local_initCanId;
+                EndCAN_IDtextBox.Text = local_endCanId;
                 new_device_ID_to_wirte = 0;
             }
             ButtonsEnable(this, true, ((Button)sender).Text);

@@ -439,15 +439,14 @@ namespace FWLoaderMainForm
                     if (x.Name.Contains("SSG_master") && x.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(openFileDialog1.FileName, tempdir + master_main_file_name + ".out", true);
-                        // The converter is started and not awaited. The 400 ms sleep below is the
-                        // only wait before its .a00 and .a10 outputs are copied, and a missing
-                        // output throws into the catch.
-                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + master_main_file_name + ".out\" -gpio16 -a");
+                        // The converter is awaited, so its .a00 and .a10 outputs are complete
+                        // before they are copied; a missing output throws into the catch.
+                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + master_main_file_name + ".out\" -gpio16 -a").WaitForExit();
                     }
                     else if (x.Name.Contains("SSG_module") && x.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(openFileDialog1.FileName, tempdir + module_main_file_name + ".out", true);
-                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + module_main_file_name + ".out\" -gpio16 -a");
+                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + module_main_file_name + ".out\" -gpio16 -a").WaitForExit();
                     }
                     else
                     {

@@ -463,9 +463,9 @@ namespace FWLoaderMainForm
                         System.IO.File.Copy(tempdir + master_main_file_name + ".a10", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a10", true);
                         // Strips 13 characters from the startup path to reach a parent folder. The
                         // images are copied there as well only when that folder ends in "\Load"
-                        // followed by one more character.
-                        tempdir2 = tempdir2.Substring(0, Application.StartupPath.Length - 13);
-                        if (tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
+                        // followed by one more character; a path too short for that is skipped.
+                        tempdir2 = tempdir2.Substring(0, Math.Max(Application.StartupPath.Length - 13, 0));
+                        if (tempdir2.Length >= 6 && tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
                         {
                             System.IO.File.Copy(tempdir + master_main_file_name + ".a00", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a00", true);
                             System.IO.File.Copy(tempdir + master_main_file_name + ".a10", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a10", true);
@@ -478,8 +478,8 @@ namespace FWLoaderMainForm
                     {
                         System.IO.File.Copy(tempdir + module_main_file_name + ".a00", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a00", true);
                         System.IO.File.Copy(tempdir + module_main_file_name + ".a10", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a10", true);
-                        tempdir2 = tempdir2.Substring(0, Application.StartupPath.Length - 13);
-                        if (tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
+                        tempdir2 = tempdir2.Substring(0, Math.Max(Application.StartupPath.Length - 13, 0));
+                        if (tempdir2.Length >= 6 && tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
                         {
                             System.IO.File.Copy(tempdir + module_main_file_name + ".a00", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a00", true);
                             System.IO.File.Copy(tempdir + module_main_file_name + ".a10", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a10", true);

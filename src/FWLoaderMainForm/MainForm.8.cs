@@ -694,9 +694,11 @@ namespace FWLoaderMainForm
                 {
                     if (saveFileDialog1.FileName != "")
                     {
-                        StreamWriter w = new System.IO.StreamWriter(saveFileDialog1.FileName);
-                        w.WriteLine(source.Text);
-                        w.Close();
+                        using (StreamWriter w = new System.IO.StreamWriter(saveFileDialog1.FileName))
+                        {
+                            w.WriteLine(source.Text);
+                            w.Close();
+                        }
                     }
                 }
             }

@@ -367,8 +367,8 @@ namespace FWLoaderMainForm
                         Show_and_Save_Log("Modbus factory defaults OK.\r\n", show_debug_messages);
 
                         // i is reused as the counter for the clearing stage. A failed clear is
-                        // only logged, and i is kept below att_read in that case, so the overall
-                        // result is still true whenever loading itself succeeded.
+                        // only logged; the overall result below rests on err, so it is still
+                        // true whenever loading itself succeeded.
                         i = 0;
                         Boolean err_for_clean = true;
 
@@ -413,7 +413,7 @@ namespace FWLoaderMainForm
                     }
                 }
             }
-            if (i >= att_read)
+            if (err)
             {
                 Show_and_Save_Log("The load Modbus factory defaults failed (attempts: " + System.Convert.ToString(att_read) + ") \r\n", true);
                 return false;
@@ -525,7 +525,7 @@ namespace FWLoaderMainForm
                     }
                 }
             }
-            if (i >= att_read)
+            if (err)
             {
                 Show_and_Save_Log("The load Modbus defaults failed (attempts: " + System.Convert.ToString(att_read) + ") \r\n", true);
                 return false;

@@ -777,7 +777,8 @@ namespace FWLoaderMainForm
                     return DeviceType.FlexASD40;
                 else if ((current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_FLEX_ASD80_160 << 9) && (current_device_ID & 0xF) == VOUT_80V)
                     return DeviceType.FlexASD80;
-                else if ((current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_FLEX_ASD40_60 << 9) || (current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_FLEX_ASD80_160 << 9))
+                else if ((current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_FLEX_ASD40_60 << 9) || (current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_FLEX_ASD80_160 << 9)
+                    || (current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_FLEX_ASD40_55 << 9))
                     return DeviceType.FlexASD;
 
                 else if ((current_device_ID & MASTER_ID_HW_TYPE_MASK) == (HW_ID_ASD << 9) && (current_device_ID & 0xF) == VOUT_40V)

@@ -472,7 +472,7 @@ namespace FWLoaderMainForm
         {
           retry_1 = false;
 
-          faults = Convert.ToInt32(data_in[0] & 0xFFFFFFFF);
+          faults = unchecked((int)(data_in[0] & 0xFFFFFFFF));
           faults |= 2;
 
           UInt32 faults_after_reset = 0xFFFFFFFF;
@@ -824,8 +824,9 @@ namespace FWLoaderMainForm
       if (counter_tries_read >= tries_read_flag) Show_and_Save_Log("Read flag status failed, (attempts: " + Convert.ToString(tries_read_flag) + ")\r\n", show_debug_messages);
 
 
-      // save status flags and display
-      ret = (UInt32)data_in[0];
+      // save status flags and display; with no answer every flag reads as set, so the callers
+      // redo the steps instead of trusting the buffer
+      ret = counter_tries_read >= tries_read_flag ? 0xFFFFFFFF : (UInt32)data_in[0];
       return ret;
     }
 

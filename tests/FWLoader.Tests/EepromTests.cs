@@ -117,5 +117,21 @@ namespace FWLoader.Tests
                 File.Delete(Path.Combine(Backups, MASTER_BACKUP));
             }
         }
+
+        [Fact]
+        public void Read_Flags_Status_of_a_unit_that_does_not_answer_reports_every_flag_set()
+        {
+            Start(true);
+            p.Click("GetDeviceSerial_button");
+            uint flags = p.Ui(() => (uint)typeof(FWLoaderMainForm.MainForm).GetMethod("Read_Flags_Status", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(p.Form, new object[] { 9 }));
+            Assert.Equal(0xFFFFFFFFu, flags);
+        }
+
+        [Fact]
+        public void A_FlexASD40_55_master_whose_Vout_matches_no_type_is_a_FlexASD()
+        {
+            p.Ui(() => { p.Get<RadioButton>("Master_radioButton").Checked = true; p.Form.currentWritePage = FWLoaderMainForm.MainForm.EEPROMPages.First; });
+            Assert.Equal(FWLoaderMainForm.MainForm.DeviceType.FlexASD, p.Ui(() => p.Form.GetDeviceType(0x803)));
+        }
     }
 }

@@ -439,15 +439,14 @@ namespace FWLoaderMainForm
                     if (x.Name.Contains("SSG_master") && x.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(openFileDialog1.FileName, tempdir + master_main_file_name + ".out", true);
-                        // The converter is started and not awaited. The 400 ms sleep below is the
-                        // only wait before its .a00 and .a10 outputs are copied, and a missing
-                        // output throws into the catch.
-                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + master_main_file_name + ".out\" -gpio16 -a");
+                        // The converter is awaited, so its .a00 and .a10 outputs are complete
+                        // before they are copied; a missing output throws into the catch.
+                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + master_main_file_name + ".out\" -gpio16 -a").WaitForExit();
                     }
                     else if (x.Name.Contains("SSG_module") && x.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(openFileDialog1.FileName, tempdir + module_main_file_name + ".out", true);
-                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + module_main_file_name + ".out\" -gpio16 -a");
+                        System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + module_main_file_name + ".out\" -gpio16 -a").WaitForExit();
                     }
                     else
                     {
@@ -464,9 +463,9 @@ namespace FWLoaderMainForm
                         System.IO.File.Copy(tempdir + master_main_file_name + ".a10", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a10", true);
                         // Strips 13 characters from the startup path to reach a parent folder. The
                         // images are copied there as well only when that folder ends in "\Load"
-                        // followed by one more character.
-                        tempdir2 = tempdir2.Substring(0, Application.StartupPath.Length - 13);
-                        if (tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
+                        // followed by one more character; a path too short for that is skipped.
+                        tempdir2 = tempdir2.Substring(0, Math.Max(Application.StartupPath.Length - 13, 0));
+                        if (tempdir2.Length >= 6 && tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
                         {
                             System.IO.File.Copy(tempdir + master_main_file_name + ".a00", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a00", true);
                             System.IO.File.Copy(tempdir + master_main_file_name + ".a10", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a10", true);
@@ -479,8 +478,8 @@ namespace FWLoaderMainForm
                     {
                         System.IO.File.Copy(tempdir + module_main_file_name + ".a00", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a00", true);
                         System.IO.File.Copy(tempdir + module_main_file_name + ".a10", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a10", true);
-                        tempdir2 = tempdir2.Substring(0, Application.StartupPath.Length - 13);
-                        if (tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
+                        tempdir2 = tempdir2.Substring(0, Math.Max(Application.StartupPath.Length - 13, 0));
+                        if (tempdir2.Length >= 6 && tempdir2.Substring(tempdir2.Length - 6, 5) == "\\Load")
                         {
                             System.IO.File.Copy(tempdir + module_main_file_name + ".a00", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a00", true);
                             System.IO.File.Copy(tempdir + module_main_file_name + ".a10", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a10", true);
@@ -695,9 +694,11 @@ namespace FWLoaderMainForm
                 {
                     if (saveFileDialog1.FileName != "")
                     {
-                        StreamWriter w = new System.IO.StreamWriter(saveFileDialog1.FileName);
-                        w.WriteLine(source.Text);
-                        w.Close();
+                        using (StreamWriter w = new System.IO.StreamWriter(saveFileDialog1.FileName))
+                        {
+                            w.WriteLine(source.Text);
+                            w.Close();
+                        }
                     }
                 }
             }
@@ -796,12 +797,11 @@ namespace FWLoaderMainForm
         {
 
             int local_canId;
-            int local_initCanId, local_endCanId;
+            string local_initCanId, local_endCanId;
             // The original range is saved before anything changes, and the finally block restores
-            // it after step 2 narrowed it to one device. A bad number here throws before the try
-            // block and is not caught.
-            local_initCanId = Convert.ToInt32(InitCAN_IDtextBox.Text);
-            local_endCanId = Convert.ToInt32(EndCAN_IDtextBox.Text);
+            // it after step 2 narrowed it to one device.
+            local_initCanId = InitCAN_IDtextBox.Text;
+            local_endCanId = EndCAN_IDtextBox.Text;
             try
             {
                 Show_and_Save_Log("\r\n", show_debug_messages);
@@ -838,9 +838,9 @@ namespace FWLoaderMainForm
                     {
                         if (Master_radioButton.Checked)
                         {
-                            // Only the 256 offset is applied here, with no Ethernet case, unlike
-                            // the other write paths.
-                            local_canId += 256;
+                            // The same master offset as the other write paths: 254 over
+                            // Ethernet and 256 otherwise.
+                            local_canId += ethernet_interface ? 254 : 256;
                         }
                         Write_Serial_Device((uint)Convert.ToUInt32(DeviceID_texBox.Text), Convert.ToUInt32(Serial_textBox.Text), local_canId);
                         new_device_ID_to_wirte = 0;
@@ -865,8 +865,8 @@ namespace FWLoaderMainForm
             finally
             {
                 new_device_ID_to_wirte = 0;
-                InitCAN_IDtextBox.Text = local_initCanId.ToString();
-                EndCAN_IDtextBox.Text = local_endCanId.ToString();
+                InitCAN_IDtextBox.Text = local_initCanId;
+                EndCAN_IDtextBox.Text = local_endCanId;
                 new_device_ID_to_wirte = 0;
             }
             ButtonsEnable(this, true, ((Button)sender).Text);

@@ -18,20 +18,9 @@ namespace FWLoader.Tests
         static string Line(int address, int id, int serial, string version) =>
             string.Format("Address_ID: 0x{0:X3}  Device ID: {1}  Serial: {2}  Firmware: {3}  State: running in main firmware\r\n", address, id, serial, version);
 
+        // Thirteen modules, so the scan fills more than twelve entries of the device table.
         [Fact]
         public void Read_Status_lists_the_master_and_every_module_with_serial_ID_version_and_state()
-        {
-            p.StartSim(false);
-            p.ShowAdvanced();
-            Assert.True(p.Connect(3));
-            p.Click("button_status");
-            string bar = new string('=', 90) + "\r\n";
-            Assert.EndsWith("Found master:\r\n" + bar + Line(0xFF, 0x691, 21070001, "3.400") + bar
-                + "\r\nFound modules:\r\n" + bar + Line(1, 0xD1, 21070101, "3.300") + Line(2, 0xD1, 21070102, "3.300") + Line(3, 0xD1, 21070103, "3.300") + bar, p.Log);
-        }
-
-        [Fact]
-        public void Read_Status_lists_thirteen_modules()
         {
             p.Sim.Stop();
             p.Sim = new DeviceSim.Simulator(IPAddress.Loopback, MainForm.DEF_PORT, MainForm.DEF_PORT + 1, false, modules: 13);
@@ -41,7 +30,8 @@ namespace FWLoader.Tests
             p.Click("button_status");
             string bar = new string('=', 90) + "\r\n", modules = "";
             for (int i = 1; i <= 13; i++) modules += Line(i, 0xD1, 21070100 + i, "3.300");
-            Assert.EndsWith("\r\nFound modules:\r\n" + bar + modules + bar, p.Log);
+            Assert.EndsWith("Found master:\r\n" + bar + Line(0xFF, 0x691, 21070001, "3.400") + bar
+                + "\r\nFound modules:\r\n" + bar + modules + bar, p.Log);
         }
     }
 }

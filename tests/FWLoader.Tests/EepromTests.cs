@@ -263,7 +263,7 @@ namespace FWLoader.Tests
             foreach (string name in new[] { "database_defaults_master.csv", "master_eeprom_struct.csv", "dataBase_defaults_master.csv" })
                 File.Copy(Path.Combine(startup, "Calibration Files", name.ToLower()), Path.Combine(folder, name));
             p.ShowAdvanced();
-            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
+            p.Factory_Build(true);
             try
             {
                 p.Click("Clear_Log_button");
@@ -273,7 +273,7 @@ namespace FWLoader.Tests
             }
             finally
             {
-                p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+                p.Factory_Build(false);
                 if (!versions_file) File.Delete(Path.Combine(startup, "latest_versions.txt"));
                 Directory.Delete(folder, true);
             }

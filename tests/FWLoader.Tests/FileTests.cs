@@ -169,7 +169,7 @@ namespace FWLoader.Tests
         /// </summary>
         void Read_Versions(string text)
         {
-            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; ProgramFixture.Set(p.Form, "public_folder_exists", true); });
+            p.Factory_Build(true, share: true);
             File.WriteAllText(Versions, text);
             lock (p.Messages) p.Messages.Clear();
             p.Disconnect();
@@ -180,7 +180,7 @@ namespace FWLoader.Tests
 
         void Factory_Off()
         {
-            p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+            p.Factory_Build(false);
             MainForm.master_main_file_name = "SSG_master";
             File.Delete(Versions);
         }

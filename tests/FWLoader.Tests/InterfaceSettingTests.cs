@@ -78,7 +78,7 @@ namespace FWLoader.Tests
             p.StartSim(false);
             p.ShowAdvanced();
             Assert.True(p.Connect(3));
-            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; ProgramFixture.Set(p.Form, "public_folder_exists", true); });
+            p.Factory_Build(true, share: true);
             try
             {
                 p.Click("GetDeviceSerial_button");
@@ -95,7 +95,7 @@ namespace FWLoader.Tests
             }
             finally
             {
-                p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+                p.Factory_Build(false);
                 p.Disconnect();
                 p.StartSim(false);
             }
@@ -105,8 +105,8 @@ namespace FWLoader.Tests
         public void Unticking_the_local_database_without_the_shared_folder_keeps_the_local_database()
         {
             lock (p.Messages) p.Messages.Clear();
-            p.Ui(() => { p.Form.FULL_VERSION = true; p.Get<CheckBox>("choose_database_checkBox").Checked = false; });
-            p.Ui(() => { p.Form.FULL_VERSION = false; p.Get<CheckBox>("choose_database_checkBox").Checked = true; });
+            p.Factory_Build(true);
+            p.Factory_Build(false);
             Assert.Contains(p.Messages, m => m.Contains("Public database not found, the program will continue using the local database"));
         }
     }

@@ -52,10 +52,10 @@ namespace FWLoader.Tests
             });
         }
 
-        public void StartSim(bool modbus_tcp)
+        public void StartSim(bool modbus_tcp, int modules = 3)
         {
             Sim?.Stop();
-            Sim = new DeviceSim.Simulator(IPAddress.Loopback, MainForm.DEF_PORT, MainForm.DEF_PORT + 1, modbus_tcp);
+            Sim = new DeviceSim.Simulator(IPAddress.Loopback, MainForm.DEF_PORT, MainForm.DEF_PORT + 1, modbus_tcp, modules: modules);
             Sim.Start();
         }
 
@@ -150,6 +150,17 @@ namespace FWLoader.Tests
             for (int i = 0; i < 50 && Ui(() => System.Windows.Forms.Form.ActiveForm) != Form; i++) Thread.Sleep(100);
             if (Get<ToolStripMenuItem>("showAdvancedToolStripMenuItem").Text == "Show Advanced") Click("showAdvancedToolStripMenuItem");
         }
+
+        /// <summary>
+        /// Makes this program the factory build (FULL_VERSION) with the local database box unticked, or
+        /// the field build with it ticked again; share takes the factory's shared folder, which isn't here, as found.
+        /// </summary>
+        public void Factory_Build(bool on, bool share = false) => Ui(() =>
+        {
+            Form.FULL_VERSION = on;
+            ((CheckBox)Member(Form, "choose_database_checkBox")).Checked = !on;
+            if (share) Set(Form, "public_folder_exists", true);
+        });
 
         public string Log => Ui(() => Form.source.Text);
 

@@ -1,5 +1,3 @@
-using System.Net;
-using FWLoaderMainForm;
 using Xunit;
 
 namespace FWLoader.Tests
@@ -22,9 +20,7 @@ namespace FWLoader.Tests
         [Fact]
         public void Read_Status_lists_the_master_and_every_module_with_serial_ID_version_and_state()
         {
-            p.Sim.Stop();
-            p.Sim = new DeviceSim.Simulator(IPAddress.Loopback, MainForm.DEF_PORT, MainForm.DEF_PORT + 1, false, modules: 13);
-            p.Sim.Start();
+            p.StartSim(false, 13);
             p.ShowAdvanced();
             Assert.True(p.Connect(3));
             p.Click("button_status");

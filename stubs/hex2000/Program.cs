@@ -1,7 +1,7 @@
-// A plain stand-in for hex2000.exe, the outside converter that Get Firmware (MainForm.8.cs,
+// A plain stand-in for hex2000.exe, the outside converter that Get Firmware (MainForm.Buttons.cs,
 // generate_file_button_Click) runs as "hex2000.exe <name>.out -gpio16 -a". Only the first argument
 // is used; the options are ignored. It writes <name>.a00 and <name>.a10 next to the input, as the
-// text images ProcessProgramArchive (MainForm.cs) and ProcessDataArchive (MainForm.2.cs) read:
+// text images ProcessProgramArchive (MainForm.cs) and ProcessDataArchive (MainForm.Uploading.cs) read:
 // a "$A" + six hex digits + "," line opens each section, then lines of bytes in hex, one space apart.
 //
 // How the input becomes the images:

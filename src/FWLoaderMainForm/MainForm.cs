@@ -647,7 +647,7 @@ namespace FWLoaderMainForm
         public bool PathExists(String path)
         {
             Thread t;
-            bool r;
+            bool joined;
 
             //threads only execute funcitons without parameters, so we create a local cass to store the pararmeters
             //and keep the result and on the classe we create a method to call the fucntion (to be in the scope of the local class
@@ -660,9 +660,9 @@ namespace FWLoaderMainForm
 
             // Waits at most 500 ms, so a network path that stalls cannot block start-up. A timeout
             // is treated as the path not existing.
-            r = t.Join(500); // wait for join but set a max time out of 500ms!
+            joined = t.Join(500); // wait for join but set a max time out of 500ms!
 
-            if (!r) //if join ended because the timeout went off, then we should abort the thread!!
+            if (!joined) //if join ended because the timeout went off, then we should abort the thread!!
             {
                 rt.exists = false;
                 // Thread.Abort is available on .NET Framework.
@@ -718,13 +718,13 @@ namespace FWLoaderMainForm
             }
       
             /*register current version in file field to know if update is needed or not*/
-            double temp;
-            Double.TryParse(Version_Master_textBox.Text, out temp);
-            // A version text such as "3.405" becomes 3405. Text that does not parse leaves temp at
+            double version_number;
+            Double.TryParse(Version_Master_textBox.Text, out version_number);
+            // A version text such as "3.405" becomes 3405. Text that does not parse leaves it at
             // 0, giving 0.
-            last_version_master = System.Convert.ToInt32(temp * 1000);
-            Double.TryParse(Version_Module_textBox.Text, out temp);
-            last_version_module = System.Convert.ToInt32(temp * 1000);
+            last_version_master = System.Convert.ToInt32(version_number * 1000);
+            Double.TryParse(Version_Module_textBox.Text, out version_number);
+            last_version_module = System.Convert.ToInt32(version_number * 1000);
             Master_radioButton.Checked = true;
             init_version_flag = false;
 
@@ -819,7 +819,7 @@ namespace FWLoaderMainForm
 
             int MAX_ADDR_SECTORS = 4;
             int i, j=0, k = 0;
-            uint temp = 0;
+            uint section_address = 0;
             bool odd = true;
 
             LengthProgData_Sectors = new ushort[MAX_ADDR_SECTORS];
@@ -849,10 +849,10 @@ namespace FWLoaderMainForm
                         // The address is the six hex digits after the two-character prefix, so
                         // "$A3f2003," gives 0x3F2003.
                         AddressProg_Sector1 = Convert.ToUInt32((LineReaded.Substring(2, 6)), 16);
-                        temp = Convert.ToUInt32((LineReaded.Substring(2, 6)), 16);
+                        section_address = Convert.ToUInt32((LineReaded.Substring(2, 6)), 16);
                         
                     }
-                    else if ((j >= 1) && temp < 0x3F6000)
+                    else if ((j >= 1) && section_address < 0x3F6000)
                     {
 
                         // Stores the word count of the section that just ended, before j moves on
@@ -860,15 +860,15 @@ namespace FWLoaderMainForm
                         LengthProgData_Sectors[j - 1] = length_words;
                         j++;
 
-                        Show_and_Save_Log("Flash Program Section " + Convert.ToString(temp, 16) + "  Words: 0x" + Convert.ToString(length_words, 16) + "\r\n",true);
+                        Show_and_Save_Log("Flash Program Section " + Convert.ToString(section_address, 16) + "  Words: 0x" + Convert.ToString(length_words, 16) + "\r\n",true);
 
-                        temp = Convert.ToUInt32((LineReaded.Substring(2, 6)), 16);
+                        section_address = Convert.ToUInt32((LineReaded.Substring(2, 6)), 16);
                         // A fifth program section would make j reach 5, and
                         // LengthProgData_Sectors[j - 1] would then throw, because the array holds
                         // only four entries.
-                        if ((j == 2) && temp < 0x3F6000) AddressProg_Sector2 = temp;
-                        if ((j == 3) && temp < 0x3F6000) AddressProg_Sector3 = temp;
-                        if ((j == 4) && temp < 0x3F6000) AddressProg_Sector4 = temp;
+                        if ((j == 2) && section_address < 0x3F6000) AddressProg_Sector2 = section_address;
+                        if ((j == 3) && section_address < 0x3F6000) AddressProg_Sector3 = section_address;
+                        if ((j == 4) && section_address < 0x3F6000) AddressProg_Sector4 = section_address;
 
                     }
                     // Word and line counters restart on every address line, so each count covers a
@@ -904,10 +904,10 @@ namespace FWLoaderMainForm
             }
 
             // FOR THE LAST PROGRAM BLOCK!!! 
-            if (j >= 1 && temp < 0x3F6000)
+            if (j >= 1 && section_address < 0x3F6000)
             {
                 LengthProgData_Sectors[j - 1] = length_words;
-                Show_and_Save_Log("Flash Program Section " + Convert.ToString(temp, 16) + "  Words: 0x" + Convert.ToString(length_words, 16) + "\r\n",true);
+                Show_and_Save_Log("Flash Program Section " + Convert.ToString(section_address, 16) + "  Words: 0x" + Convert.ToString(length_words, 16) + "\r\n",true);
 
             }
 

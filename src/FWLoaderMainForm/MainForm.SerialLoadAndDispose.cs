@@ -30,8 +30,7 @@ namespace FWLoaderMainForm
 						ButtonsEnable(this, true, ((Button)sender).Text);
 						return;
 					}
-				int device_id = get_address_ID( );
-				Read_Serial_Device(device_id, true);
+				Read_Serial_Device(get_address_ID(), true);
 				EnableCreateDeviceIdButton();
 
 				toolStripStatus_SN_Label.Text = "";

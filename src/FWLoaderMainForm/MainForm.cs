@@ -498,8 +498,7 @@ namespace FWLoaderMainForm
             Byte[] defaultIP = { DEF_IP_0, DEF_IP_1, DEF_IP_2, DEF_IP_3 };
             // The app setting "IPAddress" must be present and valid. A missing key throws a null
             // reference and bad text throws a format error, both inside the constructor.
-            string IP = System.Configuration.ConfigurationManager.AppSettings["IPAddress"].ToString();
-            _IPAddress = IPAddress.Parse(IP);
+            _IPAddress = IPAddress.Parse(System.Configuration.ConfigurationManager.AppSettings["IPAddress"].ToString());
             _Port = DEF_PORT;
 
             // FULL_VERSION is false by default, so access to the public folder is assumed off
@@ -544,8 +543,7 @@ namespace FWLoaderMainForm
             last_interface_used = 0;
 
             Read_Firmware_Version_From_Files();
-            System.Diagnostics.Process process = null;
-            process = System.Diagnostics.Process.GetCurrentProcess();
+            System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess();
             // Real-time priority is only granted with administrator rights; otherwise Windows sets
             // it to High without an error.
             process.PriorityClass = System.Diagnostics.ProcessPriorityClass.RealTime;

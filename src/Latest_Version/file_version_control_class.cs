@@ -206,10 +206,9 @@ namespace Latest_Version
         {
             try
             {
-                string new_output_filename = file_name;
                 // The path must contain the expected file name without ".out". The cut below then
                 // keeps everything before the name and drops the separator.
-                if (!filename_with_path.Contains(new_output_filename.Replace(".out", "")))
+                if (!filename_with_path.Contains(file_name.Replace(".out", "")))
                 {
                     MessageBox.Show("Filename does not match", "Error");
                     return false;

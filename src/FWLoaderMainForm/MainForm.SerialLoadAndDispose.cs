@@ -93,7 +93,7 @@ namespace FWLoaderMainForm
 
 		#endregion
 
-		#region Загрзка Кода
+		#region Form load
 
 
 			private void Form1_Load(object sender, EventArgs e)

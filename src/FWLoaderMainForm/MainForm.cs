@@ -687,7 +687,7 @@ namespace FWLoaderMainForm
             // the file name and leaves the folder, which becomes the current directory for the
             // file processing that follows.
             openFileDialog1.FileName = openFileDialog1.InitialDirectory + "\\" + master_main_file_name+".a00";
-            System.IO.Directory.SetCurrentDirectory(openFileDialog1.FileName.Substring(0, openFileDialog1.FileName.Length - openFileDialog1.SafeFileName.Length)); ;
+            System.IO.Directory.SetCurrentDirectory(openFileDialog1.FileName.Substring(0, openFileDialog1.FileName.Length - openFileDialog1.SafeFileName.Length));
             ProcessDataArchive();
             
             Module_radioButton.Checked = true;

@@ -721,14 +721,14 @@ namespace FWLoaderMainForm
 		// check the firmware version in the connected modules
 		private bool Check_VerAndStatus_Modules_Connected()
 		{
-			cmd=17;
+			cmd=CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
 			Show_and_Save_Log("\r\nChecking version and flags of the modules connected...\r\n", true);
 			// Modules without a reply are ignored; the first one below the last module version or
 			// with any of the low three flag bits set fails the check.
 			for(int CAN_ID_temp=1;CAN_ID_temp<=MAX_NUMBER_OF_DEVICES;CAN_ID_temp++)
 			{
 				Thread.Sleep(10);
-				if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null,31, CAN_ID_temp, cmd, 1, data_in))
+				if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null,RPDO1, CAN_ID_temp, cmd, 1, data_in))
 				{	// OK
 					// The version is bits 32 to 47 of the first reply word.
 					UInt32 version_temp = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
@@ -749,12 +749,12 @@ namespace FWLoaderMainForm
 		// check the firmware version in the connected masters
 		private bool Check_Version_Masters_Connected()
 		{
-			cmd=17;
+			cmd=CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
 			// Masters occupy 257 to 272.
 			for(int CAN_ID_temp=257;CAN_ID_temp<273;CAN_ID_temp++)
 			{
 				Thread.Sleep(10);
-				if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null,31, CAN_ID_temp, cmd, 1, data_in))
+				if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null,RPDO1, CAN_ID_temp, cmd, 1, data_in))
 				{	// OK
 					UInt32 version_temp = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
 					if(version_temp < last_version_master)
@@ -803,7 +803,7 @@ namespace FWLoaderMainForm
 			else if(CAN_ID_temp == 255)// if the device was in protocol search
 			{
 				SlaveModBusAddress = 1;//Prepare SlaveModBusAddress for silence all command
-				if(protocol == 1)
+				if(protocol == PROTOCOLO_MOD_RS232)
 				{ 
 					if(!ask_for_serial_state())
 					{
@@ -854,8 +854,8 @@ namespace FWLoaderMainForm
 					Thread.Sleep(10);
 
 					//attempt communication for checking
-					cmd=17;
-					if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null, 31, CAN_ID_temp, cmd, 1, data_in))
+					cmd=CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+					if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null, RPDO1, CAN_ID_temp, cmd, 1, data_in))
 					{
 						// there was response, do a reset and wait
 						Thread.Sleep(10);
@@ -1024,7 +1024,7 @@ namespace FWLoaderMainForm
 				{
 					// An all-ones ID at the search address switches to protocol 2.
 					if(ID_read == 0xFFFFFFFF && CAN_ID_temp == 255)
-						protocol=2;
+						protocol=PROTOCOLO_STANDARD_CANU2;
 				}
 
 				if(protocol_1_in_tcp)

@@ -225,7 +225,7 @@ namespace FWLoaderMainForm
 			Directory.SetCurrentDirectory(Application.StartupPath);
 			// Opens the adapter at "250" with the all-ones acceptance mask so every frame is
 			// received; a zero handle means the open failed.
-			handle = LAWICEL.canusb_Open(IntPtr.Zero,"250",0,Convert.ToUInt32(0xFFFFFFFF),3);
+			handle = LAWICEL.canusb_Open(IntPtr.Zero,"250",0,0xFFFFFFFF,3);
 
 			if (handle !=0 )
 			{
@@ -270,13 +270,13 @@ namespace FWLoaderMainForm
 		//Flush CAN 
 		public void Flush_CAN()
 		{
-			Int32 result = LAWICEL.canusb_Flush(handle,2);
+			LAWICEL.canusb_Flush(handle,2);
 		}//END void Flush_CAN()
 
 		//Flush CAN Don't wait
 		public void Flush_CAN_DontWait()
 		{
-			Int32 result = LAWICEL.canusb_Flush(handle,1);
+			LAWICEL.canusb_Flush(handle,1);
 		}//END void Flush_CAN_DontWait()
 
 		//Update a Range of Masters ---------------------------------------------------------------------

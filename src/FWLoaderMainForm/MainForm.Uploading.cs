@@ -17,8 +17,8 @@ namespace FWLoaderMainForm
 		{
 			// generate the sectored archive for the flash data
 			string fileNameData_hex = openFileDialog1.FileName.Substring(0,openFileDialog1.FileName.Length - 3) + "a10";
-			FileInfo FileInfo_1 = new FileInfo(fileNameData_hex);
-            TextReader stream_1 = FileInfo_1.OpenText();
+			FileInfo data_file = new FileInfo(fileNameData_hex);
+            TextReader reader = data_file.OpenText();
 			try
 			{
 
@@ -27,9 +27,9 @@ namespace FWLoaderMainForm
 
 			int iterator = 0;
 			int index_words = 0;
-			int iterator_32b=0;
+			int sector=0;
 			UInt32 address_temp = 0;
-			bool flag = true;
+			bool high_byte_next = true;
 			string value, value_high, value_low;
 
 			// sector length
@@ -37,37 +37,37 @@ namespace FWLoaderMainForm
 			for(iterator=0;iterator<4;iterator++)
 				LengthData_Sectors[iterator]=0;
 
-			string line = stream_1.ReadLine();
+			string line = reader.ReadLine();
 			while (line != null)
 			{
 				if(line[0] == '$') //check for new sector
 				{
 					// Counting starts only at the first header whose third character is '3'; data
 					// before it is counted but discarded when the next header resets the counters.
-					if(iterator_32b == 0) //find new sector
+					if(sector == 0) //find new sector
 					{
 						if(line[2] == '3') //temporal test
 						{
-							iterator_32b++;
+							sector++;
 							AddressData_Sector1 = Convert.ToUInt32(line.Substring(2,6),16);
 							address_temp = Convert.ToUInt32(line.Substring(2,6),16);
 						}
 					}
-					else if(iterator_32b >= 1 && address_temp < 0x3F2000) //new sector
+					else if(sector >= 1 && address_temp < 0x3F2000) //new sector
 					{
-						LengthData_Sectors[iterator_32b-1] = length_words;
-						iterator_32b++;
+						LengthData_Sectors[sector-1] = length_words;
+						sector++;
 						if(!about_form_flag && !init_version_flag)
 							Show_and_Save_Log("Flash Data Section " + Convert.ToString(address_temp,16) + 
 								"  Words: 0x" + Convert.ToString(length_words,16) + "\r\n",true);
 						address_temp = Convert.ToUInt32(line.Substring(2,6),16);
 						// Sectors at or above 0x3F6000 keep their length but their start address
 						// is not recorded.
-						if(iterator_32b==2 && address_temp < 0x3F6000)
+						if(sector==2 && address_temp < 0x3F6000)
 							AddressData_Sector2 = address_temp;
-						if(iterator_32b==3 && address_temp < 0x3F6000)
+						if(sector==3 && address_temp < 0x3F6000)
 							AddressData_Sector3 = address_temp;
-						if(iterator_32b==4 && address_temp < 0x3F6000)
+						if(sector==4 && address_temp < 0x3F6000)
 							AddressData_Sector4 = address_temp;
 					}
 					
@@ -91,19 +91,19 @@ namespace FWLoaderMainForm
 				}//END if(line[0] != '$')
 
 
-				line = stream_1.ReadLine();
+				line = reader.ReadLine();
 			}//END while (line != null)
 			
 			// The last sector has no following header, so its length is stored here after the file
 			// ends, under the same address limit as inside the loop.
-			if(iterator_32b >= 1 && address_temp < 0x3F2000)
+			if(sector >= 1 && address_temp < 0x3F2000)
 			{
-				LengthData_Sectors[iterator_32b-1] = length_words;
+				LengthData_Sectors[sector-1] = length_words;
 				if(!about_form_flag && !init_version_flag) 
 					Show_and_Save_Log("Flash Data Section " + Convert.ToString(address_temp,16) + 
 						"  Words: 0x" + Convert.ToString(length_words,16) + "\r\n",true);
 			}
-			stream_1.Close();
+			reader.Close();
 			//END First Calculations
 
 			//Assign the sector length
@@ -115,26 +115,26 @@ namespace FWLoaderMainForm
 			//now assign the sector files to be written to the Flexasd. 
 			length_words =0;
 			length_line =0; 
-			iterator_32b = 0;
+			sector = 0;
 			index_words = 0;
-			flag = true;
-			stream_1 = FileInfo_1.OpenText();
-			line = stream_1.ReadLine();
+			high_byte_next = true;
+			reader = data_file.OpenText();
+			line = reader.ReadLine();
 			while (line != null)
 			{
 				if(line[0] == '$') //check for new sector
 				{
-					if(iterator_32b == 0) //find new sector
+					if(sector == 0) //find new sector
 					{
 						if(line[2] == '3') //temporal test
 						{
-							iterator_32b++;
+							sector++;
 							line_ant = line;
 						}
 					}
-					else if(iterator_32b >= 1 && Convert.ToUInt32(line_ant.Substring(2,6),16) < 0x3F2000) //new sector
+					else if(sector >= 1 && Convert.ToUInt32(line_ant.Substring(2,6),16) < 0x3F2000) //new sector
 					{
-						iterator_32b++;
+						sector++;
 						line_ant = line;
 					}
 					
@@ -164,31 +164,31 @@ namespace FWLoaderMainForm
 						// Bytes are paired big-endian: the first byte seen becomes the high half
 						// of the word, the next the low half. The flag is not reset at sector
 						// headers, so an odd byte count on a line carries over into the next line.
-						if(flag)
+						if(high_byte_next)
 						{
 							value_high = value;
-							flag =false;
+							high_byte_next =false;
 						}
 						else
 						{
 							value_low = value;
 							value = value_high + value_low;
-							if(iterator_32b==1 && BufferData16_Sector1.Length > 0)
+							if(sector==1 && BufferData16_Sector1.Length > 0)
 								BufferData16_Sector1[index_words++] = Convert.ToUInt16(value,16);
-							else if(iterator_32b==2 && BufferData16_Sector2.Length > 0)
+							else if(sector==2 && BufferData16_Sector2.Length > 0)
 								BufferData16_Sector2[index_words++] = Convert.ToUInt16(value,16);
-							else if(iterator_32b==3 && BufferData16_Sector3.Length > 0)
+							else if(sector==3 && BufferData16_Sector3.Length > 0)
 								BufferData16_Sector3[index_words++] = Convert.ToUInt16(value,16);
-							else if(iterator_32b==4 && BufferData16_Sector4.Length > 0)
+							else if(sector==4 && BufferData16_Sector4.Length > 0)
 								BufferData16_Sector4[index_words++] = Convert.ToUInt16(value,16);
-							flag = true;
+							high_byte_next = true;
 						}
 					}
 
 					length_line=0;
 				}//END if(line[0] != '$')
 
-				line = stream_1.ReadLine();
+				line = reader.ReadLine();
 			}//END while (line != null)
 
 			// read version number to be loaded ---------------[revision software]
@@ -212,7 +212,7 @@ namespace FWLoaderMainForm
 			}
 			finally
 			{
-				stream_1.Close();
+				reader.Close();
 			}
 		}//END void ProcessDataArchive()
 

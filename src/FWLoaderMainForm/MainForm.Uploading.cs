@@ -284,7 +284,7 @@ namespace FWLoaderMainForm
 		{
 			// Resolves the entered range to bus IDs and updates each master in turn; any upload or
 			// restart failure ends the whole run, not just the current device.
-			int CAN_ID_temp,II;
+			int CAN_ID_temp,can_id;
 			int InitCAN_ID = (Convert.ToInt32(InitCAN_IDtextBox.Text));
 			int EndCAN_ID = (Convert.ToInt32(EndCAN_IDtextBox.Text));
 
@@ -315,12 +315,12 @@ namespace FWLoaderMainForm
 			Thread.Sleep(20);
 
 			Show_and_Save_Log("\r\n================ Manual master update starting ================\r\n", true);
-			for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 			{
 
-				if (!Check_FWVersion_HW_Compatibility (II, true))
+				if (!Check_FWVersion_HW_Compatibility (can_id, true))
 				{
-					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",II)
+					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",can_id)
 						+ " skipping incompatible device and firmware update", true);
 					//No compatibility, skip the update
 				}
@@ -329,21 +329,21 @@ namespace FWLoaderMainForm
 
 					//Clear Progress bar and timer
 					Clear_ProgressBar_InitVars();
-					toolStripStatus_DeviceOfTotal_Label.Text="Master " +  Convert.ToString(II - InitCAN_ID + 1) 
+					toolStripStatus_DeviceOfTotal_Label.Text="Master " +  Convert.ToString(can_id - InitCAN_ID + 1) 
 						+ " of " + Convert.ToString(EndCAN_ID - InitCAN_ID + 1);
 
-					Show_and_Save_Log("\r\nStarting master Address_ID: " + String.Format("0x{0:X3}",II) + " uploading...\r\n", true);
-					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",II);
+					Show_and_Save_Log("\r\nStarting master Address_ID: " + String.Format("0x{0:X3}",can_id) + " uploading...\r\n", true);
+					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",can_id);
 					Application.DoEvents();
 
 					//Store the actual CAN_ID
-					CAN_ID_temp = II;
+					CAN_ID_temp = can_id;
 
 					Read_Serial_Device(CAN_ID_temp, false);
 					// A zero serial means no reply; the device is skipped and the range continues.
 					if (serial_read == 0)
 					{	 
-						Show_and_Save_Log("Address_ID = " + Convert.ToString(II) + " did not response\r\n", true);
+						Show_and_Save_Log("Address_ID = " + Convert.ToString(can_id) + " did not response\r\n", true);
 						continue;
 					}
 					
@@ -426,7 +426,7 @@ namespace FWLoaderMainForm
 					toolStripStatus_DeviceOfTotal_Label.Text="";
 				}
 				
-			}//end for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			}//end for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 		}//END public void Update_Manual_Masters()
 
 
@@ -437,7 +437,7 @@ namespace FWLoaderMainForm
 			// addressed.
 			CAN_ID = 257; // default CAN_ID
 
-			int II;
+			int can_id;
 			int CAN_ID_temp;
 			
 			int InitCAN_ID = (Convert.ToInt32(InitCAN_IDtextBox.Text));
@@ -455,12 +455,12 @@ namespace FWLoaderMainForm
 			Turn_Off_Broadcast(InitCAN_ID);
 
 			Show_and_Save_Log("\r\n================ Manual modules update starting ================\r\n", true);
-			for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 			{
 				//Compatibility Check
-				if (!Check_FWVersion_HW_Compatibility (II, true))
+				if (!Check_FWVersion_HW_Compatibility (can_id, true))
 				{
-					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",II)
+					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",can_id)
 						+ " skipping incompatible device and firmware update", true);
 					//No compatibility, skip the update
 				}
@@ -470,26 +470,26 @@ namespace FWLoaderMainForm
 					//Clear Progress bar and timer
 					Clear_ProgressBar_InitVars();
 
-					Show_and_Save_Log("\r\nStarting module Address_ID: " + String.Format("0x{0:X3}",II) + " uploading...\r\n", true);
-					toolStripStatus_DeviceOfTotal_Label.Text="Module " +  Convert.ToString(II - InitCAN_ID + 1) 
+					Show_and_Save_Log("\r\nStarting module Address_ID: " + String.Format("0x{0:X3}",can_id) + " uploading...\r\n", true);
+					toolStripStatus_DeviceOfTotal_Label.Text="Module " +  Convert.ToString(can_id - InitCAN_ID + 1) 
 						+ " of " + Convert.ToString(EndCAN_ID - InitCAN_ID + 1);
-					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",II);
+					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",can_id);
 					Application.DoEvents();
 
-					Read_Serial_Device(II, false);
+					Read_Serial_Device(can_id, false);
 					if (serial_read == 0)
 					{	 
-						Show_and_Save_Log("Address_ID = " + Convert.ToString(II) + " did not respond\r\n", true);
+						Show_and_Save_Log("Address_ID = " + Convert.ToString(can_id) + " did not respond\r\n", true);
 						continue;
 					}
 
 					// change format and show connection status
 					Apply_Format_SN_And_Show_Status(serial_read);
 
-					Read_Firmware_Version(II);
+					Read_Firmware_Version(can_id);
 
 					// Send restart, going into boot again and leaving the protocol used for boot
-					Send_Reset(II,TIME_AFTER_RESET);
+					Send_Reset(can_id,TIME_AFTER_RESET);
 
 					Silence_CAN_Devices_MainFirm(0,"module");
 					Thread.Sleep(20);
@@ -538,7 +538,7 @@ namespace FWLoaderMainForm
 					Enable_Listen_CAN_Devices_MainFirm(0,"module");//Always Module in this function
 					Thread.Sleep(10);
 				}
-			}//END  for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			}//END  for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 
 			// Enable master ISR risk of module faults
 			EnableMaster_ISRCAN_0_Reset_Faults();

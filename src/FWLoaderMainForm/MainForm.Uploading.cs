@@ -829,10 +829,10 @@ namespace FWLoaderMainForm
 		private int Look_For_CAN_ID_After_Reset(int index_temp)
 		{
 			int CAN_ID_temp = 0;
-			bool max_attempts = false;
+			bool gave_up = false;
 			int num_attempts = 0;
-			int max_temp = 5; // locking for another 5 attempts
-			while(CAN_ID_temp == 0 && !max_attempts)
+			int attempt_limit = 5; // locking for another 5 attempts
+			while(CAN_ID_temp == 0 && !gave_up)
 			{
 				// Bit 0x100 marks a master ID, which boots at 257; modules boot at 1 to 3.
 				if((devices_to_update[index_temp].can_id & 0x100) != 0) // master
@@ -871,22 +871,22 @@ namespace FWLoaderMainForm
 					if(CAN_ID_temp == 0)
 					{
 						num_attempts++;
-						if(num_attempts < max_temp) 
+						if(num_attempts < attempt_limit) 
 						{
 							if(num_attempts <= 1)
 								Show_and_Save_Log("Retrying searching after reset...\r\n", show_debug_messages);
 							Thread.Sleep(500);
 						}
 						else // give up
-							max_attempts = true;
+							gave_up = true;
 					}
 				}
 			}
-			if(max_attempts)
+			if(gave_up)
 			{
 				Show_and_Save_Log("It was not possible to find a Address_ID with the serial: " 
 					+ Convert.ToString(devices_to_update[index_temp].serial_number)
-					+ " after reset, attempts: " + Convert.ToString(max_temp) + "\r\n", true);
+					+ " after reset, attempts: " + Convert.ToString(attempt_limit) + "\r\n", true);
 				return 0;
 			}
 			else

@@ -17,8 +17,8 @@ namespace FWLoaderMainForm
 		{
 			// generate the sectored archive for the flash data
 			string fileNameData_hex = openFileDialog1.FileName.Substring(0,openFileDialog1.FileName.Length - 3) + "a10";
-			FileInfo FileInfo_1 = new FileInfo(fileNameData_hex);
-            TextReader stream_1 = FileInfo_1.OpenText();
+			FileInfo data_file = new FileInfo(fileNameData_hex);
+            TextReader reader = data_file.OpenText();
 			try
 			{
 
@@ -27,9 +27,9 @@ namespace FWLoaderMainForm
 
 			int iterator = 0;
 			int index_words = 0;
-			int iterator_32b=0;
+			int sector=0;
 			UInt32 address_temp = 0;
-			bool flag = true;
+			bool high_byte_next = true;
 			string value, value_high, value_low;
 
 			// sector length
@@ -37,37 +37,37 @@ namespace FWLoaderMainForm
 			for(iterator=0;iterator<4;iterator++)
 				LengthData_Sectors[iterator]=0;
 
-			string line = stream_1.ReadLine();
+			string line = reader.ReadLine();
 			while (line != null)
 			{
 				if(line[0] == '$') //check for new sector
 				{
 					// Counting starts only at the first header whose third character is '3'; data
 					// before it is counted but discarded when the next header resets the counters.
-					if(iterator_32b == 0) //find new sector
+					if(sector == 0) //find new sector
 					{
 						if(line[2] == '3') //temporal test
 						{
-							iterator_32b++;
+							sector++;
 							AddressData_Sector1 = Convert.ToUInt32(line.Substring(2,6),16);
 							address_temp = Convert.ToUInt32(line.Substring(2,6),16);
 						}
 					}
-					else if(iterator_32b >= 1 && address_temp < 0x3F2000) //new sector
+					else if(sector >= 1 && address_temp < 0x3F2000) //new sector
 					{
-						LengthData_Sectors[iterator_32b-1] = length_words;
-						iterator_32b++;
+						LengthData_Sectors[sector-1] = length_words;
+						sector++;
 						if(!about_form_flag && !init_version_flag)
 							Show_and_Save_Log("Flash Data Section " + Convert.ToString(address_temp,16) + 
 								"  Words: 0x" + Convert.ToString(length_words,16) + "\r\n",true);
 						address_temp = Convert.ToUInt32(line.Substring(2,6),16);
 						// Sectors at or above 0x3F6000 keep their length but their start address
 						// is not recorded.
-						if(iterator_32b==2 && address_temp < 0x3F6000)
+						if(sector==2 && address_temp < 0x3F6000)
 							AddressData_Sector2 = address_temp;
-						if(iterator_32b==3 && address_temp < 0x3F6000)
+						if(sector==3 && address_temp < 0x3F6000)
 							AddressData_Sector3 = address_temp;
-						if(iterator_32b==4 && address_temp < 0x3F6000)
+						if(sector==4 && address_temp < 0x3F6000)
 							AddressData_Sector4 = address_temp;
 					}
 					
@@ -91,19 +91,19 @@ namespace FWLoaderMainForm
 				}//END if(line[0] != '$')
 
 
-				line = stream_1.ReadLine();
+				line = reader.ReadLine();
 			}//END while (line != null)
 			
 			// The last sector has no following header, so its length is stored here after the file
 			// ends, under the same address limit as inside the loop.
-			if(iterator_32b >= 1 && address_temp < 0x3F2000)
+			if(sector >= 1 && address_temp < 0x3F2000)
 			{
-				LengthData_Sectors[iterator_32b-1] = length_words;
+				LengthData_Sectors[sector-1] = length_words;
 				if(!about_form_flag && !init_version_flag) 
 					Show_and_Save_Log("Flash Data Section " + Convert.ToString(address_temp,16) + 
 						"  Words: 0x" + Convert.ToString(length_words,16) + "\r\n",true);
 			}
-			stream_1.Close();
+			reader.Close();
 			//END First Calculations
 
 			//Assign the sector length
@@ -115,26 +115,26 @@ namespace FWLoaderMainForm
 			//now assign the sector files to be written to the Flexasd. 
 			length_words =0;
 			length_line =0; 
-			iterator_32b = 0;
+			sector = 0;
 			index_words = 0;
-			flag = true;
-			stream_1 = FileInfo_1.OpenText();
-			line = stream_1.ReadLine();
+			high_byte_next = true;
+			reader = data_file.OpenText();
+			line = reader.ReadLine();
 			while (line != null)
 			{
 				if(line[0] == '$') //check for new sector
 				{
-					if(iterator_32b == 0) //find new sector
+					if(sector == 0) //find new sector
 					{
 						if(line[2] == '3') //temporal test
 						{
-							iterator_32b++;
+							sector++;
 							line_ant = line;
 						}
 					}
-					else if(iterator_32b >= 1 && Convert.ToUInt32(line_ant.Substring(2,6),16) < 0x3F2000) //new sector
+					else if(sector >= 1 && Convert.ToUInt32(line_ant.Substring(2,6),16) < 0x3F2000) //new sector
 					{
-						iterator_32b++;
+						sector++;
 						line_ant = line;
 					}
 					
@@ -164,31 +164,31 @@ namespace FWLoaderMainForm
 						// Bytes are paired big-endian: the first byte seen becomes the high half
 						// of the word, the next the low half. The flag is not reset at sector
 						// headers, so an odd byte count on a line carries over into the next line.
-						if(flag)
+						if(high_byte_next)
 						{
 							value_high = value;
-							flag =false;
+							high_byte_next =false;
 						}
 						else
 						{
 							value_low = value;
 							value = value_high + value_low;
-							if(iterator_32b==1 && BufferData16_Sector1.Length > 0)
+							if(sector==1 && BufferData16_Sector1.Length > 0)
 								BufferData16_Sector1[index_words++] = Convert.ToUInt16(value,16);
-							else if(iterator_32b==2 && BufferData16_Sector2.Length > 0)
+							else if(sector==2 && BufferData16_Sector2.Length > 0)
 								BufferData16_Sector2[index_words++] = Convert.ToUInt16(value,16);
-							else if(iterator_32b==3 && BufferData16_Sector3.Length > 0)
+							else if(sector==3 && BufferData16_Sector3.Length > 0)
 								BufferData16_Sector3[index_words++] = Convert.ToUInt16(value,16);
-							else if(iterator_32b==4 && BufferData16_Sector4.Length > 0)
+							else if(sector==4 && BufferData16_Sector4.Length > 0)
 								BufferData16_Sector4[index_words++] = Convert.ToUInt16(value,16);
-							flag = true;
+							high_byte_next = true;
 						}
 					}
 
 					length_line=0;
 				}//END if(line[0] != '$')
 
-				line = stream_1.ReadLine();
+				line = reader.ReadLine();
 			}//END while (line != null)
 
 			// read version number to be loaded ---------------[revision software]
@@ -212,7 +212,7 @@ namespace FWLoaderMainForm
 			}
 			finally
 			{
-				stream_1.Close();
+				reader.Close();
 			}
 		}//END void ProcessDataArchive()
 
@@ -225,7 +225,7 @@ namespace FWLoaderMainForm
 			Directory.SetCurrentDirectory(Application.StartupPath);
 			// Opens the adapter at "250" with the all-ones acceptance mask so every frame is
 			// received; a zero handle means the open failed.
-			handle = LAWICEL.canusb_Open(IntPtr.Zero,"250",0,Convert.ToUInt32(0xFFFFFFFF),3);
+			handle = LAWICEL.canusb_Open(IntPtr.Zero,"250",0,0xFFFFFFFF,3);
 
 			if (handle !=0 )
 			{
@@ -270,13 +270,13 @@ namespace FWLoaderMainForm
 		//Flush CAN 
 		public void Flush_CAN()
 		{
-			Int32 result = LAWICEL.canusb_Flush(handle,2);
+			LAWICEL.canusb_Flush(handle,2);
 		}//END void Flush_CAN()
 
 		//Flush CAN Don't wait
 		public void Flush_CAN_DontWait()
 		{
-			Int32 result = LAWICEL.canusb_Flush(handle,1);
+			LAWICEL.canusb_Flush(handle,1);
 		}//END void Flush_CAN_DontWait()
 
 		//Update a Range of Masters ---------------------------------------------------------------------
@@ -284,7 +284,7 @@ namespace FWLoaderMainForm
 		{
 			// Resolves the entered range to bus IDs and updates each master in turn; any upload or
 			// restart failure ends the whole run, not just the current device.
-			int CAN_ID_temp,II;
+			int CAN_ID_temp,can_id;
 			int InitCAN_ID = (Convert.ToInt32(InitCAN_IDtextBox.Text));
 			int EndCAN_ID = (Convert.ToInt32(EndCAN_IDtextBox.Text));
 
@@ -315,12 +315,12 @@ namespace FWLoaderMainForm
 			Thread.Sleep(20);
 
 			Show_and_Save_Log("\r\n================ Manual master update starting ================\r\n", true);
-			for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 			{
 
-				if (!Check_FWVersion_HW_Compatibility (II, true))
+				if (!Check_FWVersion_HW_Compatibility (can_id, true))
 				{
-					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",II)
+					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",can_id)
 						+ " skipping incompatible device and firmware update", true);
 					//No compatibility, skip the update
 				}
@@ -329,21 +329,21 @@ namespace FWLoaderMainForm
 
 					//Clear Progress bar and timer
 					Clear_ProgressBar_InitVars();
-					toolStripStatus_DeviceOfTotal_Label.Text="Master " +  Convert.ToString(II - InitCAN_ID + 1) 
+					toolStripStatus_DeviceOfTotal_Label.Text="Master " +  Convert.ToString(can_id - InitCAN_ID + 1) 
 						+ " of " + Convert.ToString(EndCAN_ID - InitCAN_ID + 1);
 
-					Show_and_Save_Log("\r\nStarting master Address_ID: " + String.Format("0x{0:X3}",II) + " uploading...\r\n", true);
-					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",II);
+					Show_and_Save_Log("\r\nStarting master Address_ID: " + String.Format("0x{0:X3}",can_id) + " uploading...\r\n", true);
+					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",can_id);
 					Application.DoEvents();
 
 					//Store the actual CAN_ID
-					CAN_ID_temp = II;
+					CAN_ID_temp = can_id;
 
 					Read_Serial_Device(CAN_ID_temp, false);
 					// A zero serial means no reply; the device is skipped and the range continues.
 					if (serial_read == 0)
 					{	 
-						Show_and_Save_Log("Address_ID = " + Convert.ToString(II) + " did not response\r\n", true);
+						Show_and_Save_Log("Address_ID = " + Convert.ToString(can_id) + " did not response\r\n", true);
 						continue;
 					}
 					
@@ -426,7 +426,7 @@ namespace FWLoaderMainForm
 					toolStripStatus_DeviceOfTotal_Label.Text="";
 				}
 				
-			}//end for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			}//end for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 		}//END public void Update_Manual_Masters()
 
 
@@ -437,7 +437,7 @@ namespace FWLoaderMainForm
 			// addressed.
 			CAN_ID = 257; // default CAN_ID
 
-			int II;
+			int can_id;
 			int CAN_ID_temp;
 			
 			int InitCAN_ID = (Convert.ToInt32(InitCAN_IDtextBox.Text));
@@ -455,12 +455,12 @@ namespace FWLoaderMainForm
 			Turn_Off_Broadcast(InitCAN_ID);
 
 			Show_and_Save_Log("\r\n================ Manual modules update starting ================\r\n", true);
-			for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 			{
 				//Compatibility Check
-				if (!Check_FWVersion_HW_Compatibility (II, true))
+				if (!Check_FWVersion_HW_Compatibility (can_id, true))
 				{
-					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",II)
+					Show_and_Save_Log("\r\nCAN ID: " + String.Format("0x{0:X3}",can_id)
 						+ " skipping incompatible device and firmware update", true);
 					//No compatibility, skip the update
 				}
@@ -470,26 +470,26 @@ namespace FWLoaderMainForm
 					//Clear Progress bar and timer
 					Clear_ProgressBar_InitVars();
 
-					Show_and_Save_Log("\r\nStarting module Address_ID: " + String.Format("0x{0:X3}",II) + " uploading...\r\n", true);
-					toolStripStatus_DeviceOfTotal_Label.Text="Module " +  Convert.ToString(II - InitCAN_ID + 1) 
+					Show_and_Save_Log("\r\nStarting module Address_ID: " + String.Format("0x{0:X3}",can_id) + " uploading...\r\n", true);
+					toolStripStatus_DeviceOfTotal_Label.Text="Module " +  Convert.ToString(can_id - InitCAN_ID + 1) 
 						+ " of " + Convert.ToString(EndCAN_ID - InitCAN_ID + 1);
-					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",II);
+					toolStripStatus_ID_Label.Text="ID: " +  String.Format("0x{0:X3}",can_id);
 					Application.DoEvents();
 
-					Read_Serial_Device(II, false);
+					Read_Serial_Device(can_id, false);
 					if (serial_read == 0)
 					{	 
-						Show_and_Save_Log("Address_ID = " + Convert.ToString(II) + " did not respond\r\n", true);
+						Show_and_Save_Log("Address_ID = " + Convert.ToString(can_id) + " did not respond\r\n", true);
 						continue;
 					}
 
 					// change format and show connection status
 					Apply_Format_SN_And_Show_Status(serial_read);
 
-					Read_Firmware_Version(II);
+					Read_Firmware_Version(can_id);
 
 					// Send restart, going into boot again and leaving the protocol used for boot
-					Send_Reset(II,TIME_AFTER_RESET);
+					Send_Reset(can_id,TIME_AFTER_RESET);
 
 					Silence_CAN_Devices_MainFirm(0,"module");
 					Thread.Sleep(20);
@@ -538,7 +538,7 @@ namespace FWLoaderMainForm
 					Enable_Listen_CAN_Devices_MainFirm(0,"module");//Always Module in this function
 					Thread.Sleep(10);
 				}
-			}//END  for (II=InitCAN_ID;II<=EndCAN_ID;II++)
+			}//END  for (can_id=InitCAN_ID;can_id<=EndCAN_ID;can_id++)
 
 			// Enable master ISR risk of module faults
 			EnableMaster_ISRCAN_0_Reset_Faults();
@@ -721,14 +721,14 @@ namespace FWLoaderMainForm
 		// check the firmware version in the connected modules
 		private bool Check_VerAndStatus_Modules_Connected()
 		{
-			cmd=17;
+			cmd=CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
 			Show_and_Save_Log("\r\nChecking version and flags of the modules connected...\r\n", true);
 			// Modules without a reply are ignored; the first one below the last module version or
 			// with any of the low three flag bits set fails the check.
 			for(int CAN_ID_temp=1;CAN_ID_temp<=MAX_NUMBER_OF_DEVICES;CAN_ID_temp++)
 			{
 				Thread.Sleep(10);
-				if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null,31, CAN_ID_temp, cmd, 1, data_in))
+				if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null,RPDO1, CAN_ID_temp, cmd, 1, data_in))
 				{	// OK
 					// The version is bits 32 to 47 of the first reply word.
 					UInt32 version_temp = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
@@ -749,12 +749,12 @@ namespace FWLoaderMainForm
 		// check the firmware version in the connected masters
 		private bool Check_Version_Masters_Connected()
 		{
-			cmd=17;
+			cmd=CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
 			// Masters occupy 257 to 272.
 			for(int CAN_ID_temp=257;CAN_ID_temp<273;CAN_ID_temp++)
 			{
 				Thread.Sleep(10);
-				if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null,31, CAN_ID_temp, cmd, 1, data_in))
+				if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null,RPDO1, CAN_ID_temp, cmd, 1, data_in))
 				{	// OK
 					UInt32 version_temp = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
 					if(version_temp < last_version_master)
@@ -803,7 +803,7 @@ namespace FWLoaderMainForm
 			else if(CAN_ID_temp == 255)// if the device was in protocol search
 			{
 				SlaveModBusAddress = 1;//Prepare SlaveModBusAddress for silence all command
-				if(protocol == 1)
+				if(protocol == PROTOCOLO_MOD_RS232)
 				{ 
 					if(!ask_for_serial_state())
 					{
@@ -829,10 +829,10 @@ namespace FWLoaderMainForm
 		private int Look_For_CAN_ID_After_Reset(int index_temp)
 		{
 			int CAN_ID_temp = 0;
-			bool max_attempts = false;
+			bool gave_up = false;
 			int num_attempts = 0;
-			int max_temp = 5; // locking for another 5 attempts
-			while(CAN_ID_temp == 0 && !max_attempts)
+			int attempt_limit = 5; // locking for another 5 attempts
+			while(CAN_ID_temp == 0 && !gave_up)
 			{
 				// Bit 0x100 marks a master ID, which boots at 257; modules boot at 1 to 3.
 				if((devices_to_update[index_temp].can_id & 0x100) != 0) // master
@@ -854,8 +854,8 @@ namespace FWLoaderMainForm
 					Thread.Sleep(10);
 
 					//attempt communication for checking
-					cmd=17;
-					if(Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null, 31, CAN_ID_temp, cmd, 1, data_in))
+					cmd=CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+					if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null, RPDO1, CAN_ID_temp, cmd, 1, data_in))
 					{
 						// there was response, do a reset and wait
 						Thread.Sleep(10);
@@ -871,22 +871,22 @@ namespace FWLoaderMainForm
 					if(CAN_ID_temp == 0)
 					{
 						num_attempts++;
-						if(num_attempts < max_temp) 
+						if(num_attempts < attempt_limit) 
 						{
 							if(num_attempts <= 1)
 								Show_and_Save_Log("Retrying searching after reset...\r\n", show_debug_messages);
 							Thread.Sleep(500);
 						}
 						else // give up
-							max_attempts = true;
+							gave_up = true;
 					}
 				}
 			}
-			if(max_attempts)
+			if(gave_up)
 			{
 				Show_and_Save_Log("It was not possible to find a Address_ID with the serial: " 
 					+ Convert.ToString(devices_to_update[index_temp].serial_number)
-					+ " after reset, attempts: " + Convert.ToString(max_temp) + "\r\n", true);
+					+ " after reset, attempts: " + Convert.ToString(attempt_limit) + "\r\n", true);
 				return 0;
 			}
 			else
@@ -1024,7 +1024,7 @@ namespace FWLoaderMainForm
 				{
 					// An all-ones ID at the search address switches to protocol 2.
 					if(ID_read == 0xFFFFFFFF && CAN_ID_temp == 255)
-						protocol=2;
+						protocol=PROTOCOLO_STANDARD_CANU2;
 				}
 
 				if(protocol_1_in_tcp)

@@ -40,8 +40,8 @@ namespace FWLoaderMainForm
                 Read_Serial_Device(255, false);// Search and rescue
                 if (serial_read != 0)
                 {
-                    cmd = 17;
-                    if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                    cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                     {
                         // The low 32 bits of the reply go into HW_Version and the high half
                         // carries the version; for example 0x0000053F_12345678 gives version
@@ -64,7 +64,7 @@ namespace FWLoaderMainForm
                         // The flag starts false so that it is only true when command 40 actually
                         // gets an answer.
                         devices_to_update[0].flag_main_fixed = false;
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                         {
                             devices_to_update[0].flag_main_fixed = true;
                         }
@@ -186,7 +186,7 @@ namespace FWLoaderMainForm
                     {
                         cont++;
                         cmd = 45;//Search and rescue
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                         {
                             serial_read = (uint)(data_in[0] & 0xFFFFFFFF);//serial_read is only a buffer
                         }
@@ -203,7 +203,7 @@ namespace FWLoaderMainForm
                         // The same payload is sent with command 40 for the master and for each
                         // probed ID.
                         data_out[0] = 0x003F200000000000;
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                         {
                             flag_find = false;
                             // Only the low 32 bits of the first word are compared against the
@@ -229,7 +229,7 @@ namespace FWLoaderMainForm
                                 // Gives the silence command time to take effect before querying.
                                 System.Threading.Thread.Sleep(15);
                                 cmd = 45;// Search and rescue
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                                 {
                                     int j;
                                     for (j = 0; j < 6; j++)
@@ -287,7 +287,7 @@ namespace FWLoaderMainForm
                 {
                     // Command 17 is sent to every ID; the number of non-zero reply words gives how
                     // many devices on that ID run main firmware.
-                    if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, 17, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, 17, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                     {
                         flag_find = false;
                         int i;
@@ -308,7 +308,7 @@ namespace FWLoaderMainForm
                         cmd = 45;// Search and rescue
                         // Command 45 on the same ID returns serial and ID pairs that are used to
                         // build the main-firmware entries.
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                         {
                             int j;
                             for (j = 0; j < 6; j++)
@@ -420,8 +420,8 @@ namespace FWLoaderMainForm
                 Read_Serial_Device(255, false);// Search and rescue
                 if (serial_read != 0)
                 {
-                    cmd = 17;
-                    if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                    cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                     {
                         HW_Version[1] = (uint)(data_in[0] & 0xFFFFFFFF); //The serial number is obtained in the lower part of the word
                         devices_to_update[0].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFF);
@@ -435,7 +435,7 @@ namespace FWLoaderMainForm
                         cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open for master
                         data_out[0] = 0x003F200000000000;
                         devices_to_update[0].flag_main_fixed = false;
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                         {
                             devices_to_update[0].flag_main_fixed = true;
                         }
@@ -512,7 +512,7 @@ namespace FWLoaderMainForm
                         {
                             cont++;
                             cmd = 45;//Search and rescue
-                            if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                             {
                                 serial_read = (uint)(data_in[0] & 0xFFFFFFFF);//serial_read is only a buffer
                             }
@@ -525,7 +525,7 @@ namespace FWLoaderMainForm
                         {
                             cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open 
                             data_out[0] = 0x003F200000000000;
-                            if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                             {
                                 flag_find = false;
                                 data_in[0] = 0xFFFFFFFF & data_in[0];
@@ -543,7 +543,7 @@ namespace FWLoaderMainForm
                                         Silence_CAN_Devices_MainFirm(0, "module");
                                     System.Threading.Thread.Sleep(15);
                                     cmd = 45;// Search and rescue
-                                    if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                                     {
                                         int j;
                                         for (j = 0; j < 6; j++)
@@ -584,7 +584,7 @@ namespace FWLoaderMainForm
                     flag_find = true;
                     while ((cont < flags_stop) && (flag_find == true))
                     {
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, 17, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, 17, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                         {
                             flag_find = false;
                             int i;
@@ -599,7 +599,7 @@ namespace FWLoaderMainForm
                             }
 
                             cmd = 45;// Search and rescue
-                            if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                             {
                                 int j;
                                 for (j = 0; j < 6; j++)
@@ -819,8 +819,8 @@ namespace FWLoaderMainForm
             /*Secure function for uip - packetizer*/
             if ((protocol == 2) || (protocol == 3))/*Protocol == 2 is Eth_packet and user = 0xFF*/
             {
-                cmd = 17;
-                if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                 {
                     ver = (uint)(data_in[0] & 0xFFFFFFFF);
                     returnarray[1] = ver;
@@ -852,8 +852,8 @@ namespace FWLoaderMainForm
             }
             else
             {
-                cmd = 17;
-                if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)
+                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)
                 {
                     // A second non-zero reply word means more than one master answered at the
                     // active-master address.
@@ -905,17 +905,17 @@ namespace FWLoaderMainForm
                                 data_out[0] = 0;
                                 // Command 37 with zero releases the devices so that all of them
                                 // listen again; no reply is expected.
-                                Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j + i].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, 0, 0, 0, (int)PACKET.READ_0_WORDS, null);// No RX
+                                Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j + i].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, 0, 0, 0, (int)PACKET.READ_0_WORDS, null);// No RX
                                 Thread.Sleep(50);
                                 /*Search and rescue function, select the target device, wait to compare if it exist with same ID and silence all the modules*/
                                 data_out[0] = devices_to_update[j + i].serial_number;
                                 // Command 37 with a serial number selects that one device, so the
                                 // command 39 that follows reads only its version.
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                 {
-                                    cmd = 39;
+                                    cmd = CMD_REQUEST_FIRMWARE_FIXED_VERSION;
                                     FirmwareFixedVersion = 1;/*Reset the Range of firmware version to search*/
-                                    if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                     {
                                         devices_to_update[j + i].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFFFFFF);
                                     }
@@ -934,7 +934,7 @@ namespace FWLoaderMainForm
                             {
                                 cmd = 37;
                                 data_out[0] = devices_to_update[j + i].serial_number;
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                 {
                                     data_out[0] = 0;
                                 }
@@ -968,9 +968,9 @@ namespace FWLoaderMainForm
                                     Silence_CAN_Devices_MainFirm(devices_to_update[j + i].serial_number, "master");
                                 else
                                     Silence_CAN_Devices_MainFirm(devices_to_update[j + i].serial_number, "module");
-                                cmd = 17; //Read  version of main program
+                                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID; //Read  version of main program
                                 FirmwareVersionRead = 0;
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                 {
                                     uint vers;
                                     vers = (uint)((data_in[0] >> 32) & 0xFFFFFFFF);

@@ -146,7 +146,7 @@ namespace FWLoaderMainForm
             }
             /*For eth socket if the firmware request it, change the interface mode*/
             // Only for eth socket
-            if (((protocol == 1) || (protocol == 3)) && (master_active_version == 1343))
+            if (((protocol == PROTOCOLO_MOD_RS232) || (protocol == PROTOCOLO_CAN_NATIVE)) && (master_active_version == 1343))
             {
                 // On socket protocols 1 and 3, a master at exactly version 1343 must be switched
                 // to Modbus-TCP before the bus scan; if the switch fails, the search returns zero
@@ -164,7 +164,7 @@ namespace FWLoaderMainForm
             // When scanning masters (offset > 0) only 16 IDs are probed; for modules the full
             // MAX_NUMBER_OF_DEVICES range is used.
             if (master_module_offset > 0)
-                number_of_modules_to_search = 16;
+                number_of_modules_to_search = MAX_NUMBER_OF_MASTERS;
             int cont;
             // Each probe below gets at most two attempts before the ID is treated as empty.
             int flags_stop = 2;
@@ -482,7 +482,7 @@ namespace FWLoaderMainForm
                 }
                 /*For eth socket if the firmware request it, change the interface mode*/
                 // Only for eth socket
-                if (((protocol == 1) || (protocol == 3)) && (master_active_version == 1343))
+                if (((protocol == PROTOCOLO_MOD_RS232) || (protocol == PROTOCOLO_CAN_NATIVE)) && (master_active_version == 1343))
                 {
                     if (!ChangeInterfaceMode("Modbus-TCP"))
                     {
@@ -495,7 +495,7 @@ namespace FWLoaderMainForm
                 /*End get master active version*/
                 int number_of_modules_to_search = MAX_NUMBER_OF_DEVICES;
                 if (master_module_offset > 0)
-                    number_of_modules_to_search = 16;
+                    number_of_modules_to_search = MAX_NUMBER_OF_MASTERS;
                 int cont;
                 int flags_stop = 2;
                 bool flag_find = false;
@@ -817,7 +817,7 @@ namespace FWLoaderMainForm
             uint ver;
 
             /*Secure function for uip - packetizer*/
-            if ((protocol == 2) || (protocol == 3))/*Protocol == 2 is Eth_packet and user = 0xFF*/
+            if ((protocol == PROTOCOLO_STANDARD_CANU2) || (protocol == PROTOCOLO_CAN_NATIVE))/*Protocol == 2 is Eth_packet and user = 0xFF*/
             {
                 cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
                 if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version

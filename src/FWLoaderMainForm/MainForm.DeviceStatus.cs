@@ -1179,7 +1179,7 @@ namespace FWLoaderMainForm
                 Show_and_Save_Log("waiting for module discovery...\r\n", show_debug_messages);
                 // No rescue is needed, so the code only waits for the module to reappear before
                 // looking up its serial number.
-                Thread.Sleep(FLEXASD_VERSION_LOW);
+                Thread.Sleep(3000);
                 Show_and_Save_Log("Module discovery delay complete\r\n", show_debug_messages);
                 Application.DoEvents();
                 CAN_ID_temp = Look_For_Serial_Between_Range(serial_read, 1, MAX_NUMBER_OF_DEVICES);

@@ -167,8 +167,8 @@ namespace FWLoaderMainForm
                 number_of_modules_to_search = MAX_NUMBER_OF_MASTERS;
             int cont;
             // Each probe below gets at most two attempts before the ID is treated as empty.
-            int flags_stop = 2;
-            bool flag_find = false;
+            int max_attempts = 2;
+            bool awaiting_reply = false;
             // IDs run from offset+1 upward, so an offset of 256 probes 257..272.
             for (int module_can_id = master_module_offset + 1; module_can_id <= master_module_offset + number_of_modules_to_search; module_can_id++)
             {
@@ -182,7 +182,7 @@ namespace FWLoaderMainForm
                     serial_read = 0;
                     // Repeats command 45 until some serial number comes back or two attempts are
                     // used up. The value is only a probe result; it is not stored for any device.
-                    while ((serial_read == 0) && (cont < flags_stop))
+                    while ((serial_read == 0) && (cont < max_attempts))
                     {
                         cont++;
                         cmd = 45;//Search and rescue
@@ -196,8 +196,8 @@ namespace FWLoaderMainForm
                     System.Threading.Thread.Sleep(15);//15
 
                     cont = 0;
-                    flag_find = true;
-                    while ((cont < flags_stop) && (flag_find == true))
+                    awaiting_reply = true;
+                    while ((cont < max_attempts) && (awaiting_reply == true))
                     {
                         cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open 
                         // The same payload is sent with command 40 for the master and for each
@@ -205,7 +205,7 @@ namespace FWLoaderMainForm
                         data_out[0] = 0x003F200000000000;
                         if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                         {
-                            flag_find = false;
+                            awaiting_reply = false;
                             // Only the low 32 bits of the first word are compared against the
                             // marker value.
                             data_in[0] = 0xFFFFFFFF & data_in[0];
@@ -282,14 +282,14 @@ namespace FWLoaderMainForm
                     }
                 }
                 cont = 0;
-                flag_find = true;
-                while ((cont < flags_stop) && (flag_find == true))
+                awaiting_reply = true;
+                while ((cont < max_attempts) && (awaiting_reply == true))
                 {
                     // Command 17 is sent to every ID; the number of non-zero reply words gives how
                     // many devices on that ID run main firmware.
                     if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                     {
-                        flag_find = false;
+                        awaiting_reply = false;
                         int i;
                         for (i = 0; i < 6; i++)
                         {
@@ -497,8 +497,8 @@ namespace FWLoaderMainForm
                 if (master_module_offset > 0)
                     number_of_modules_to_search = MAX_NUMBER_OF_MASTERS;
                 int cont;
-                int flags_stop = 2;
-                bool flag_find = false;
+                int max_attempts = 2;
+                bool awaiting_reply = false;
                 for (int module_can_id = master_module_offset + 1; module_can_id <= master_module_offset + number_of_modules_to_search; module_can_id++)
                 {
                     toolStripStatus_Op_Label.Text = "Searching CAN ID: " + string.Format("0x{0:X3}", module_can_id);
@@ -508,7 +508,7 @@ namespace FWLoaderMainForm
                     {
                         cont = 0;
                         serial_read = 0;
-                        while ((serial_read == 0) && (cont < flags_stop))
+                        while ((serial_read == 0) && (cont < max_attempts))
                         {
                             cont++;
                             cmd = 45;//Search and rescue
@@ -520,14 +520,14 @@ namespace FWLoaderMainForm
                         System.Threading.Thread.Sleep(15);//15
 
                         cont = 0;
-                        flag_find = true;
-                        while ((cont < flags_stop) && (flag_find == true))
+                        awaiting_reply = true;
+                        while ((cont < max_attempts) && (awaiting_reply == true))
                         {
                             cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open 
                             data_out[0] = 0x003F200000000000;
                             if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                             {
-                                flag_find = false;
+                                awaiting_reply = false;
                                 data_in[0] = 0xFFFFFFFF & data_in[0];
                                 if (data_in[0] == 0xABCDEF00)
                                 {
@@ -581,12 +581,12 @@ namespace FWLoaderMainForm
                         }
                     }
                     cont = 0;
-                    flag_find = true;
-                    while ((cont < flags_stop) && (flag_find == true))
+                    awaiting_reply = true;
+                    while ((cont < max_attempts) && (awaiting_reply == true))
                     {
                         if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                         {
-                            flag_find = false;
+                            awaiting_reply = false;
                             int i;
                             for (i = 0; i < 6; i++)
                             {

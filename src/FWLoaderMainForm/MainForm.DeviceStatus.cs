@@ -662,12 +662,12 @@ namespace FWLoaderMainForm
         {
             for (int i = 0; i < number_of_devices; i++)
             {
-                bool todo;
+                bool serial_or_id_blank;
                 if (search_and_rescue)
-                    todo = ((devices_to_update[i].serial_number == 0xFFFFFFFF) || (devices_to_update[i].device_id == 0xFFFFFFFF));
+                    serial_or_id_blank = ((devices_to_update[i].serial_number == 0xFFFFFFFF) || (devices_to_update[i].device_id == 0xFFFFFFFF));
                 else
-                    todo = ((devices_to_update[i].serial_number == 0) || (devices_to_update[i].device_id == 0));
-                if (todo)/// Serial number and/or device_id not programmed in eeprom
+                    serial_or_id_blank = ((devices_to_update[i].serial_number == 0) || (devices_to_update[i].device_id == 0));
+                if (serial_or_id_blank)/// Serial number and/or device_id not programmed in eeprom
                 {
                     if (devices_to_update[i].flag_main_fixed == false)/// Serial number and/or device_id not programmed in main firmware
                     {

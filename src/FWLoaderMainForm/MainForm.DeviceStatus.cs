@@ -700,7 +700,7 @@ namespace FWLoaderMainForm
                                 // so this one gives up instead of opening a second.
                                 if ((form_module_id == null) || (!form_module_id.Visible))
                                 {
-                                    form_module_id = new form_write_serial_module((int)devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
+                                    form_module_id = new form_write_serial_module(devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
                                     if (form_module_id.ShowDialog() == DialogResult.OK)
                                     {
                                     }
@@ -719,7 +719,7 @@ namespace FWLoaderMainForm
                             {
                                 if ((form_master_id == null) || (!form_master_id.Visible))
                                 {
-                                    form_master_id = new form_write_serial_master((int)devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
+                                    form_master_id = new form_write_serial_master(devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
                                     if (form_master_id.ShowDialog() == DialogResult.OK)
                                     {
                                     }
@@ -764,7 +764,7 @@ namespace FWLoaderMainForm
                         // The device may come back on a different ID, so its serial number is
                         // searched for within its own half: modules in 1..MAX, masters offset by
                         // 256.
-                        int can_id_temp = Look_For_Serial_Between_Range(serial_read, 1 + (int)(devices_to_update[i].can_id & 256), (int)(devices_to_update[i].can_id & 256) + MAX_NUMBER_OF_DEVICES);
+                        int can_id_temp = Look_For_Serial_Between_Range(serial_read, 1 + (devices_to_update[i].can_id & 256), (devices_to_update[i].can_id & 256) + MAX_NUMBER_OF_DEVICES);
                         if (can_id_temp != 0)
                         {
                             devices_to_update[i].can_id = can_id_temp;
@@ -822,8 +822,7 @@ namespace FWLoaderMainForm
                 cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
                 if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                 {
-                    ver = (uint)(data_in[0] & 0xFFFFFFFF);
-                    returnarray[1] = ver;
+                    returnarray[1] = (uint)(data_in[0] & 0xFFFFFFFF);
 
 
                     ver = ((ushort)((data_in[0] >> 32) & 0xFFFF));
@@ -862,8 +861,7 @@ namespace FWLoaderMainForm
                         Show_and_Save_Log("\r\nThere are two or more active masters (Address_ID = 0x101)\r\nAll operation cancelled.", true);
                         return returnarray;
                     }
-                    ver = (uint)(data_in[0] & 0xFFFFFFFF);
-                    returnarray[1] = ver;
+                    returnarray[1] = (uint)(data_in[0] & 0xFFFFFFFF);
 
 
                     ver = ((ushort)((data_in[0] >> 32) & 0xFFFF));
@@ -974,7 +972,7 @@ namespace FWLoaderMainForm
                                 {
                                     uint vers;
                                     vers = (uint)((data_in[0] >> 32) & 0xFFFFFFFF);
-                                    FirmwareVersionRead = (uint)(vers & 0xFFFF); /*The version is obtained in the lower part of the word*/
+                                    FirmwareVersionRead = vers & 0xFFFF; /*The version is obtained in the lower part of the word*/
 
                                     devices_to_update[j + i].firmware_version = FirmwareVersionRead;
                                 }
@@ -1115,7 +1113,7 @@ namespace FWLoaderMainForm
                         Show_and_Save_Log("Please enter a valid serial number and device ID for this module \r\n", true);
                         if ((form_module_id == null) || (!form_module_id.Visible))
                         {
-                            form_module_id = new form_write_serial_module((int)CAN_ID_temp, serial_read, ID_read);
+                            form_module_id = new form_write_serial_module(CAN_ID_temp, serial_read, ID_read);
                             if (form_module_id.ShowDialog() == DialogResult.OK)
                             {
                             }

@@ -917,9 +917,6 @@ namespace FWLoaderMainForm
                                     {
                                         devices_to_update[j + i].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFFFFFF);
                                     }
-                                    else
-                                    {
-                                    }
                                 }
                                 else
                                 {

@@ -57,7 +57,7 @@ namespace FWLoaderMainForm
                     else
                     {
                         // Command 17 failed, so the master may be sitting in its fixed code;
-                        // command 40 is tried because the comment says it is answered by the main
+                        // command 40 is tried, which is answered only by the main
                         // firmware, and its answer marks the master as main-fixed.
                         cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open for master
                         data_out[0] = 0x003F200000000000;

@@ -40,8 +40,8 @@ namespace FWLoaderMainForm
                 Read_Serial_Device(255, false);// Search and rescue
                 if (serial_read != 0)
                 {
-                    cmd = 17;
-                    if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                    cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                     {
                         // The low 32 bits of the reply go into HW_Version and the high half
                         // carries the version; for example 0x0000053F_12345678 gives version
@@ -57,14 +57,14 @@ namespace FWLoaderMainForm
                     else
                     {
                         // Command 17 failed, so the master may be sitting in its fixed code;
-                        // command 40 is tried because the comment says it is answered by the main
+                        // command 40 is tried, which is answered only by the main
                         // firmware, and its answer marks the master as main-fixed.
                         cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open for master
                         data_out[0] = 0x003F200000000000;
                         // The flag starts false so that it is only true when command 40 actually
                         // gets an answer.
                         devices_to_update[0].flag_main_fixed = false;
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                         {
                             devices_to_update[0].flag_main_fixed = true;
                         }
@@ -146,7 +146,7 @@ namespace FWLoaderMainForm
             }
             /*For eth socket if the firmware request it, change the interface mode*/
             // Only for eth socket
-            if (((protocol == 1) || (protocol == 3)) && (master_active_version == 1343))
+            if (((protocol == PROTOCOLO_MOD_RS232) || (protocol == PROTOCOLO_CAN_NATIVE)) && (master_active_version == 1343))
             {
                 // On socket protocols 1 and 3, a master at exactly version 1343 must be switched
                 // to Modbus-TCP before the bus scan; if the switch fails, the search returns zero
@@ -164,11 +164,11 @@ namespace FWLoaderMainForm
             // When scanning masters (offset > 0) only 16 IDs are probed; for modules the full
             // MAX_NUMBER_OF_DEVICES range is used.
             if (master_module_offset > 0)
-                number_of_modules_to_search = 16;
+                number_of_modules_to_search = MAX_NUMBER_OF_MASTERS;
             int cont;
             // Each probe below gets at most two attempts before the ID is treated as empty.
-            int flags_stop = 2;
-            bool flag_find = false;
+            int max_attempts = 2;
+            bool awaiting_reply = false;
             // IDs run from offset+1 upward, so an offset of 256 probes 257..272.
             for (int module_can_id = master_module_offset + 1; module_can_id <= master_module_offset + number_of_modules_to_search; module_can_id++)
             {
@@ -182,11 +182,11 @@ namespace FWLoaderMainForm
                     serial_read = 0;
                     // Repeats command 45 until some serial number comes back or two attempts are
                     // used up. The value is only a probe result; it is not stored for any device.
-                    while ((serial_read == 0) && (cont < flags_stop))
+                    while ((serial_read == 0) && (cont < max_attempts))
                     {
                         cont++;
                         cmd = 45;//Search and rescue
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                         {
                             serial_read = (uint)(data_in[0] & 0xFFFFFFFF);//serial_read is only a buffer
                         }
@@ -196,16 +196,16 @@ namespace FWLoaderMainForm
                     System.Threading.Thread.Sleep(15);//15
 
                     cont = 0;
-                    flag_find = true;
-                    while ((cont < flags_stop) && (flag_find == true))
+                    awaiting_reply = true;
+                    while ((cont < max_attempts) && (awaiting_reply == true))
                     {
                         cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open 
                         // The same payload is sent with command 40 for the master and for each
                         // probed ID.
                         data_out[0] = 0x003F200000000000;
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                         {
-                            flag_find = false;
+                            awaiting_reply = false;
                             // Only the low 32 bits of the first word are compared against the
                             // marker value.
                             data_in[0] = 0xFFFFFFFF & data_in[0];
@@ -229,7 +229,7 @@ namespace FWLoaderMainForm
                                 // Gives the silence command time to take effect before querying.
                                 System.Threading.Thread.Sleep(15);
                                 cmd = 45;// Search and rescue
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                                 {
                                     int j;
                                     for (j = 0; j < 6; j++)
@@ -282,14 +282,14 @@ namespace FWLoaderMainForm
                     }
                 }
                 cont = 0;
-                flag_find = true;
-                while ((cont < flags_stop) && (flag_find == true))
+                awaiting_reply = true;
+                while ((cont < max_attempts) && (awaiting_reply == true))
                 {
                     // Command 17 is sent to every ID; the number of non-zero reply words gives how
                     // many devices on that ID run main firmware.
-                    if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, 17, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, 17, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                     {
-                        flag_find = false;
+                        awaiting_reply = false;
                         int i;
                         for (i = 0; i < 6; i++)
                         {
@@ -308,7 +308,7 @@ namespace FWLoaderMainForm
                         cmd = 45;// Search and rescue
                         // Command 45 on the same ID returns serial and ID pairs that are used to
                         // build the main-firmware entries.
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                         {
                             int j;
                             for (j = 0; j < 6; j++)
@@ -420,8 +420,8 @@ namespace FWLoaderMainForm
                 Read_Serial_Device(255, false);// Search and rescue
                 if (serial_read != 0)
                 {
-                    cmd = 17;
-                    if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                    cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                     {
                         HW_Version[1] = (uint)(data_in[0] & 0xFFFFFFFF); //The serial number is obtained in the lower part of the word
                         devices_to_update[0].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFF);
@@ -435,7 +435,7 @@ namespace FWLoaderMainForm
                         cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open for master
                         data_out[0] = 0x003F200000000000;
                         devices_to_update[0].flag_main_fixed = false;
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                         {
                             devices_to_update[0].flag_main_fixed = true;
                         }
@@ -482,7 +482,7 @@ namespace FWLoaderMainForm
                 }
                 /*For eth socket if the firmware request it, change the interface mode*/
                 // Only for eth socket
-                if (((protocol == 1) || (protocol == 3)) && (master_active_version == 1343))
+                if (((protocol == PROTOCOLO_MOD_RS232) || (protocol == PROTOCOLO_CAN_NATIVE)) && (master_active_version == 1343))
                 {
                     if (!ChangeInterfaceMode("Modbus-TCP"))
                     {
@@ -495,10 +495,10 @@ namespace FWLoaderMainForm
                 /*End get master active version*/
                 int number_of_modules_to_search = MAX_NUMBER_OF_DEVICES;
                 if (master_module_offset > 0)
-                    number_of_modules_to_search = 16;
+                    number_of_modules_to_search = MAX_NUMBER_OF_MASTERS;
                 int cont;
-                int flags_stop = 2;
-                bool flag_find = false;
+                int max_attempts = 2;
+                bool awaiting_reply = false;
                 for (int module_can_id = master_module_offset + 1; module_can_id <= master_module_offset + number_of_modules_to_search; module_can_id++)
                 {
                     toolStripStatus_Op_Label.Text = "Searching CAN ID: " + string.Format("0x{0:X3}", module_can_id);
@@ -508,11 +508,11 @@ namespace FWLoaderMainForm
                     {
                         cont = 0;
                         serial_read = 0;
-                        while ((serial_read == 0) && (cont < flags_stop))
+                        while ((serial_read == 0) && (cont < max_attempts))
                         {
                             cont++;
                             cmd = 45;//Search and rescue
-                            if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                             {
                                 serial_read = (uint)(data_in[0] & 0xFFFFFFFF);//serial_read is only a buffer
                             }
@@ -520,14 +520,14 @@ namespace FWLoaderMainForm
                         System.Threading.Thread.Sleep(15);//15
 
                         cont = 0;
-                        flag_find = true;
-                        while ((cont < flags_stop) && (flag_find == true))
+                        awaiting_reply = true;
+                        while ((cont < max_attempts) && (awaiting_reply == true))
                         {
                             cmd = 40;// Try with a function that run only in the main firmware, to see if the rescue mode is open 
                             data_out[0] = 0x003F200000000000;
-                            if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                             {
-                                flag_find = false;
+                                awaiting_reply = false;
                                 data_in[0] = 0xFFFFFFFF & data_in[0];
                                 if (data_in[0] == 0xABCDEF00)
                                 {
@@ -543,7 +543,7 @@ namespace FWLoaderMainForm
                                         Silence_CAN_Devices_MainFirm(0, "module");
                                     System.Threading.Thread.Sleep(15);
                                     cmd = 45;// Search and rescue
-                                    if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                                     {
                                         int j;
                                         for (j = 0; j < 6; j++)
@@ -581,12 +581,12 @@ namespace FWLoaderMainForm
                         }
                     }
                     cont = 0;
-                    flag_find = true;
-                    while ((cont < flags_stop) && (flag_find == true))
+                    awaiting_reply = true;
+                    while ((cont < max_attempts) && (awaiting_reply == true))
                     {
-                        if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, 17, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, 17, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
+                        if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, CMD_FIRMWARE_VERSION_AND_DEVICE_ID, (int)PACKET.READ_6_WORDS, data_in) == true)// look   for master firmware version
                         {
-                            flag_find = false;
+                            awaiting_reply = false;
                             int i;
                             for (i = 0; i < 6; i++)
                             {
@@ -599,7 +599,7 @@ namespace FWLoaderMainForm
                             }
 
                             cmd = 45;// Search and rescue
-                            if (Send_Command(8, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, module_can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, module_can_id, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)// look for device with no such serial number programed in eeprom
                             {
                                 int j;
                                 for (j = 0; j < 6; j++)
@@ -662,12 +662,12 @@ namespace FWLoaderMainForm
         {
             for (int i = 0; i < number_of_devices; i++)
             {
-                bool todo;
+                bool serial_or_id_blank;
                 if (search_and_rescue)
-                    todo = ((devices_to_update[i].serial_number == 0xFFFFFFFF) || (devices_to_update[i].device_id == 0xFFFFFFFF));
+                    serial_or_id_blank = ((devices_to_update[i].serial_number == 0xFFFFFFFF) || (devices_to_update[i].device_id == 0xFFFFFFFF));
                 else
-                    todo = ((devices_to_update[i].serial_number == 0) || (devices_to_update[i].device_id == 0));
-                if (todo)/// Serial number and/or device_id not programmed in eeprom
+                    serial_or_id_blank = ((devices_to_update[i].serial_number == 0) || (devices_to_update[i].device_id == 0));
+                if (serial_or_id_blank)/// Serial number and/or device_id not programmed in eeprom
                 {
                     if (devices_to_update[i].flag_main_fixed == false)/// Serial number and/or device_id not programmed in main firmware
                     {
@@ -700,7 +700,7 @@ namespace FWLoaderMainForm
                                 // so this one gives up instead of opening a second.
                                 if ((form_module_id == null) || (!form_module_id.Visible))
                                 {
-                                    form_module_id = new form_write_serial_module((int)devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
+                                    form_module_id = new form_write_serial_module(devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
                                     if (form_module_id.ShowDialog() == DialogResult.OK)
                                     {
                                     }
@@ -719,7 +719,7 @@ namespace FWLoaderMainForm
                             {
                                 if ((form_master_id == null) || (!form_master_id.Visible))
                                 {
-                                    form_master_id = new form_write_serial_master((int)devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
+                                    form_master_id = new form_write_serial_master(devices_to_update[i].can_id, devices_to_update[i].serial_number, devices_to_update[i].device_id);
                                     if (form_master_id.ShowDialog() == DialogResult.OK)
                                     {
                                     }
@@ -764,7 +764,7 @@ namespace FWLoaderMainForm
                         // The device may come back on a different ID, so its serial number is
                         // searched for within its own half: modules in 1..MAX, masters offset by
                         // 256.
-                        int can_id_temp = Look_For_Serial_Between_Range(serial_read, 1 + (int)(devices_to_update[i].can_id & 256), (int)(devices_to_update[i].can_id & 256) + MAX_NUMBER_OF_DEVICES);
+                        int can_id_temp = Look_For_Serial_Between_Range(serial_read, 1 + (devices_to_update[i].can_id & 256), (devices_to_update[i].can_id & 256) + MAX_NUMBER_OF_DEVICES);
                         if (can_id_temp != 0)
                         {
                             devices_to_update[i].can_id = can_id_temp;
@@ -817,13 +817,12 @@ namespace FWLoaderMainForm
             uint ver;
 
             /*Secure function for uip - packetizer*/
-            if ((protocol == 2) || (protocol == 3))/*Protocol == 2 is Eth_packet and user = 0xFF*/
+            if ((protocol == PROTOCOLO_STANDARD_CANU2) || (protocol == PROTOCOLO_CAN_NATIVE))/*Protocol == 2 is Eth_packet and user = 0xFF*/
             {
-                cmd = 17;
-                if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
+                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_1_WORD, data_in) == true)// look   for master firmware version
                 {
-                    ver = (uint)(data_in[0] & 0xFFFFFFFF);
-                    returnarray[1] = ver;
+                    returnarray[1] = (uint)(data_in[0] & 0xFFFFFFFF);
 
 
                     ver = ((ushort)((data_in[0] >> 32) & 0xFFFF));
@@ -852,8 +851,8 @@ namespace FWLoaderMainForm
             }
             else
             {
-                cmd = 17;
-                if (Send_Command(8, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)
+                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, 255, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, 255, cmd, (int)PACKET.READ_6_WORDS, data_in) == true)
                 {
                     // A second non-zero reply word means more than one master answered at the
                     // active-master address.
@@ -862,8 +861,7 @@ namespace FWLoaderMainForm
                         Show_and_Save_Log("\r\nThere are two or more active masters (Address_ID = 0x101)\r\nAll operation cancelled.", true);
                         return returnarray;
                     }
-                    ver = (uint)(data_in[0] & 0xFFFFFFFF);
-                    returnarray[1] = ver;
+                    returnarray[1] = (uint)(data_in[0] & 0xFFFFFFFF);
 
 
                     ver = ((ushort)((data_in[0] >> 32) & 0xFFFF));
@@ -905,22 +903,19 @@ namespace FWLoaderMainForm
                                 data_out[0] = 0;
                                 // Command 37 with zero releases the devices so that all of them
                                 // listen again; no reply is expected.
-                                Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j + i].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, 0, 0, 0, (int)PACKET.READ_0_WORDS, null);// No RX
+                                Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j + i].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, 0, 0, 0, (int)PACKET.READ_0_WORDS, null);// No RX
                                 Thread.Sleep(50);
                                 /*Search and rescue function, select the target device, wait to compare if it exist with same ID and silence all the modules*/
                                 data_out[0] = devices_to_update[j + i].serial_number;
                                 // Command 37 with a serial number selects that one device, so the
                                 // command 39 that follows reads only its version.
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                 {
-                                    cmd = 39;
+                                    cmd = CMD_REQUEST_FIRMWARE_FIXED_VERSION;
                                     FirmwareFixedVersion = 1;/*Reset the Range of firmware version to search*/
-                                    if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                    if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                     {
                                         devices_to_update[j + i].firmware_version = (uint)((data_in[0] >> 32) & 0xFFFFFFFF);
-                                    }
-                                    else
-                                    {
                                     }
                                 }
                                 else
@@ -934,7 +929,7 @@ namespace FWLoaderMainForm
                             {
                                 cmd = 37;
                                 data_out[0] = devices_to_update[j + i].serial_number;
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, data_out[0], null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                 {
                                     data_out[0] = 0;
                                 }
@@ -968,13 +963,13 @@ namespace FWLoaderMainForm
                                     Silence_CAN_Devices_MainFirm(devices_to_update[j + i].serial_number, "master");
                                 else
                                     Silence_CAN_Devices_MainFirm(devices_to_update[j + i].serial_number, "module");
-                                cmd = 17; //Read  version of main program
+                                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID; //Read  version of main program
                                 FirmwareVersionRead = 0;
-                                if (Send_Command(8, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, (int)DESTINY.ADDRESS, devices_to_update[j].can_id, cmd, (int)PACKET.N_WORD, 0, null, (int)PACKET.N_WORD_RECV, devices_to_update[j].can_id, cmd, (int)PACKET.READ_1_WORD, data_in) == true)
                                 {
                                     uint vers;
                                     vers = (uint)((data_in[0] >> 32) & 0xFFFFFFFF);
-                                    FirmwareVersionRead = (uint)(vers & 0xFFFF); /*The version is obtained in the lower part of the word*/
+                                    FirmwareVersionRead = vers & 0xFFFF; /*The version is obtained in the lower part of the word*/
 
                                     devices_to_update[j + i].firmware_version = FirmwareVersionRead;
                                 }
@@ -1115,7 +1110,7 @@ namespace FWLoaderMainForm
                         Show_and_Save_Log("Please enter a valid serial number and device ID for this module \r\n", true);
                         if ((form_module_id == null) || (!form_module_id.Visible))
                         {
-                            form_module_id = new form_write_serial_module((int)CAN_ID_temp, serial_read, ID_read);
+                            form_module_id = new form_write_serial_module(CAN_ID_temp, serial_read, ID_read);
                             if (form_module_id.ShowDialog() == DialogResult.OK)
                             {
                             }
@@ -1179,7 +1174,7 @@ namespace FWLoaderMainForm
                 Show_and_Save_Log("waiting for module discovery...\r\n", show_debug_messages);
                 // No rescue is needed, so the code only waits for the module to reappear before
                 // looking up its serial number.
-                Thread.Sleep(FLEXASD_VERSION_LOW);
+                Thread.Sleep(3000);
                 Show_and_Save_Log("Module discovery delay complete\r\n", show_debug_messages);
                 Application.DoEvents();
                 CAN_ID_temp = Look_For_Serial_Between_Range(serial_read, 1, MAX_NUMBER_OF_DEVICES);

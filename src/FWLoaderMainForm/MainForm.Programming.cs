@@ -25,7 +25,7 @@ namespace FWLoaderMainForm
                 {
                     serial_read = 0;
                     cmd = 45;
-                    if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 6, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 6, data_in))
                     {
                         // The number of leading non-zero reply words is taken as the number of
                         // devices that answered on this ID.
@@ -72,7 +72,7 @@ namespace FWLoaderMainForm
         void Reset_DSP(int local_ID)
         {
             cmd = 99;
-            Send_Command(8, 15, local_ID, cmd, 1, 0, null, 0, 0, 0, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, 0, 0, 0, 0, null);
         }
 
         
@@ -99,14 +99,14 @@ namespace FWLoaderMainForm
                 data_out[0] = Convert.ToUInt64(firstsector);
                 data_out[0] = data_out[0] << 32;
                 data_out[0] += Convert.ToUInt64(0); ;
-                Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                 Show_and_Save_Log("Sending firmware update request command...\r\n", true);
                 Thread.Sleep(time_ms);
-                cmd = 0x11;
+                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
                 // A device still answering this query is taken to be in its main firmware, so the
                 // request is sent again. Silence is taken to mean update mode has been entered.
-                if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 1, data_in))
                 {
                     counter++;
                     if (counter < counter_fail)
@@ -212,7 +212,7 @@ namespace FWLoaderMainForm
                 bool flag_comunication = true;
                 while ((counter < counter_fail) && (flag_comunication == true))
                 {
-                    if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 1, data_in))
                     {
                         flag_comunication = false;
                         // 0x50 in the low word means the last word was verified. Otherwise, on
@@ -344,14 +344,14 @@ namespace FWLoaderMainForm
                     data_out[0] = data_out[0] << 32;
                     data_out[0] += Convert.ToUInt64(0);
                     cmd = 0x2C;
-                    Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                    Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
                     Thread.Sleep(time_ms);
                     cmd = 0x28;
                     // This is the same section-header command used for erasing, here addressed at
                     // 0x3F4000. A reply to it is taken as a sign the device did not restart, and
                     // the restart is retried up to 5 times.
                     data_out[0] = 0x003F400000000000;
-                    if (Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in))
                     {
                         counter++;
 
@@ -396,7 +396,7 @@ namespace FWLoaderMainForm
             {
                 Thread.Sleep(10);
 
-                Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                 Thread.Sleep(10);
 
@@ -417,7 +417,7 @@ namespace FWLoaderMainForm
 
                         data_out[0] = Convert.ToUInt64(0x3F4000);
                         data_out[0] = data_out[0] << 32;
-                        Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in);
+                        Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in);
 
                         if ((data_in[0] & 0xFFFFFFFF) == 2882400000)//0xabcdef00
                         {
@@ -430,7 +430,7 @@ namespace FWLoaderMainForm
                                 data_out[0] = Convert.ToUInt64(AddressFlashSection);
                                 data_out[0] = data_out[0] << 32;
                                 data_out[0] += Convert.ToUInt64(LengthSector);
-                                Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                                 data_in[0] = 0;
 
@@ -470,7 +470,7 @@ namespace FWLoaderMainForm
                 // 5 times.
                 while ((data_in[0] != 2882400000) && (count_error < 5))
                 {
-                    if (!(Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in)))
+                    if (!(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in)))
                     {
                         count_error++;
                         if (count_error < 5)
@@ -556,7 +556,7 @@ namespace FWLoaderMainForm
                             {
 
                                 cmd = 0x29;
-                                Send_Command(8, 15, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
+                                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
 
                                 int count_error = 0;
                                 // FlagProgramOK is reset to true in this method before any block
@@ -568,7 +568,7 @@ namespace FWLoaderMainForm
                                     Thread.Sleep(250);
                                     FlagProgramOK = true;
                                     count_error++;
-                                    Send_Command(8, 15, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
+                                    Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
                                 }
                                 // If the frame still fails after the retries, FlagProgramOK stays
                                 // false and programming of this section stops. Send_Program checks
@@ -590,7 +590,7 @@ namespace FWLoaderMainForm
                                 BlockCheckSum = BlockCheckSum + BufferData16Sector[IndexBlock * 64 + i * 4 + h];
 
                             cmd = 0x29;
-                            Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
                         }
                     }
 
@@ -664,7 +664,7 @@ namespace FWLoaderMainForm
 
                 if ((p % per_frame == per_frame - 1) || (p == packets - 1))
                 {
-                    Send_Command(8, 15, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
+                    Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
                     int count_error = 0;
                     while ((!FlagProgramOK) && (count_error < 10))
                     {
@@ -672,7 +672,7 @@ namespace FWLoaderMainForm
                         Thread.Sleep(250);
                         FlagProgramOK = true;
                         count_error++;
-                        Send_Command(8, 15, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
+                        Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
                     }
                     if (!FlagProgramOK) return 0;
                 }
@@ -748,7 +748,7 @@ namespace FWLoaderMainForm
             {
                 Thread.Sleep(100);
                 cmd = 42;
-                if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 1, data_in))
                 {
                     data_in[0] = data_in[0] & 0xFFFFFFFF;
                     if (((data_in[0] & 0xFFFFFFFF) == CheckWord32))
@@ -779,7 +779,7 @@ namespace FWLoaderMainForm
                 bool flag_comunication = true;
                 while ((counter < counter_fail) & flag_comunication)
                 {
-                    if (!(Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in)))
+                    if (!(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in)))
                     {
                         counter++;
 

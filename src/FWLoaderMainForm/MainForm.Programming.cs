@@ -276,10 +276,10 @@ namespace FWLoaderMainForm
                         form_master_id = new form_write_serial_master(local_ID, serial_read, ID_read);
                         if (form_master_id.ShowDialog() == DialogResult.OK)
                         {
-                            if ((protocol == 2) || (protocol == 3))
+                            if ((protocol == PROTOCOLO_STANDARD_CANU2) || (protocol == PROTOCOLO_CAN_NATIVE))
                             {
-                                if ((ID_read & (INTERFACE_N1 << 6)) != 0) previus_protocol = 3;
-                                else previus_protocol = 2;
+                                if ((ID_read & (INTERFACE_N1 << 6)) != 0) previus_protocol = PROTOCOLO_CAN_NATIVE;
+                                else previus_protocol = PROTOCOLO_STANDARD_CANU2;
                             }
 
                         }
@@ -525,7 +525,7 @@ namespace FWLoaderMainForm
                     //Bucle to load a 64 words block
                     for (int i = 0; i < 16; i++)
                     {
-                        if ((protocol == 1) || (protocol == 2) || (protocol == 3) || (protocol == 4))
+                        if ((protocol == PROTOCOLO_MOD_RS232) || (protocol == PROTOCOLO_STANDARD_CANU2) || (protocol == PROTOCOLO_CAN_NATIVE) || (protocol == PROTOCOLO_RS232_NOASD_DIRECT))
                         {
                             // j is i modulo 4, so data_out[0..3] fills up and is sent as one
                             // four-word frame on every fourth word (j == 3). A 64-word block
@@ -693,7 +693,7 @@ namespace FWLoaderMainForm
         private int Control_Write_Blocks(ulong CRC64_To_Send, uint CRC32_To_Receive, int local_ID)
         {
             int check_sum_response = WaitCheckSumBlock(IndexBlock, BlockCheckSum, CRC64_To_Send, CRC32_To_Receive, local_ID);
-            if (check_sum_response != 1)
+            if (check_sum_response != WRITE_BLOCK_OK)
             {
                 if (FirmwareFixedVersion <= 1300)
                 {
@@ -706,7 +706,7 @@ namespace FWLoaderMainForm
 
                     // A 0 (no answer or unknown result) or a 3 (flash status error) is not
                     // retried. Only checksum mismatches (2) lead to a resend.
-                    if ((check_sum_response == 0) || (check_sum_response == 3))
+                    if ((check_sum_response == 0) || (check_sum_response == FAIL_WRITE_BLOCK))
                     {
                         FlagProgramOK = false;
                         Show_and_Save_Log("\r\nError in Checksum Block\r\n", true);
@@ -814,7 +814,7 @@ namespace FWLoaderMainForm
                     uint result = (uint)(data_in[0] >> 32) & 0xFFFF;
                     uint word32 = (uint)(data_in[0] & 0xFFFFFFFF);
 
-                    if (result == 1)
+                    if (result == WRITE_BLOCK_OK)
                     {
                         if (word32 == CRC32_To_Receive)
                         {
@@ -830,13 +830,13 @@ namespace FWLoaderMainForm
                         }
 
                     }
-                    else if (result == 2)
+                    else if (result == CHECKSUM_NO_MATCH)
                     {
                         Show_and_Save_Log("\r\nBlock No " + Convert.ToString(BlockN) + " DSP ram checksum (" + Convert.ToString(word32) + ") does not match with PC checksum (" + Convert.ToString(CRC32_To_Receive) + ") \r\n", show_debug_messages);
                         Show_and_Save_Log(Convert.ToString((data_in[0] >> 48) & 0xFFFF) + " words loaded in DSP ram buffer\r\n", show_debug_messages);
                         return 2;
                     }
-                    else if (result == 3)
+                    else if (result == FAIL_WRITE_BLOCK)
                     {
 
                         uint error = (uint)((data_in[0] >> 48) & 0xFFFF);

@@ -38,7 +38,7 @@ namespace FWLoaderMainForm
                         if ((sum > 1) && (!fault_addres))
                         {
                             fault_addres = true;
-                            Thread.Sleep(ASD_HIGHVOLT_VERSION_LOW);
+                            Thread.Sleep(2000);
                             local_ID--;
                         }
                         else

@@ -10,10 +10,10 @@ namespace FWLoaderMainForm
     {
         /// <summary>
         /// Scans each ID in the range, up to 8 passes with 250 ms between passes. It returns the ID
-        /// whose serial matches serial_temp. It returns 0 when the serial is not found or when more
+        /// whose serial matches serial_to_find. It returns 0 when the serial is not found or when more
         /// than one device answers on an ID, so 0 cannot be a valid result ID.
         /// </summary>
-        int Look_For_Serial_Between_Range(uint serial_temp, int var_init, int var_end)
+        int Look_For_Serial_Between_Range(uint serial_to_find, int first_ID, int last_ID)
         {
             Show_and_Save_Log("---Searching device serial numbers...\r\n", show_debug_messages);
 
@@ -21,7 +21,7 @@ namespace FWLoaderMainForm
 
             for (int iter = 0; iter < 8; iter++)
             {
-                for (int local_ID = var_init; local_ID <= var_end; local_ID++)
+                for (int local_ID = first_ID; local_ID <= last_ID; local_ID++)
                 {
                     serial_read = 0;
                     cmd = 45;
@@ -53,7 +53,7 @@ namespace FWLoaderMainForm
                             // The mask keeps the low 32 bits, which hold the serial.
                             serial_read = (uint)(data_in[0] & 0xffffffff);
 
-                            if (serial_temp == serial_read)
+                            if (serial_to_find == serial_read)
                             {
                                 Show_and_Save_Log("---Device serial number search complete, found at Address_ID: " + string.Format("0x{0:X3}", local_ID) + " OK\r\n", show_debug_messages);
                                 return local_ID;
@@ -65,7 +65,7 @@ namespace FWLoaderMainForm
 
                 Thread.Sleep(250);
             }
-            Show_and_Save_Log("---Device serial number search complete, serial number " + Convert.ToString(serial_temp) + " not found\r\n", true);
+            Show_and_Save_Log("---Device serial number search complete, serial number " + Convert.ToString(serial_to_find) + " not found\r\n", true);
             return 0;
         }
 
@@ -226,18 +226,18 @@ namespace FWLoaderMainForm
                         {
                             if (FirmwareFixedVersion > 1300)
                             {
-                                uint words_sent_error = 0;
-                                uint words_sent_right = 0;
-                                for (int n = 0; n < 4; n++) words_sent_error = words_sent_error + LengthProgData_Sectors[n] + LengthData_Sectors[n];
-                                words_sent_right = (uint)(data_in[0] >> 32 & 0xffffffff);
+                                uint words_sent_total = 0;
+                                uint words_received = 0;
+                                for (int n = 0; n < 4; n++) words_sent_total = words_sent_total + LengthProgData_Sectors[n] + LengthData_Sectors[n];
+                                words_received = (uint)(data_in[0] >> 32 & 0xffffffff);
 
-                                if (words_sent_right == words_sent_error)
+                                if (words_received == words_sent_total)
                                 {
                                     Show_and_Save_Log("Program verification failed, last word incorrect \r\n", true);
                                 }
                                 else
                                 {
-                                    Show_and_Save_Log("Program verification failed, the DSP receive " + Convert.ToString(words_sent_right) + "words from a total of " + Convert.ToString(words_sent_error) + "\r\n", true);
+                                    Show_and_Save_Log("Program verification failed, the DSP receive " + Convert.ToString(words_received) + "words from a total of " + Convert.ToString(words_sent_total) + "\r\n", true);
                                 }
                             }
                             else Show_and_Save_Log("Program verification failed, last word incorrect \r\n", true);
@@ -880,7 +880,7 @@ namespace FWLoaderMainForm
         unsafe ulong CRC_Block_Calculus_To_Send(ushort* ptrData16, int lengh16)
         {
             ulong result = 0;
-            int full_data_count;
+            int remaining_count;
             ushort[] CRC_Word16 = new ushort[4];
 
 
@@ -892,12 +892,12 @@ namespace FWLoaderMainForm
                     CRC_Word16[i] = CalculateCRC_data16(ptrData16, 16);
                     ptrData16 = ptrData16 + 16;
                 }
-                full_data_count = lengh16 - (i * 16);
+                remaining_count = lengh16 - (i * 16);
                 // The i <= 3 test keeps the index inside the 4-element array when lengh16 is
                 // exactly 64.
-                if ((i <= 3) & (full_data_count > 0))
+                if ((i <= 3) & (remaining_count > 0))
                 {
-                    CRC_Word16[i] = CalculateCRC_data16(ptrData16, full_data_count);
+                    CRC_Word16[i] = CalculateCRC_data16(ptrData16, remaining_count);
                 }
                 for (int k = i + 1; k < 4; k++)
                 {
@@ -920,7 +920,7 @@ namespace FWLoaderMainForm
         unsafe uint CRC_Block_Calculus_To_Receive(ushort* ptrData16, int lengh16)
         {
             uint result = 0;
-            int full_data_count;
+            int remaining_count;
             ushort[] CRC_Word16_ = new ushort[2];
 
             if (lengh16 <= 64)
@@ -931,10 +931,10 @@ namespace FWLoaderMainForm
                     CRC_Word16_[i] = CalculateCRC_data16(ptrData16, 32);
                     ptrData16 = ptrData16 + 32;
                 }
-                full_data_count = lengh16 - (i * 32);
-                if ((i <= 1) & (full_data_count > 0))
+                remaining_count = lengh16 - (i * 32);
+                if ((i <= 1) & (remaining_count > 0))
                 {
-                    CRC_Word16_[i] = CalculateCRC_data16(ptrData16, full_data_count);
+                    CRC_Word16_[i] = CalculateCRC_data16(ptrData16, remaining_count);
                 }
                 for (int k = i + 1; k < 2; k++)
                 {

@@ -578,7 +578,7 @@ namespace FWLoaderMainForm
                     // values are not trusted.
                     serial_read = 0;
                     ID_read = 0;
-                    Show_and_Save_Log("Serial number and device ID write ERROR (attempts: " + ((int)num_retries).ToString("d") + ") \r\n", true);
+                    Show_and_Save_Log("Serial number and device ID write ERROR (attempts: " + num_retries.ToString("d") + ") \r\n", true);
                 }
             }
             catch(Exception hh)
@@ -832,7 +832,7 @@ namespace FWLoaderMainForm
 						deviceIdToUseWhenAllFF = ID_read;
 						// The version is shown in thousandths; for example, 1234 is shown as
 						// 1.234.
-						Show_and_Save_Log("Device ID: " + "0x" + ID_read.ToString("X8") + "  Firmware Version: " + ((double)(FirmwareVersionRead/1000d)).ToString("0.000") + " \r\n",true);
+						Show_and_Save_Log("Device ID: " + "0x" + ID_read.ToString("X8") + "  Firmware Version: " + (FirmwareVersionRead/1000d).ToString("0.000") + " \r\n",true);
                         
                     }
 					if(FirmwareVersionRead==0) number_iterations++;
@@ -866,7 +866,7 @@ namespace FWLoaderMainForm
 				if (Send_Command(COB_SERIAL_DEVICE_CMD,TPDO1,local_ID,cmd,1,0,null,RPDO1,local_ID,cmd,1,data_in))
 				{
 					FirmwareFixedVersion=(uint)	(data_in[0]>>32 & 0xffffffff);
-					Show_and_Save_Log("Boot loader version: " + ((double)(FirmwareFixedVersion/1000d)).ToString("0.000") + " \r\n",true);
+					Show_and_Save_Log("Boot loader version: " + (FirmwareFixedVersion/1000d).ToString("0.000") + " \r\n",true);
 					if(FirmwareFixedVersion==0) number_iterations++;
 				}else
 				{
@@ -899,8 +899,7 @@ namespace FWLoaderMainForm
 				// reply leaves it unchanged.
 				if(Send_Command(COB_SERIAL_DEVICE_CMD,TPDO1,255,cmd,1,0,null,RPDO1,255,cmd,1,data_in))
 				{
-					uint temp_value=(uint)	(data_in[0]>>32 & 0xffffffff);
-					master_active_version=temp_value &0xffff;
+					master_active_version=(uint)(data_in[0]>>32 & 0xffffffff) &0xffff;
 				}
 			}
 			Thread.Sleep(20);
@@ -1142,7 +1141,7 @@ namespace FWLoaderMainForm
 		public void Silence_CAN_Devices_MainFirm(uint serial, string what)
 		{
 			cmd=CMD_INT_SILENCE_CAN_ID; // silence CAN devices
-			data_out[0]=(ulong)serial;
+			data_out[0]=serial;
 			int target=0; // general broadcast
 			// Target 0 is a broadcast, and 0x100 addresses only the active master.
 			if(what=="master") target=0x100; // for the active master, cannot stay silence, you are already silence
@@ -1151,7 +1150,7 @@ namespace FWLoaderMainForm
 		private void Enable_Listen_CAN_Devices_MainFirm(uint serial, string what) // always enable CAN devices to receive comm from CAN bus
 		{
 			cmd=CMD_INT_ENABLE_LISTEN_CAN_ID;
-			data_out[0]=(ulong)serial;
+			data_out[0]=serial;
 			int target=0; // general broadcast
 			if(what=="master") target=0x100; // for the active master, always ready to receive firmware update
 			Send_Command(COB_SERIAL_DEVICE_CMD,TPDO1,target,cmd,1,data_out[0],null,0,0,0,0,null);

@@ -630,7 +630,7 @@ namespace FWLoaderMainForm
 					if(handle!=0) interface_connected=true;	
 					else interface_connected=false;
 					
-				} else if(protocol==1)
+				} else if(protocol==PROTOCOLO_MOD_RS232)
 				{
 					// close port if was open, MSO USB Hub must be unplug when closing ...
 					if (comPort!=null) {
@@ -726,7 +726,7 @@ namespace FWLoaderMainForm
 				{
 					Close_CAN();
 					interface_connected=false;
-				}else if(protocol==1) // From light to debug
+				}else if(protocol==PROTOCOLO_MOD_RS232) // From light to debug
 				{
 					// The COM port is closed only if it is open; otherwise interface_connected is
 					// left as it was.

@@ -328,21 +328,21 @@ namespace FWLoaderMainForm
 		{
 			// If parsing fails, the value stays 0, and outside factory mode this resets the text
 			// box to "1".
-			uint deviceIdToUseWhenAllFF;
-			UInt32.TryParse(DeviceID_texBox.Text, out deviceIdToUseWhenAllFF);
+			uint enteredDeviceId;
+			UInt32.TryParse(DeviceID_texBox.Text, out enteredDeviceId);
 
 			if (FACTORY_MODE)
 			{
 				Create_Device_ID_button.Enabled = false;
 				// In factory mode the button is enabled only for 0xFFFFFFFF or one of the listed
 				// device types.
-				if (deviceIdToUseWhenAllFF == 0xFFFFFFFF) //Always enable button if 0xFFFFFFFF
+				if (enteredDeviceId == 0xFFFFFFFF) //Always enable button if 0xFFFFFFFF
 				{
 					Create_Device_ID_button.Enabled = true;
 				}
 				else
 				{
-					DeviceType deviceType = GetDeviceType(deviceIdToUseWhenAllFF);
+					DeviceType deviceType = GetDeviceType(enteredDeviceId);
 					if (deviceType == DeviceType.FlexASD40 || deviceType == DeviceType.FlexASD60 || deviceType == DeviceType.FlexASD80 ||
 						deviceType == DeviceType.FlexASD160 || deviceType == DeviceType.ASD160 || deviceType == DeviceType.ASD80 ||
 						deviceType == DeviceType.FlexASD55)
@@ -359,13 +359,13 @@ namespace FWLoaderMainForm
 			else //Not factory mode
 			{
 				//If less than valid range, reset to 1
-				if ((deviceIdToUseWhenAllFF < 1) || (deviceIdToUseWhenAllFF > 0xFFFFFFFF) || ((deviceIdToUseWhenAllFF & 0xFFFFFFF0) == 0xFFFFFFF0))
+				if ((enteredDeviceId < 1) || (enteredDeviceId > 0xFFFFFFFF) || ((enteredDeviceId & 0xFFFFFFF0) == 0xFFFFFFF0))
 				{
-					if (deviceIdToUseWhenAllFF < 1)
+					if (enteredDeviceId < 1)
 					{
 						DeviceID_texBox.Text = "1";
 					}
-					else if ((deviceIdToUseWhenAllFF == 0xFFFFFFFF) ||  ((deviceIdToUseWhenAllFF & 0xFFFFFFF0) == 0xFFFFFFF0)) //Always enable button if 0xFFFFFFFF or PDO safety
+					else if ((enteredDeviceId == 0xFFFFFFFF) ||  ((enteredDeviceId & 0xFFFFFFF0) == 0xFFFFFFF0)) //Always enable button if 0xFFFFFFFF or PDO safety
 					{
 						Create_Device_ID_button.Enabled = true;
 					}
@@ -398,7 +398,7 @@ namespace FWLoaderMainForm
 		{
 			// The value checked against the version ranges is version_temp, taken before the
 			// device is queried.
-			int serial_temp=version_temp;
+			int firmware_version=version_temp;
 			Read_Serial_Device(local_ID, show_message);
 			// A device ID of 0 means nothing was read. The user is asked only when
 			// public_folder_exists is false; otherwise the update goes ahead.
@@ -424,7 +424,7 @@ namespace FWLoaderMainForm
 					case DeviceType.ASD40: case DeviceType.ASD60:
 						// For these types, versions below ASD_STANDARD_VERSION_RELEASED also count
 						// as compatible.
-						if(serial_temp<ASD_STANDARD_VERSION_RELEASED || (serial_temp>=ASD_STANDARD_VERSION_LOW  && serial_temp<ASD_STANDARD_VERSION_HI)) return true;
+						if(firmware_version<ASD_STANDARD_VERSION_RELEASED || (firmware_version>=ASD_STANDARD_VERSION_LOW  && firmware_version<ASD_STANDARD_VERSION_HI)) return true;
 						// A mismatch blocks the update only when public_folder_exists is false and
 						// no serial number was read. Otherwise it is just logged and the update
 						// continues.
@@ -437,7 +437,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.ASD80: case DeviceType.ASD160:
-						if(serial_temp>=ASD_HIGHVOLT_VERSION_LOW  && serial_temp<ASD_HIGHVOLT_VERSION_HI) return true;
+						if(firmware_version>=ASD_HIGHVOLT_VERSION_LOW  && firmware_version<ASD_HIGHVOLT_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00) 
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -447,7 +447,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.ASD:
-						if(serial_temp>=ASD_STANDARD_VERSION_LOW  && serial_temp<ASD_STANDARD_VERSION_HI) return true;
+						if(firmware_version>=ASD_STANDARD_VERSION_LOW  && firmware_version<ASD_STANDARD_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00) 
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -457,7 +457,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.FlexASD40: case DeviceType.FlexASD60: case DeviceType.FlexASD80: case DeviceType.FlexASD160: case DeviceType.FlexASD55:
-						if(serial_temp>=FLEXASD_VERSION_LOW  && serial_temp<FLEXASD_VERSION_HI) return true;
+						if(firmware_version>=FLEXASD_VERSION_LOW  && firmware_version<FLEXASD_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00)
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -467,7 +467,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.FlexASD:
-						if(serial_temp>=FLEXASD_VERSION_LOW  && serial_temp<FLEXASD_VERSION_HI) return true;
+						if(firmware_version>=FLEXASD_VERSION_LOW  && firmware_version<FLEXASD_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00)
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -581,9 +581,9 @@ namespace FWLoaderMainForm
                     Show_and_Save_Log("Serial number and device ID write ERROR (attempts: " + num_retries.ToString("d") + ") \r\n", true);
                 }
             }
-            catch(Exception hh)
+            catch(Exception ex)
 			{
-				Show_and_Save_Log("Serial number and device ID write ERROR: " + hh.ToString() + " \r\n",true);
+				Show_and_Save_Log("Serial number and device ID write ERROR: " + ex.ToString() + " \r\n",true);
 			}
 		}
 		

@@ -294,8 +294,7 @@ namespace FWLoaderMainForm
 					crc = CalculateCRC(ptrdata_temp,NBytesRx);
 				}
 				// The CRC is stored low byte first, as in Modbus RTU.
-				if( (bufferRx[NBytesRx-2]==(byte)(crc & 0xff)) && (bufferRx[NBytesRx-1]==((crc>>8)&0xff))) flag_crc=true;
-				else flag_crc=false;
+				flag_crc = (bufferRx[NBytesRx-2]==(byte)(crc & 0xff)) && (bufferRx[NBytesRx-1]==((crc>>8)&0xff));
 			}
 			if(flag_crc || protocol_1_in_tcp)
 			{

@@ -98,7 +98,7 @@ namespace FWLoaderMainForm
                 cmd = 77;
                 data_out[0] = Convert.ToUInt64(firstsector);
                 data_out[0] = data_out[0] << 32;
-                data_out[0] += Convert.ToUInt64(0); ;
+                data_out[0] += Convert.ToUInt64(0);
                 Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                 Show_and_Save_Log("Sending firmware update request command...\r\n", true);

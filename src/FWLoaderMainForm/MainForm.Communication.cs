@@ -294,8 +294,7 @@ namespace FWLoaderMainForm
 					crc = CalculateCRC(ptrdata_temp,NBytesRx);
 				}
 				// The CRC is stored low byte first, as in Modbus RTU.
-				if( (bufferRx[NBytesRx-2]==(byte)(crc & 0xff)) && (bufferRx[NBytesRx-1]==((crc>>8)&0xff))) flag_crc=true;
-				else flag_crc=false;
+				flag_crc = (bufferRx[NBytesRx-2]==(byte)(crc & 0xff)) && (bufferRx[NBytesRx-1]==((crc>>8)&0xff));
 			}
 			if(flag_crc || protocol_1_in_tcp)
 			{
@@ -328,21 +327,21 @@ namespace FWLoaderMainForm
 		{
 			// If parsing fails, the value stays 0, and outside factory mode this resets the text
 			// box to "1".
-			uint deviceIdToUseWhenAllFF;
-			UInt32.TryParse(DeviceID_texBox.Text, out deviceIdToUseWhenAllFF);
+			uint enteredDeviceId;
+			UInt32.TryParse(DeviceID_texBox.Text, out enteredDeviceId);
 
 			if (FACTORY_MODE)
 			{
 				Create_Device_ID_button.Enabled = false;
 				// In factory mode the button is enabled only for 0xFFFFFFFF or one of the listed
 				// device types.
-				if (deviceIdToUseWhenAllFF == 0xFFFFFFFF) //Always enable button if 0xFFFFFFFF
+				if (enteredDeviceId == 0xFFFFFFFF) //Always enable button if 0xFFFFFFFF
 				{
 					Create_Device_ID_button.Enabled = true;
 				}
 				else
 				{
-					DeviceType deviceType = GetDeviceType(deviceIdToUseWhenAllFF);
+					DeviceType deviceType = GetDeviceType(enteredDeviceId);
 					if (deviceType == DeviceType.FlexASD40 || deviceType == DeviceType.FlexASD60 || deviceType == DeviceType.FlexASD80 ||
 						deviceType == DeviceType.FlexASD160 || deviceType == DeviceType.ASD160 || deviceType == DeviceType.ASD80 ||
 						deviceType == DeviceType.FlexASD55)
@@ -359,13 +358,13 @@ namespace FWLoaderMainForm
 			else //Not factory mode
 			{
 				//If less than valid range, reset to 1
-				if ((deviceIdToUseWhenAllFF < 1) || (deviceIdToUseWhenAllFF > 0xFFFFFFFF) || ((deviceIdToUseWhenAllFF & 0xFFFFFFF0) == 0xFFFFFFF0))
+				if ((enteredDeviceId < 1) || (enteredDeviceId > 0xFFFFFFFF) || ((enteredDeviceId & 0xFFFFFFF0) == 0xFFFFFFF0))
 				{
-					if (deviceIdToUseWhenAllFF < 1)
+					if (enteredDeviceId < 1)
 					{
 						DeviceID_texBox.Text = "1";
 					}
-					else if ((deviceIdToUseWhenAllFF == 0xFFFFFFFF) ||  ((deviceIdToUseWhenAllFF & 0xFFFFFFF0) == 0xFFFFFFF0)) //Always enable button if 0xFFFFFFFF or PDO safety
+					else if ((enteredDeviceId == 0xFFFFFFFF) ||  ((enteredDeviceId & 0xFFFFFFF0) == 0xFFFFFFF0)) //Always enable button if 0xFFFFFFFF or PDO safety
 					{
 						Create_Device_ID_button.Enabled = true;
 					}
@@ -398,7 +397,7 @@ namespace FWLoaderMainForm
 		{
 			// The value checked against the version ranges is version_temp, taken before the
 			// device is queried.
-			int serial_temp=version_temp;
+			int firmware_version=version_temp;
 			Read_Serial_Device(local_ID, show_message);
 			// A device ID of 0 means nothing was read. The user is asked only when
 			// public_folder_exists is false; otherwise the update goes ahead.
@@ -424,7 +423,7 @@ namespace FWLoaderMainForm
 					case DeviceType.ASD40: case DeviceType.ASD60:
 						// For these types, versions below ASD_STANDARD_VERSION_RELEASED also count
 						// as compatible.
-						if(serial_temp<ASD_STANDARD_VERSION_RELEASED || (serial_temp>=ASD_STANDARD_VERSION_LOW  && serial_temp<ASD_STANDARD_VERSION_HI)) return true;
+						if(firmware_version<ASD_STANDARD_VERSION_RELEASED || (firmware_version>=ASD_STANDARD_VERSION_LOW  && firmware_version<ASD_STANDARD_VERSION_HI)) return true;
 						// A mismatch blocks the update only when public_folder_exists is false and
 						// no serial number was read. Otherwise it is just logged and the update
 						// continues.
@@ -437,7 +436,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.ASD80: case DeviceType.ASD160:
-						if(serial_temp>=ASD_HIGHVOLT_VERSION_LOW  && serial_temp<ASD_HIGHVOLT_VERSION_HI) return true;
+						if(firmware_version>=ASD_HIGHVOLT_VERSION_LOW  && firmware_version<ASD_HIGHVOLT_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00) 
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -447,7 +446,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.ASD:
-						if(serial_temp>=ASD_STANDARD_VERSION_LOW  && serial_temp<ASD_STANDARD_VERSION_HI) return true;
+						if(firmware_version>=ASD_STANDARD_VERSION_LOW  && firmware_version<ASD_STANDARD_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00) 
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -457,7 +456,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.FlexASD40: case DeviceType.FlexASD60: case DeviceType.FlexASD80: case DeviceType.FlexASD160: case DeviceType.FlexASD55:
-						if(serial_temp>=FLEXASD_VERSION_LOW  && serial_temp<FLEXASD_VERSION_HI) return true;
+						if(firmware_version>=FLEXASD_VERSION_LOW  && firmware_version<FLEXASD_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00)
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -467,7 +466,7 @@ namespace FWLoaderMainForm
 						Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
 						return true;
 					case DeviceType.FlexASD:
-						if(serial_temp>=FLEXASD_VERSION_LOW  && serial_temp<FLEXASD_VERSION_HI) return true;
+						if(firmware_version>=FLEXASD_VERSION_LOW  && firmware_version<FLEXASD_VERSION_HI) return true;
 						if(public_folder_exists == false && serial_read == 0x00)
 						{
 							Show_and_Save_Log("\r\nThe unit hardware type mismatches the version of the firmware\r\nThis may leave the unit non-functional\r\n",show_debug_messages);
@@ -578,12 +577,12 @@ namespace FWLoaderMainForm
                     // values are not trusted.
                     serial_read = 0;
                     ID_read = 0;
-                    Show_and_Save_Log("Serial number and device ID write ERROR (attempts: " + ((int)num_retries).ToString("d") + ") \r\n", true);
+                    Show_and_Save_Log("Serial number and device ID write ERROR (attempts: " + num_retries.ToString("d") + ") \r\n", true);
                 }
             }
-            catch(Exception hh)
+            catch(Exception ex)
 			{
-				Show_and_Save_Log("Serial number and device ID write ERROR: " + hh.ToString() + " \r\n",true);
+				Show_and_Save_Log("Serial number and device ID write ERROR: " + ex.ToString() + " \r\n",true);
 			}
 		}
 		
@@ -630,7 +629,7 @@ namespace FWLoaderMainForm
 					if(handle!=0) interface_connected=true;	
 					else interface_connected=false;
 					
-				} else if(protocol==1)
+				} else if(protocol==PROTOCOLO_MOD_RS232)
 				{
 					// close port if was open, MSO USB Hub must be unplug when closing ...
 					if (comPort!=null) {
@@ -726,7 +725,7 @@ namespace FWLoaderMainForm
 				{
 					Close_CAN();
 					interface_connected=false;
-				}else if(protocol==1) // From light to debug
+				}else if(protocol==PROTOCOLO_MOD_RS232) // From light to debug
 				{
 					// The COM port is closed only if it is open; otherwise interface_connected is
 					// left as it was.
@@ -832,7 +831,7 @@ namespace FWLoaderMainForm
 						deviceIdToUseWhenAllFF = ID_read;
 						// The version is shown in thousandths; for example, 1234 is shown as
 						// 1.234.
-						Show_and_Save_Log("Device ID: " + "0x" + ID_read.ToString("X8") + "  Firmware Version: " + ((double)(FirmwareVersionRead/1000d)).ToString("0.000") + " \r\n",true);
+						Show_and_Save_Log("Device ID: " + "0x" + ID_read.ToString("X8") + "  Firmware Version: " + (FirmwareVersionRead/1000d).ToString("0.000") + " \r\n",true);
                         
                     }
 					if(FirmwareVersionRead==0) number_iterations++;
@@ -866,7 +865,7 @@ namespace FWLoaderMainForm
 				if (Send_Command(COB_SERIAL_DEVICE_CMD,TPDO1,local_ID,cmd,1,0,null,RPDO1,local_ID,cmd,1,data_in))
 				{
 					FirmwareFixedVersion=(uint)	(data_in[0]>>32 & 0xffffffff);
-					Show_and_Save_Log("Boot loader version: " + ((double)(FirmwareFixedVersion/1000d)).ToString("0.000") + " \r\n",true);
+					Show_and_Save_Log("Boot loader version: " + (FirmwareFixedVersion/1000d).ToString("0.000") + " \r\n",true);
 					if(FirmwareFixedVersion==0) number_iterations++;
 				}else
 				{
@@ -899,8 +898,7 @@ namespace FWLoaderMainForm
 				// reply leaves it unchanged.
 				if(Send_Command(COB_SERIAL_DEVICE_CMD,TPDO1,255,cmd,1,0,null,RPDO1,255,cmd,1,data_in))
 				{
-					uint temp_value=(uint)	(data_in[0]>>32 & 0xffffffff);
-					master_active_version=temp_value &0xffff;
+					master_active_version=(uint)(data_in[0]>>32 & 0xffffffff) &0xffff;
 				}
 			}
 			Thread.Sleep(20);
@@ -1142,7 +1140,7 @@ namespace FWLoaderMainForm
 		public void Silence_CAN_Devices_MainFirm(uint serial, string what)
 		{
 			cmd=CMD_INT_SILENCE_CAN_ID; // silence CAN devices
-			data_out[0]=(ulong)serial;
+			data_out[0]=serial;
 			int target=0; // general broadcast
 			// Target 0 is a broadcast, and 0x100 addresses only the active master.
 			if(what=="master") target=0x100; // for the active master, cannot stay silence, you are already silence
@@ -1151,7 +1149,7 @@ namespace FWLoaderMainForm
 		private void Enable_Listen_CAN_Devices_MainFirm(uint serial, string what) // always enable CAN devices to receive comm from CAN bus
 		{
 			cmd=CMD_INT_ENABLE_LISTEN_CAN_ID;
-			data_out[0]=(ulong)serial;
+			data_out[0]=serial;
 			int target=0; // general broadcast
 			if(what=="master") target=0x100; // for the active master, always ready to receive firmware update
 			Send_Command(COB_SERIAL_DEVICE_CMD,TPDO1,target,cmd,1,data_out[0],null,0,0,0,0,null);

@@ -10,10 +10,10 @@ namespace FWLoaderMainForm
     {
         /// <summary>
         /// Scans each ID in the range, up to 8 passes with 250 ms between passes. It returns the ID
-        /// whose serial matches serial_temp. It returns 0 when the serial is not found or when more
+        /// whose serial matches serial_to_find. It returns 0 when the serial is not found or when more
         /// than one device answers on an ID, so 0 cannot be a valid result ID.
         /// </summary>
-        int Look_For_Serial_Between_Range(uint serial_temp, int var_init, int var_end)
+        int Look_For_Serial_Between_Range(uint serial_to_find, int first_ID, int last_ID)
         {
             Show_and_Save_Log("---Searching device serial numbers...\r\n", show_debug_messages);
 
@@ -21,11 +21,11 @@ namespace FWLoaderMainForm
 
             for (int iter = 0; iter < 8; iter++)
             {
-                for (int local_ID = var_init; local_ID <= var_end; local_ID++)
+                for (int local_ID = first_ID; local_ID <= last_ID; local_ID++)
                 {
                     serial_read = 0;
                     cmd = 45;
-                    if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 6, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 6, data_in))
                     {
                         // The number of leading non-zero reply words is taken as the number of
                         // devices that answered on this ID.
@@ -38,7 +38,7 @@ namespace FWLoaderMainForm
                         if ((sum > 1) && (!fault_addres))
                         {
                             fault_addres = true;
-                            Thread.Sleep(ASD_HIGHVOLT_VERSION_LOW);
+                            Thread.Sleep(2000);
                             local_ID--;
                         }
                         else
@@ -53,7 +53,7 @@ namespace FWLoaderMainForm
                             // The mask keeps the low 32 bits, which hold the serial.
                             serial_read = (uint)(data_in[0] & 0xffffffff);
 
-                            if (serial_temp == serial_read)
+                            if (serial_to_find == serial_read)
                             {
                                 Show_and_Save_Log("---Device serial number search complete, found at Address_ID: " + string.Format("0x{0:X3}", local_ID) + " OK\r\n", show_debug_messages);
                                 return local_ID;
@@ -65,14 +65,14 @@ namespace FWLoaderMainForm
 
                 Thread.Sleep(250);
             }
-            Show_and_Save_Log("---Device serial number search complete, serial number " + Convert.ToString(serial_temp) + " not found\r\n", true);
+            Show_and_Save_Log("---Device serial number search complete, serial number " + Convert.ToString(serial_to_find) + " not found\r\n", true);
             return 0;
         }
 
         void Reset_DSP(int local_ID)
         {
             cmd = 99;
-            Send_Command(8, 15, local_ID, cmd, 1, 0, null, 0, 0, 0, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, 0, 0, 0, 0, null);
         }
 
         
@@ -98,15 +98,15 @@ namespace FWLoaderMainForm
                 cmd = 77;
                 data_out[0] = Convert.ToUInt64(firstsector);
                 data_out[0] = data_out[0] << 32;
-                data_out[0] += Convert.ToUInt64(0); ;
-                Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                data_out[0] += Convert.ToUInt64(0);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                 Show_and_Save_Log("Sending firmware update request command...\r\n", true);
                 Thread.Sleep(time_ms);
-                cmd = 0x11;
+                cmd = CMD_FIRMWARE_VERSION_AND_DEVICE_ID;
                 // A device still answering this query is taken to be in its main firmware, so the
                 // request is sent again. Silence is taken to mean update mode has been entered.
-                if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 1, data_in))
                 {
                     counter++;
                     if (counter < counter_fail)
@@ -212,7 +212,7 @@ namespace FWLoaderMainForm
                 bool flag_comunication = true;
                 while ((counter < counter_fail) && (flag_comunication == true))
                 {
-                    if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 1, data_in))
                     {
                         flag_comunication = false;
                         // 0x50 in the low word means the last word was verified. Otherwise, on
@@ -226,18 +226,18 @@ namespace FWLoaderMainForm
                         {
                             if (FirmwareFixedVersion > 1300)
                             {
-                                uint words_sent_error = 0;
-                                uint words_sent_right = 0;
-                                for (int n = 0; n < 4; n++) words_sent_error = words_sent_error + LengthProgData_Sectors[n] + LengthData_Sectors[n];
-                                words_sent_right = (uint)(data_in[0] >> 32 & 0xffffffff);
+                                uint words_sent_total = 0;
+                                uint words_received = 0;
+                                for (int n = 0; n < 4; n++) words_sent_total = words_sent_total + LengthProgData_Sectors[n] + LengthData_Sectors[n];
+                                words_received = (uint)(data_in[0] >> 32 & 0xffffffff);
 
-                                if (words_sent_right == words_sent_error)
+                                if (words_received == words_sent_total)
                                 {
                                     Show_and_Save_Log("Program verification failed, last word incorrect \r\n", true);
                                 }
                                 else
                                 {
-                                    Show_and_Save_Log("Program verification failed, the DSP receive " + Convert.ToString(words_sent_right) + "words from a total of " + Convert.ToString(words_sent_error) + "\r\n", true);
+                                    Show_and_Save_Log("Program verification failed, the DSP receive " + Convert.ToString(words_received) + "words from a total of " + Convert.ToString(words_sent_total) + "\r\n", true);
                                 }
                             }
                             else Show_and_Save_Log("Program verification failed, last word incorrect \r\n", true);
@@ -276,10 +276,10 @@ namespace FWLoaderMainForm
                         form_master_id = new form_write_serial_master(local_ID, serial_read, ID_read);
                         if (form_master_id.ShowDialog() == DialogResult.OK)
                         {
-                            if ((protocol == 2) || (protocol == 3))
+                            if ((protocol == PROTOCOLO_STANDARD_CANU2) || (protocol == PROTOCOLO_CAN_NATIVE))
                             {
-                                if ((ID_read & (INTERFACE_N1 << 6)) != 0) previus_protocol = 3;
-                                else previus_protocol = 2;
+                                if ((ID_read & (INTERFACE_N1 << 6)) != 0) previus_protocol = PROTOCOLO_CAN_NATIVE;
+                                else previus_protocol = PROTOCOLO_STANDARD_CANU2;
                             }
 
                         }
@@ -344,14 +344,14 @@ namespace FWLoaderMainForm
                     data_out[0] = data_out[0] << 32;
                     data_out[0] += Convert.ToUInt64(0);
                     cmd = 0x2C;
-                    Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                    Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
                     Thread.Sleep(time_ms);
                     cmd = 0x28;
                     // This is the same section-header command used for erasing, here addressed at
                     // 0x3F4000. A reply to it is taken as a sign the device did not restart, and
                     // the restart is retried up to 5 times.
                     data_out[0] = 0x003F400000000000;
-                    if (Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in))
                     {
                         counter++;
 
@@ -396,7 +396,7 @@ namespace FWLoaderMainForm
             {
                 Thread.Sleep(10);
 
-                Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                 Thread.Sleep(10);
 
@@ -417,7 +417,7 @@ namespace FWLoaderMainForm
 
                         data_out[0] = Convert.ToUInt64(0x3F4000);
                         data_out[0] = data_out[0] << 32;
-                        Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in);
+                        Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in);
 
                         if ((data_in[0] & 0xFFFFFFFF) == 2882400000)//0xabcdef00
                         {
@@ -430,7 +430,7 @@ namespace FWLoaderMainForm
                                 data_out[0] = Convert.ToUInt64(AddressFlashSection);
                                 data_out[0] = data_out[0] << 32;
                                 data_out[0] += Convert.ToUInt64(LengthSector);
-                                Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
                                 data_in[0] = 0;
 
@@ -470,7 +470,7 @@ namespace FWLoaderMainForm
                 // 5 times.
                 while ((data_in[0] != 2882400000) && (count_error < 5))
                 {
-                    if (!(Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in)))
+                    if (!(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in)))
                     {
                         count_error++;
                         if (count_error < 5)
@@ -525,7 +525,7 @@ namespace FWLoaderMainForm
                     //Bucle to load a 64 words block
                     for (int i = 0; i < 16; i++)
                     {
-                        if ((protocol == 1) || (protocol == 2) || (protocol == 3) || (protocol == 4))
+                        if ((protocol == PROTOCOLO_MOD_RS232) || (protocol == PROTOCOLO_STANDARD_CANU2) || (protocol == PROTOCOLO_CAN_NATIVE) || (protocol == PROTOCOLO_RS232_NOASD_DIRECT))
                         {
                             // j is i modulo 4, so data_out[0..3] fills up and is sent as one
                             // four-word frame on every fourth word (j == 3). A 64-word block
@@ -556,7 +556,7 @@ namespace FWLoaderMainForm
                             {
 
                                 cmd = 0x29;
-                                Send_Command(8, 15, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
+                                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
 
                                 int count_error = 0;
                                 // FlagProgramOK is reset to true in this method before any block
@@ -568,7 +568,7 @@ namespace FWLoaderMainForm
                                     Thread.Sleep(250);
                                     FlagProgramOK = true;
                                     count_error++;
-                                    Send_Command(8, 15, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
+                                    Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 4, 0, data_out, 0, 0, 0, 0, null);
                                 }
                                 // If the frame still fails after the retries, FlagProgramOK stays
                                 // false and programming of this section stops. Send_Program checks
@@ -590,7 +590,7 @@ namespace FWLoaderMainForm
                                 BlockCheckSum = BlockCheckSum + BufferData16Sector[IndexBlock * 64 + i * 4 + h];
 
                             cmd = 0x29;
-                            Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
                         }
                     }
 
@@ -664,7 +664,7 @@ namespace FWLoaderMainForm
 
                 if ((p % per_frame == per_frame - 1) || (p == packets - 1))
                 {
-                    Send_Command(8, 15, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
+                    Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
                     int count_error = 0;
                     while ((!FlagProgramOK) && (count_error < 10))
                     {
@@ -672,7 +672,7 @@ namespace FWLoaderMainForm
                         Thread.Sleep(250);
                         FlagProgramOK = true;
                         count_error++;
-                        Send_Command(8, 15, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
+                        Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, p % per_frame + 1, 0, data_out, 0, 0, 0, 0, null);
                     }
                     if (!FlagProgramOK) return 0;
                 }
@@ -693,7 +693,7 @@ namespace FWLoaderMainForm
         private int Control_Write_Blocks(ulong CRC64_To_Send, uint CRC32_To_Receive, int local_ID)
         {
             int check_sum_response = WaitCheckSumBlock(IndexBlock, BlockCheckSum, CRC64_To_Send, CRC32_To_Receive, local_ID);
-            if (check_sum_response != 1)
+            if (check_sum_response != WRITE_BLOCK_OK)
             {
                 if (FirmwareFixedVersion <= 1300)
                 {
@@ -706,7 +706,7 @@ namespace FWLoaderMainForm
 
                     // A 0 (no answer or unknown result) or a 3 (flash status error) is not
                     // retried. Only checksum mismatches (2) lead to a resend.
-                    if ((check_sum_response == 0) || (check_sum_response == 3))
+                    if ((check_sum_response == 0) || (check_sum_response == FAIL_WRITE_BLOCK))
                     {
                         FlagProgramOK = false;
                         Show_and_Save_Log("\r\nError in Checksum Block\r\n", true);
@@ -748,7 +748,7 @@ namespace FWLoaderMainForm
             {
                 Thread.Sleep(100);
                 cmd = 42;
-                if (Send_Command(8, 15, local_ID, cmd, 1, 0, null, 31, local_ID, cmd, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, 0, null, RPDO1, local_ID, cmd, 1, data_in))
                 {
                     data_in[0] = data_in[0] & 0xFFFFFFFF;
                     if (((data_in[0] & 0xFFFFFFFF) == CheckWord32))
@@ -779,7 +779,7 @@ namespace FWLoaderMainForm
                 bool flag_comunication = true;
                 while ((counter < counter_fail) & flag_comunication)
                 {
-                    if (!(Send_Command(8, 15, local_ID, cmd, 1, data_out[0], null, 31, local_ID, cmd, 1, data_in)))
+                    if (!(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, local_ID, cmd, 1, data_out[0], null, RPDO1, local_ID, cmd, 1, data_in)))
                     {
                         counter++;
 
@@ -814,7 +814,7 @@ namespace FWLoaderMainForm
                     uint result = (uint)(data_in[0] >> 32) & 0xFFFF;
                     uint word32 = (uint)(data_in[0] & 0xFFFFFFFF);
 
-                    if (result == 1)
+                    if (result == WRITE_BLOCK_OK)
                     {
                         if (word32 == CRC32_To_Receive)
                         {
@@ -830,13 +830,13 @@ namespace FWLoaderMainForm
                         }
 
                     }
-                    else if (result == 2)
+                    else if (result == CHECKSUM_NO_MATCH)
                     {
                         Show_and_Save_Log("\r\nBlock No " + Convert.ToString(BlockN) + " DSP ram checksum (" + Convert.ToString(word32) + ") does not match with PC checksum (" + Convert.ToString(CRC32_To_Receive) + ") \r\n", show_debug_messages);
                         Show_and_Save_Log(Convert.ToString((data_in[0] >> 48) & 0xFFFF) + " words loaded in DSP ram buffer\r\n", show_debug_messages);
                         return 2;
                     }
-                    else if (result == 3)
+                    else if (result == FAIL_WRITE_BLOCK)
                     {
 
                         uint error = (uint)((data_in[0] >> 48) & 0xFFFF);
@@ -880,7 +880,7 @@ namespace FWLoaderMainForm
         unsafe ulong CRC_Block_Calculus_To_Send(ushort* ptrData16, int lengh16)
         {
             ulong result = 0;
-            int full_data_count;
+            int remaining_count;
             ushort[] CRC_Word16 = new ushort[4];
 
 
@@ -892,12 +892,12 @@ namespace FWLoaderMainForm
                     CRC_Word16[i] = CalculateCRC_data16(ptrData16, 16);
                     ptrData16 = ptrData16 + 16;
                 }
-                full_data_count = lengh16 - (i * 16);
+                remaining_count = lengh16 - (i * 16);
                 // The i <= 3 test keeps the index inside the 4-element array when lengh16 is
                 // exactly 64.
-                if ((i <= 3) & (full_data_count > 0))
+                if ((i <= 3) & (remaining_count > 0))
                 {
-                    CRC_Word16[i] = CalculateCRC_data16(ptrData16, full_data_count);
+                    CRC_Word16[i] = CalculateCRC_data16(ptrData16, remaining_count);
                 }
                 for (int k = i + 1; k < 4; k++)
                 {
@@ -920,7 +920,7 @@ namespace FWLoaderMainForm
         unsafe uint CRC_Block_Calculus_To_Receive(ushort* ptrData16, int lengh16)
         {
             uint result = 0;
-            int full_data_count;
+            int remaining_count;
             ushort[] CRC_Word16_ = new ushort[2];
 
             if (lengh16 <= 64)
@@ -931,10 +931,10 @@ namespace FWLoaderMainForm
                     CRC_Word16_[i] = CalculateCRC_data16(ptrData16, 32);
                     ptrData16 = ptrData16 + 32;
                 }
-                full_data_count = lengh16 - (i * 32);
-                if ((i <= 1) & (full_data_count > 0))
+                remaining_count = lengh16 - (i * 32);
+                if ((i <= 1) & (remaining_count > 0))
                 {
-                    CRC_Word16_[i] = CalculateCRC_data16(ptrData16, full_data_count);
+                    CRC_Word16_[i] = CalculateCRC_data16(ptrData16, remaining_count);
                 }
                 for (int k = i + 1; k < 2; k++)
                 {

@@ -34,7 +34,7 @@ namespace FWLoaderMainForm
             {
                 for (Int32 j = var_init; j <= var_end; j++)
                 {
-                    if (Send_Command(8, 0xf, j, cmd, 1, 0x0, null, 0x1F, j, cmd, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, j, cmd, 1, 0x0, null, RPDO1, j, cmd, 1, data_in))
                     {
                         // The low 32 bits of the reply hold the device ID and the high 32 bits
                         // hold the serial. For a reply of 0x0000300100000000, id = 0 and serial =
@@ -327,7 +327,7 @@ namespace FWLoaderMainForm
             // Packs the command word: c1 in bits 0-15, c2 in bits 16-31, data in bits 32-63. With
             // these values that gives 0x00009ABC_001B0001.
             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
             // Gives the device time to act on the request before the first poll.
             System.Threading.Thread.Sleep(100);
 
@@ -345,7 +345,7 @@ namespace FWLoaderMainForm
                 c2 = 0x1B;
                 // Same c1 and c2 with no data, used as the read request for that register.
                 data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16);
-                if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                 {
                     if ((Int64)(data_in[0] & 0xFFFF) != ok)
                     {
@@ -357,7 +357,7 @@ namespace FWLoaderMainForm
                             
                             data = 0x9ABC;
                             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                             System.Threading.Thread.Sleep(100);
                         }
                     }
@@ -376,10 +376,10 @@ namespace FWLoaderMainForm
                         {
                             data = 0x0000;
                             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                             // Short wait so the zero write lands before it is read back.
                             System.Threading.Thread.Sleep(20);
-                            if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                             {
                                 if (((Int64)(data_in[0] & 0xFFFF)) != 0)
                                 {
@@ -439,7 +439,7 @@ namespace FWLoaderMainForm
             c2 = 0x1B;
             data = 0x5678;
             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
             // Only a 20 ms wait here, against 100 ms for the factory-default request.
             System.Threading.Thread.Sleep(20);
 
@@ -456,7 +456,7 @@ namespace FWLoaderMainForm
                 c1 = 0x1;
                 c2 = 0x1B;
                 data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16);
-                if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                 {
                     if ((Int64)(data_in[0] & 0xFFFF) != ok)
                     {
@@ -470,7 +470,7 @@ namespace FWLoaderMainForm
                             System.Threading.Thread.Sleep(250);
                             data = 0x5678;
                             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                             System.Threading.Thread.Sleep(100);
                         }
                     }
@@ -488,9 +488,9 @@ namespace FWLoaderMainForm
                             {
                                 data = 0x0000;
                                 data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                                Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                                 System.Threading.Thread.Sleep(20);
-                                if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                                 {
                                     if (((Int64)(data_in[0] & 0xFFFF)) != 0)
                                     {
@@ -549,7 +549,7 @@ namespace FWLoaderMainForm
 
             while (cc < attempts && retry_erase)
             {
-                Send_Command(8, 0xf, CAN_ID_temp, 47, 1, 12, null, 0x1F, CAN_ID_temp, 47, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 47, 1, 12, null, RPDO1, CAN_ID_temp, 47, 0, null);
                 Show_and_Save_Log("\r\nErase FDR sent to CAN ID: " + CAN_ID_temp.ToString()+". Please wait for a few seconds...\r\n", show_debug_messages);
                 Application.DoEvents();
                 // The erase takes seconds. Polling earlier would only see a busy status.
@@ -560,7 +560,7 @@ namespace FWLoaderMainForm
                 Boolean err_read_sector_d = true;
                 while (i < att_read && err_read_sector_d)
                 {   
-                    if (Send_Command(8, 0xf, CAN_ID_temp, 47, 1, 2, null, 0x1F, CAN_ID_temp, 47, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 47, 1, 2, null, RPDO1, CAN_ID_temp, 47, 1, data_in))
                     {
                         if ((data_in[0] & 0xFFFF) == 0)
                         {
@@ -618,7 +618,7 @@ namespace FWLoaderMainForm
 
             while (cc < attempts && retry_erase)
             {
-                Send_Command(8, 0xf, CAN_ID_temp, 47, 1, 12, null, 0x1F, CAN_ID_temp, 47, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 47, 1, 12, null, RPDO1, CAN_ID_temp, 47, 0, null);
                 Show_and_Save_Log("\r\nErase FDR sent\r\n", show_debug_messages);
                 System.Threading.Thread.Sleep(100);
 
@@ -627,15 +627,15 @@ namespace FWLoaderMainForm
                 Boolean err_read_sector_d = true;
                 while (i < att_read && err_read_sector_d)
                 {
-                    if (Send_Command(8, 0xf, CAN_ID_temp, 0x30, 1, 0x0, null, 0x1F, CAN_ID_temp, 0x30, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 0x30, 1, 0x0, null, RPDO1, CAN_ID_temp, 0x30, 1, data_in))
                     {
                         if (data_in[0] < 10)
                         {
-                            if (Send_Command(8, 0xf, CAN_ID_temp, 49, 1, 0x0, null, 0x1F, CAN_ID_temp, 49, 1, data_in))
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 49, 1, 0x0, null, RPDO1, CAN_ID_temp, 49, 1, data_in))
                             {
                                 if (data_in[0] == 0)
                                 {
-                                    if (Send_Command(8, 0xf, CAN_ID_temp, 49, 1, 0x0, null, 0x1F, CAN_ID_temp, 49, 1, data_in))
+                                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 49, 1, 0x0, null, RPDO1, CAN_ID_temp, 49, 1, data_in))
                                     {
                                         if (data_in[0] == 0)
                                         {
@@ -1005,7 +1005,7 @@ namespace FWLoaderMainForm
             // Address in the low 32 bits and mode in the high 32 bits. For Modbus-TCP this gives
             // 0x00000002_00000102.
             data_out[0] = (UInt64)CAN_ID + ((UInt64)((protocol_temp) & 0xffffffff) << 32);
-            Send_Command(8, 0xf, (ushort)(0xff), cmd, 1, data_out[0], null, 0x1F, 0xff, cmd, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, (ushort)(0xff), cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 0, null);
             System.Threading.Thread.Sleep(20);
             if (protocol_temp == 2)
             {
@@ -1023,7 +1023,7 @@ namespace FWLoaderMainForm
             CAN_ID = 0x102;
             data_out[0] = (UInt64)CAN_ID;
            
-            if (Send_Command(4, 0xf, 0xff, cmd, 1, data_out[0], null, 0x1F, 0xff, cmd, 1, data_in))
+            if (Send_Command(4, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 1, data_in))
             {            
                 if ((Int32)data_in[0] == protocol_temp)
                 {

@@ -77,7 +77,7 @@ namespace FWLoaderMainForm
             {
                 // Protocol has to be reset to 3 on every pass, because a failed pass leaves it at
                 // 2 from the fallback probe.
-                protocol = 3;
+                protocol = PROTOCOLO_CAN_NATIVE;
                 Clear_Buffer_Communications();
                 // A zero serial_read is taken to mean "no answer". The master at 0xFF always
                 // replies when the link protocol is right.
@@ -87,7 +87,7 @@ namespace FWLoaderMainForm
                     // Gives the link a moment to settle before the same read is tried with the
                     // other protocol.
                     System.Threading.Thread.Sleep(200);
-                    protocol = 2;
+                    protocol = PROTOCOLO_STANDARD_CANU2;
                     Read_Serial_Device(0xFF, false); //255) Master always respond
                     if (serial_read == 0)
                     {
@@ -112,7 +112,7 @@ namespace FWLoaderMainForm
             }
 
             Show_and_Save_Log("\r\nProtocol: Fail to detect protocol, please try again\r\n", true);
-            protocol = 4;
+            protocol = PROTOCOLO_RS232_NOASD_DIRECT;
             return false;
         }
 
@@ -1012,11 +1012,11 @@ namespace FWLoaderMainForm
                 // Local protocol is moved to the matching setting before the readback, so the
                 // readback uses the new framing. 1 and 4 map to each other, and anything else maps
                 // to 2 or 3.
-                if (protocol == 1) protocol = 4; else protocol = 2;
+                if (protocol == PROTOCOLO_MOD_RS232) protocol = PROTOCOLO_RS232_NOASD_DIRECT; else protocol = PROTOCOLO_STANDARD_CANU2;
             }
             else
             {
-                if (protocol == 4) protocol = 1; else protocol = 3;
+                if (protocol == PROTOCOLO_RS232_NOASD_DIRECT) protocol = PROTOCOLO_MOD_RS232; else protocol = PROTOCOLO_CAN_NATIVE;
             }
 
             cmd = 22;

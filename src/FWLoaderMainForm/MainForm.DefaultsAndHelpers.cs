@@ -335,9 +335,8 @@ namespace FWLoaderMainForm
 
             i = 0;
             err = true;
-            Int32 ok = 0;
             // 0x1111 is the readback value this code accepts as "factory defaults loaded".
-            ok = 0x1111;
+            Int32 ok = 0x1111;
 
             while (i < att_read && err)
             {
@@ -381,7 +380,7 @@ namespace FWLoaderMainForm
                             System.Threading.Thread.Sleep(20);
                             if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                             {
-                                if (((Int64)(data_in[0] & 0xFFFF)) != 0)
+                                if ((data_in[0] & 0xFFFF) != 0)
                                 {
                                     i++;
                                     if (i < att_read) System.Threading.Thread.Sleep(250);
@@ -492,7 +491,7 @@ namespace FWLoaderMainForm
                                 System.Threading.Thread.Sleep(20);
                                 if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                                 {
-                                    if (((Int64)(data_in[0] & 0xFFFF)) != 0)
+                                    if ((data_in[0] & 0xFFFF) != 0)
                                     {
                                         i++;
                                         if (i < att_read) System.Threading.Thread.Sleep(250);
@@ -704,8 +703,7 @@ namespace FWLoaderMainForm
                 }
             }
 
-            DateTime date = new DateTime();
-            date = DateTime.Now;
+            DateTime date = DateTime.Now;
 
             string filename = Path_log + "LoadFirmware_" + date.ToString("M-d-yyyy") + ".txt";
 
@@ -1005,7 +1003,7 @@ namespace FWLoaderMainForm
             // Address in the low 32 bits and mode in the high 32 bits. For Modbus-TCP this gives
             // 0x00000002_00000102.
             data_out[0] = (UInt64)CAN_ID + ((UInt64)((protocol_temp) & 0xffffffff) << 32);
-            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, (ushort)(0xff), cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 0, null);
             System.Threading.Thread.Sleep(20);
             if (protocol_temp == 2)
             {
@@ -1020,7 +1018,6 @@ namespace FWLoaderMainForm
             }
 
             cmd = 22;
-            CAN_ID = 0x102;
             data_out[0] = (UInt64)CAN_ID;
            
             if (Send_Command(4, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 1, data_in))

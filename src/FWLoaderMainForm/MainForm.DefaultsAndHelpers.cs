@@ -17,11 +17,11 @@ namespace FWLoaderMainForm
         }
 
         /// <summary>
-        /// Scans CAN IDs var_init..var_end inclusive, up to 8 passes, and returns the first ID
+        /// Scans CAN IDs first_ID..last_ID inclusive, up to 8 passes, and returns the first ID
         /// whose reply carries a zero device ID or a zero serial. Returns 0 when nothing matches,
         /// so a device sitting at ID 0 cannot be told apart from "not found".
         /// </summary>
-        private Int32 Searching_Device_Without_Serial_or_DeviceID(Int32 var_init, Int32 var_end)
+        private Int32 Searching_Device_Without_Serial_or_DeviceID(Int32 first_ID, Int32 last_ID)
         {
             UInt32 serial, id;
 
@@ -32,7 +32,7 @@ namespace FWLoaderMainForm
             Show_and_Save_Log("Searching device without serial or device_id...\r\n", show_debug_messages);
             while (cc < attemps)
             {
-                for (Int32 j = var_init; j <= var_end; j++)
+                for (Int32 j = first_ID; j <= last_ID; j++)
                 {
                     if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, j, cmd, 1, 0x0, null, RPDO1, j, cmd, 1, data_in))
                     {
@@ -176,7 +176,7 @@ namespace FWLoaderMainForm
         /// (40V/80V) and then page Second (60V/55V/160V), each with its own calibration ID. Any
         /// failure clears the progress bar and returns false.
         /// </summary>
-        private Boolean Update_Defaults_Constants(Int32 CAN_ID_temp, string what)
+        private Boolean Update_Defaults_Constants(Int32 CAN_ID_temp, string device_kind)
         {
             string directory;
 
@@ -192,7 +192,7 @@ namespace FWLoaderMainForm
                 directory = System.Windows.Forms.Application.StartupPath + LOCAL_CALIBRATION_DIRECTORY; 
             }              
                                     
-            calibration_upd_constant = new calibration(what, directory);
+            calibration_upd_constant = new calibration(device_kind, directory);
             Read_Serial_Device(CAN_ID_temp, true);
             // When the device ID is being replaced, the new serial stands in for the one just
             // read. This keeps the serial check below from rejecting blank units.
@@ -211,7 +211,7 @@ namespace FWLoaderMainForm
 
             // The FlexASD two-page path is taken either because the device type says FlexASD or
             // because the last master version is at or above FLEXASD_VERSION_LOW.
-            if (what == "master" && (GetDeviceType(ID_read) >= DeviceType.FlexASD40 || last_version_master >= FLEXASD_VERSION_LOW))
+            if (device_kind == "master" && (GetDeviceType(ID_read) >= DeviceType.FlexASD40 || last_version_master >= FLEXASD_VERSION_LOW))
             {
                 //calibrations for "first" calibration banks of FlexASD40/80
                 UInt32 mask = 0xFFFFFFFF;
@@ -876,17 +876,15 @@ namespace FWLoaderMainForm
 
             Estimate_Total_Time_Init();
 
-            Int32 temp;
-            temp = CAN_ID_temp;
+            Int32 entry_CAN_ID = CAN_ID_temp;
             if (Send_Program(CAN_ID_temp))
             {
-                Int32 value_temp;
-                value_temp = Starting_Device_After_Update(previus_protocol_temp, previus_slave_address_temp, ref CAN_ID_temp, index_device_temp);
-                // Negative start results abort. Since 2 is not negative, the value_temp!=2 part is
+                Int32 start_result = Starting_Device_After_Update(previus_protocol_temp, previus_slave_address_temp, ref CAN_ID_temp, index_device_temp);
+                // Negative start results abort. Since 2 is not negative, the start_result!=2 part is
                 // always true here.
-                if (value_temp < 0 && (value_temp!=2 || public_folder_exists==false))
+                if (start_result < 0 && (start_result!=2 || public_folder_exists==false))
                 {
-                    Show_Error_After_Starting_Device(value_temp);
+                    Show_Error_After_Starting_Device(start_result);
                     return false;
                 }
                 else
@@ -928,7 +926,7 @@ namespace FWLoaderMainForm
                         flag_file_ready=true;
                     }
                     Estimate_Total_Time_Init();
-                    CAN_ID_temp = temp;
+                    CAN_ID_temp = entry_CAN_ID;
                     return true;
                 }
             }
@@ -989,23 +987,23 @@ namespace FWLoaderMainForm
         /// </summary>
         private Boolean ChangeInterfaceMode(string mode)
         {
-            Int32 CAN_ID = 0x102;
+            Int32 mode_address = 0x102;
 
-            Int32 protocol_temp;
+            Int32 requested_mode;
             
             if (mode == "Modbus-TCP")
-                protocol_temp = 2;
+                requested_mode = 2;
             else
-                protocol_temp = 1;
+                requested_mode = 1;
 
             cmd = 20;
             
             // Address in the low 32 bits and mode in the high 32 bits. For Modbus-TCP this gives
             // 0x00000002_00000102.
-            data_out[0] = (UInt64)CAN_ID + ((UInt64)((protocol_temp) & 0xffffffff) << 32);
+            data_out[0] = (UInt64)mode_address + ((UInt64)((requested_mode) & 0xffffffff) << 32);
             Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 0, null);
             System.Threading.Thread.Sleep(20);
-            if (protocol_temp == 2)
+            if (requested_mode == 2)
             {
                 // Local protocol is moved to the matching setting before the readback, so the
                 // readback uses the new framing. 1 and 4 map to each other, and anything else maps
@@ -1018,11 +1016,11 @@ namespace FWLoaderMainForm
             }
 
             cmd = 22;
-            data_out[0] = (UInt64)CAN_ID;
+            data_out[0] = (UInt64)mode_address;
            
             if (Send_Command(4, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 1, data_in))
             {            
-                if ((Int32)data_in[0] == protocol_temp)
+                if ((Int32)data_in[0] == requested_mode)
                 {
                     return true;
                 }
@@ -1030,7 +1028,7 @@ namespace FWLoaderMainForm
                 {
                     // On a mismatch, protocol is set to the raw requested mode value and the
                     // method still returns false.
-                    protocol = protocol_temp;
+                    protocol = requested_mode;
                 }
             }
 

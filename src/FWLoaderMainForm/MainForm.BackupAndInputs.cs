@@ -146,7 +146,7 @@ namespace FWLoaderMainForm
 
                     last_directory_constants = File_upd.DirectoryName;
 
-                    string dat;
+                    string version;
                     string initial_path=Application.StartupPath;
                     // Picking either file of a pair copies both files from the same folder, so the
                     // defaults file and the EEPROM struct file always travel together. If the
@@ -164,9 +164,9 @@ namespace FWLoaderMainForm
                         {
                             // The version is read from the local copy that was just written, so
                             // the text box shows what the loader will actually use.
-                            if (calibration.Read_From_EEPROM("device_id_key", initial_path + "\\Calibration Files\\database_defaults_master.csv", "version", out dat))
+                            if (calibration.Read_From_EEPROM("device_id_key", initial_path + "\\Calibration Files\\database_defaults_master.csv", "version", out version))
                             {
-                                Version_MasterDefault_textBox.Text = dat;
+                                Version_MasterDefault_textBox.Text = version;
                             }
                             else
                             {
@@ -187,9 +187,9 @@ namespace FWLoaderMainForm
 
                         if (File_upd.Name.ToLower().Contains("database_defaults_modules"))
                         {
-                            if (calibration.Read_From_EEPROM("device_id_key", initial_path + "\\Calibration Files\\database_defaults_modules.csv", "version", out dat))
+                            if (calibration.Read_From_EEPROM("device_id_key", initial_path + "\\Calibration Files\\database_defaults_modules.csv", "version", out version))
                             {
-                                Version_ModuleDefault_textBox.Text = dat;
+                                Version_ModuleDefault_textBox.Text = version;
                             }
                             else
                             {
@@ -334,12 +334,12 @@ namespace FWLoaderMainForm
         #region Button Download_CAL Click
         private void restore_constants_button_Click(object sender, EventArgs e)
         {
-            // ret is always false here, so the restore always asks for a file through the dialog
-            // and never uses the automatic backup-file path.
-            bool ret = false;
+            // auto_use_file is always false here, so the restore always asks for a file through the
+            // dialog and never uses the automatic backup-file path.
+            bool auto_use_file = false;
             if (!interface_connected)
             {
-                if (!ret)
+                if (!auto_use_file)
                 {
                     if (!SetInterface())
                     {
@@ -349,7 +349,7 @@ namespace FWLoaderMainForm
                 }
             }
             ButtonsEnable(this, false, ((Button)sender).Text);
-            RestoreBackUp(sender,ret);
+            RestoreBackUp(sender,auto_use_file);
             ButtonsEnable(this, true, ((Button)sender).Text);
         }
         #endregion
@@ -357,7 +357,7 @@ namespace FWLoaderMainForm
         #region Button DO Restore
         private bool RestoreBackUp(object sender, bool IsAutoUseFile)
         {
-            bool desc_flag = false;
+            bool matching_unit_found = false;
             try
             {
                 DateTime currentTime = DateTime.Now;
@@ -554,9 +554,8 @@ namespace FWLoaderMainForm
                                 Write_Flags_Fw_Update_Status(New_Active_CAN_ID, FLAG_FW_STATUS_2);
                             }
                         }
-                        // desc_flag is set to true even if Update_DSP_From_DB failed. It only
-                        // reports that a matching unit was found.
-                        desc_flag = true;                        
+                        // matching_unit_found is set to true even if Update_DSP_From_DB failed.
+                        matching_unit_found = true;                        
                         break;//********exits for loop
 
                     }
@@ -567,16 +566,16 @@ namespace FWLoaderMainForm
                     Show_and_Save_Log("No matching or valid serial number to retrieve the defaults and calibration data"
                         +"\r\nUpdate defaults and calibration data failed"
                         +"\r\nSelect the file name to match the device type (master/module).",true);
-                    desc_flag = false;
+                    matching_unit_found = false;
                 }
             }
             catch (Exception ex)
             {
                 Show_and_Save_Log("\r\n" + ex.Message + "\r\n", true);
-                desc_flag = false;
-                return desc_flag;
+                matching_unit_found = false;
+                return matching_unit_found;
             }
-            return desc_flag;
+            return matching_unit_found;
         }
         #endregion
 
@@ -731,18 +730,18 @@ namespace FWLoaderMainForm
         #region Latest Firmware Version Textbox Changed        
         private void Version_Master_textBox_TextChanged(object sender, EventArgs e)
         {
-            Double delta_T;
-            Double.TryParse(Version_Master_textBox.Text, out delta_T);
+            Double version;
+            Double.TryParse(Version_Master_textBox.Text, out version);
             // The version is stored in thousandths. For example, "1.234" becomes 1234, and text
             // that cannot be parsed becomes 0.
-            last_version_master = Convert.ToInt32(delta_T * 1000);
+            last_version_master = Convert.ToInt32(version * 1000);
         }
 
         private void Version_Module_textBox_TextChanged(object sender, EventArgs e)
         {
-            Double delta_T;
-            Double.TryParse(Version_Module_textBox.Text, out delta_T);
-            last_version_module = Convert.ToInt32(delta_T * 1000);
+            Double version;
+            Double.TryParse(Version_Module_textBox.Text, out version);
+            last_version_module = Convert.ToInt32(version * 1000);
         }
         #endregion
         

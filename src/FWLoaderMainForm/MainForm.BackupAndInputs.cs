@@ -212,7 +212,7 @@ namespace FWLoaderMainForm
         }
         #endregion
 
-        #region Load Form ?
+        #region Form Shown
         private void MainForm_Shown(object sender, EventArgs e)
         {
             if (Form.ActiveForm != null) Form.ActiveForm.Size = new System.Drawing.Size(660, 460);

@@ -17,11 +17,11 @@ namespace FWLoaderMainForm
         }
 
         /// <summary>
-        /// Scans CAN IDs var_init..var_end inclusive, up to 8 passes, and returns the first ID
+        /// Scans CAN IDs first_ID..last_ID inclusive, up to 8 passes, and returns the first ID
         /// whose reply carries a zero device ID or a zero serial. Returns 0 when nothing matches,
         /// so a device sitting at ID 0 cannot be told apart from "not found".
         /// </summary>
-        private Int32 Searching_Device_Without_Serial_or_DeviceID(Int32 var_init, Int32 var_end)
+        private Int32 Searching_Device_Without_Serial_or_DeviceID(Int32 first_ID, Int32 last_ID)
         {
             UInt32 serial, id;
 
@@ -32,9 +32,9 @@ namespace FWLoaderMainForm
             Show_and_Save_Log("Searching device without serial or device_id...\r\n", show_debug_messages);
             while (cc < attemps)
             {
-                for (Int32 j = var_init; j <= var_end; j++)
+                for (Int32 j = first_ID; j <= last_ID; j++)
                 {
-                    if (Send_Command(8, 0xf, j, cmd, 1, 0x0, null, 0x1F, j, cmd, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, j, cmd, 1, 0x0, null, RPDO1, j, cmd, 1, data_in))
                     {
                         // The low 32 bits of the reply hold the device ID and the high 32 bits
                         // hold the serial. For a reply of 0x0000300100000000, id = 0 and serial =
@@ -77,7 +77,7 @@ namespace FWLoaderMainForm
             {
                 // Protocol has to be reset to 3 on every pass, because a failed pass leaves it at
                 // 2 from the fallback probe.
-                protocol = 3;
+                protocol = PROTOCOLO_CAN_NATIVE;
                 Clear_Buffer_Communications();
                 // A zero serial_read is taken to mean "no answer". The master at 0xFF always
                 // replies when the link protocol is right.
@@ -87,7 +87,7 @@ namespace FWLoaderMainForm
                     // Gives the link a moment to settle before the same read is tried with the
                     // other protocol.
                     System.Threading.Thread.Sleep(200);
-                    protocol = 2;
+                    protocol = PROTOCOLO_STANDARD_CANU2;
                     Read_Serial_Device(0xFF, false); //255) Master always respond
                     if (serial_read == 0)
                     {
@@ -112,7 +112,7 @@ namespace FWLoaderMainForm
             }
 
             Show_and_Save_Log("\r\nProtocol: Fail to detect protocol, please try again\r\n", true);
-            protocol = 4;
+            protocol = PROTOCOLO_RS232_NOASD_DIRECT;
             return false;
         }
 
@@ -176,7 +176,7 @@ namespace FWLoaderMainForm
         /// (40V/80V) and then page Second (60V/55V/160V), each with its own calibration ID. Any
         /// failure clears the progress bar and returns false.
         /// </summary>
-        private Boolean Update_Defaults_Constants(Int32 CAN_ID_temp, string what)
+        private Boolean Update_Defaults_Constants(Int32 CAN_ID_temp, string device_kind)
         {
             string directory;
 
@@ -192,7 +192,7 @@ namespace FWLoaderMainForm
                 directory = System.Windows.Forms.Application.StartupPath + LOCAL_CALIBRATION_DIRECTORY; 
             }              
                                     
-            calibration_upd_constant = new calibration(what, directory);
+            calibration_upd_constant = new calibration(device_kind, directory);
             Read_Serial_Device(CAN_ID_temp, true);
             // When the device ID is being replaced, the new serial stands in for the one just
             // read. This keeps the serial check below from rejecting blank units.
@@ -211,7 +211,7 @@ namespace FWLoaderMainForm
 
             // The FlexASD two-page path is taken either because the device type says FlexASD or
             // because the last master version is at or above FLEXASD_VERSION_LOW.
-            if (what == "master" && (GetDeviceType(ID_read) >= DeviceType.FlexASD40 || last_version_master >= FLEXASD_VERSION_LOW))
+            if (device_kind == "master" && (GetDeviceType(ID_read) >= DeviceType.FlexASD40 || last_version_master >= FLEXASD_VERSION_LOW))
             {
                 //calibrations for "first" calibration banks of FlexASD40/80
                 UInt32 mask = 0xFFFFFFFF;
@@ -327,7 +327,7 @@ namespace FWLoaderMainForm
             // Packs the command word: c1 in bits 0-15, c2 in bits 16-31, data in bits 32-63. With
             // these values that gives 0x00009ABC_001B0001.
             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
             // Gives the device time to act on the request before the first poll.
             System.Threading.Thread.Sleep(100);
 
@@ -335,9 +335,8 @@ namespace FWLoaderMainForm
 
             i = 0;
             err = true;
-            Int32 ok = 0;
             // 0x1111 is the readback value this code accepts as "factory defaults loaded".
-            ok = 0x1111;
+            Int32 ok = 0x1111;
 
             while (i < att_read && err)
             {
@@ -345,7 +344,7 @@ namespace FWLoaderMainForm
                 c2 = 0x1B;
                 // Same c1 and c2 with no data, used as the read request for that register.
                 data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16);
-                if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                 {
                     if ((Int64)(data_in[0] & 0xFFFF) != ok)
                     {
@@ -357,7 +356,7 @@ namespace FWLoaderMainForm
                             
                             data = 0x9ABC;
                             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                             System.Threading.Thread.Sleep(100);
                         }
                     }
@@ -376,12 +375,12 @@ namespace FWLoaderMainForm
                         {
                             data = 0x0000;
                             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                             // Short wait so the zero write lands before it is read back.
                             System.Threading.Thread.Sleep(20);
-                            if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                             {
-                                if (((Int64)(data_in[0] & 0xFFFF)) != 0)
+                                if ((data_in[0] & 0xFFFF) != 0)
                                 {
                                     i++;
                                     if (i < att_read) System.Threading.Thread.Sleep(250);
@@ -439,7 +438,7 @@ namespace FWLoaderMainForm
             c2 = 0x1B;
             data = 0x5678;
             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
             // Only a 20 ms wait here, against 100 ms for the factory-default request.
             System.Threading.Thread.Sleep(20);
 
@@ -456,7 +455,7 @@ namespace FWLoaderMainForm
                 c1 = 0x1;
                 c2 = 0x1B;
                 data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16);
-                if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                 {
                     if ((Int64)(data_in[0] & 0xFFFF) != ok)
                     {
@@ -470,7 +469,7 @@ namespace FWLoaderMainForm
                             System.Threading.Thread.Sleep(250);
                             data = 0x5678;
                             data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                            Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                             System.Threading.Thread.Sleep(100);
                         }
                     }
@@ -488,11 +487,11 @@ namespace FWLoaderMainForm
                             {
                                 data = 0x0000;
                                 data_out[0] = (UInt64)c1 + (UInt64)((c2) << 16) + ((UInt64)(data) << 32);
-                                Send_Command(8, 0xf, CAN_ID_temp, 28, 1, data_out[0], null, 0x1F, CAN_ID_temp, 28, 0, null);
+                                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 28, 1, data_out[0], null, RPDO1, CAN_ID_temp, 28, 0, null);
                                 System.Threading.Thread.Sleep(20);
-                                if (Send_Command(8, 0xf, CAN_ID_temp, 27, 1, data_out[0], null, 0x1F, CAN_ID_temp, 27, 1, data_in))
+                                if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 27, 1, data_out[0], null, RPDO1, CAN_ID_temp, 27, 1, data_in))
                                 {
-                                    if (((Int64)(data_in[0] & 0xFFFF)) != 0)
+                                    if ((data_in[0] & 0xFFFF) != 0)
                                     {
                                         i++;
                                         if (i < att_read) System.Threading.Thread.Sleep(250);
@@ -549,7 +548,7 @@ namespace FWLoaderMainForm
 
             while (cc < attempts && retry_erase)
             {
-                Send_Command(8, 0xf, CAN_ID_temp, 47, 1, 12, null, 0x1F, CAN_ID_temp, 47, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 47, 1, 12, null, RPDO1, CAN_ID_temp, 47, 0, null);
                 Show_and_Save_Log("\r\nErase FDR sent to CAN ID: " + CAN_ID_temp.ToString()+". Please wait for a few seconds...\r\n", show_debug_messages);
                 Application.DoEvents();
                 // The erase takes seconds. Polling earlier would only see a busy status.
@@ -560,7 +559,7 @@ namespace FWLoaderMainForm
                 Boolean err_read_sector_d = true;
                 while (i < att_read && err_read_sector_d)
                 {   
-                    if (Send_Command(8, 0xf, CAN_ID_temp, 47, 1, 2, null, 0x1F, CAN_ID_temp, 47, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 47, 1, 2, null, RPDO1, CAN_ID_temp, 47, 1, data_in))
                     {
                         if ((data_in[0] & 0xFFFF) == 0)
                         {
@@ -618,7 +617,7 @@ namespace FWLoaderMainForm
 
             while (cc < attempts && retry_erase)
             {
-                Send_Command(8, 0xf, CAN_ID_temp, 47, 1, 12, null, 0x1F, CAN_ID_temp, 47, 0, null);
+                Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 47, 1, 12, null, RPDO1, CAN_ID_temp, 47, 0, null);
                 Show_and_Save_Log("\r\nErase FDR sent\r\n", show_debug_messages);
                 System.Threading.Thread.Sleep(100);
 
@@ -627,15 +626,15 @@ namespace FWLoaderMainForm
                 Boolean err_read_sector_d = true;
                 while (i < att_read && err_read_sector_d)
                 {
-                    if (Send_Command(8, 0xf, CAN_ID_temp, 0x30, 1, 0x0, null, 0x1F, CAN_ID_temp, 0x30, 1, data_in))
+                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 0x30, 1, 0x0, null, RPDO1, CAN_ID_temp, 0x30, 1, data_in))
                     {
                         if (data_in[0] < 10)
                         {
-                            if (Send_Command(8, 0xf, CAN_ID_temp, 49, 1, 0x0, null, 0x1F, CAN_ID_temp, 49, 1, data_in))
+                            if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 49, 1, 0x0, null, RPDO1, CAN_ID_temp, 49, 1, data_in))
                             {
                                 if (data_in[0] == 0)
                                 {
-                                    if (Send_Command(8, 0xf, CAN_ID_temp, 49, 1, 0x0, null, 0x1F, CAN_ID_temp, 49, 1, data_in))
+                                    if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 49, 1, 0x0, null, RPDO1, CAN_ID_temp, 49, 1, data_in))
                                     {
                                         if (data_in[0] == 0)
                                         {
@@ -704,8 +703,7 @@ namespace FWLoaderMainForm
                 }
             }
 
-            DateTime date = new DateTime();
-            date = DateTime.Now;
+            DateTime date = DateTime.Now;
 
             string filename = Path_log + "LoadFirmware_" + date.ToString("M-d-yyyy") + ".txt";
 
@@ -878,17 +876,15 @@ namespace FWLoaderMainForm
 
             Estimate_Total_Time_Init();
 
-            Int32 temp;
-            temp = CAN_ID_temp;
+            Int32 entry_CAN_ID = CAN_ID_temp;
             if (Send_Program(CAN_ID_temp))
             {
-                Int32 value_temp;
-                value_temp = Starting_Device_After_Update(previus_protocol_temp, previus_slave_address_temp, ref CAN_ID_temp, index_device_temp);
-                // Negative start results abort. Since 2 is not negative, the value_temp!=2 part is
+                Int32 start_result = Starting_Device_After_Update(previus_protocol_temp, previus_slave_address_temp, ref CAN_ID_temp, index_device_temp);
+                // Negative start results abort. Since 2 is not negative, the start_result!=2 part is
                 // always true here.
-                if (value_temp < 0 && (value_temp!=2 || public_folder_exists==false))
+                if (start_result < 0 && (start_result!=2 || public_folder_exists==false))
                 {
-                    Show_Error_After_Starting_Device(value_temp);
+                    Show_Error_After_Starting_Device(start_result);
                     return false;
                 }
                 else
@@ -930,7 +926,7 @@ namespace FWLoaderMainForm
                         flag_file_ready=true;
                     }
                     Estimate_Total_Time_Init();
-                    CAN_ID_temp = temp;
+                    CAN_ID_temp = entry_CAN_ID;
                     return true;
                 }
             }
@@ -991,41 +987,40 @@ namespace FWLoaderMainForm
         /// </summary>
         private Boolean ChangeInterfaceMode(string mode)
         {
-            Int32 CAN_ID = 0x102;
+            Int32 mode_address = 0x102;
 
-            Int32 protocol_temp;
+            Int32 requested_mode;
             
             if (mode == "Modbus-TCP")
-                protocol_temp = 2;
+                requested_mode = 2;
             else
-                protocol_temp = 1;
+                requested_mode = 1;
 
             cmd = 20;
             
             // Address in the low 32 bits and mode in the high 32 bits. For Modbus-TCP this gives
             // 0x00000002_00000102.
-            data_out[0] = (UInt64)CAN_ID + ((UInt64)((protocol_temp) & 0xffffffff) << 32);
-            Send_Command(8, 0xf, (ushort)(0xff), cmd, 1, data_out[0], null, 0x1F, 0xff, cmd, 0, null);
+            data_out[0] = (UInt64)mode_address + ((UInt64)((requested_mode) & 0xffffffff) << 32);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 0, null);
             System.Threading.Thread.Sleep(20);
-            if (protocol_temp == 2)
+            if (requested_mode == 2)
             {
                 // Local protocol is moved to the matching setting before the readback, so the
                 // readback uses the new framing. 1 and 4 map to each other, and anything else maps
                 // to 2 or 3.
-                if (protocol == 1) protocol = 4; else protocol = 2;
+                if (protocol == PROTOCOLO_MOD_RS232) protocol = PROTOCOLO_RS232_NOASD_DIRECT; else protocol = PROTOCOLO_STANDARD_CANU2;
             }
             else
             {
-                if (protocol == 4) protocol = 1; else protocol = 3;
+                if (protocol == PROTOCOLO_RS232_NOASD_DIRECT) protocol = PROTOCOLO_MOD_RS232; else protocol = PROTOCOLO_CAN_NATIVE;
             }
 
             cmd = 22;
-            CAN_ID = 0x102;
-            data_out[0] = (UInt64)CAN_ID;
+            data_out[0] = (UInt64)mode_address;
            
-            if (Send_Command(4, 0xf, 0xff, cmd, 1, data_out[0], null, 0x1F, 0xff, cmd, 1, data_in))
+            if (Send_Command(4, TPDO1, 0xff, cmd, 1, data_out[0], null, RPDO1, 0xff, cmd, 1, data_in))
             {            
-                if ((Int32)data_in[0] == protocol_temp)
+                if ((Int32)data_in[0] == requested_mode)
                 {
                     return true;
                 }
@@ -1033,7 +1028,7 @@ namespace FWLoaderMainForm
                 {
                     // On a mismatch, protocol is set to the raw requested mode value and the
                     // method still returns false.
-                    protocol = protocol_temp;
+                    protocol = requested_mode;
                 }
             }
 

@@ -468,7 +468,7 @@ namespace FWLoaderMainForm
 
         data_out[0] = (ulong)chn + ((ulong)function << 16);
 
-        if (Send_Command(8, 15, 255, 27, 1, data_out[0], null, 31, 255, 27, 1, data_in))
+        if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_out[0], null, RPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_in))
         {
           retry_1 = false;
 
@@ -487,7 +487,7 @@ namespace FWLoaderMainForm
             function = 0;
             data_out[0] = (ulong)chn + ((ulong)function << 16) + ((ulong)faults << 32);
 
-            Send_Command(8, 15, 255, 28, 1, data_out[0], null, 31, 255, 28, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 255, CMD_WRITE_MASTER_ACTIVE_STATUS_CONTROL, 1, data_out[0], null, RPDO1, 255, CMD_WRITE_MASTER_ACTIVE_STATUS_CONTROL, 0, null);
 
             System.Threading.Thread.Sleep(20);
 
@@ -497,7 +497,7 @@ namespace FWLoaderMainForm
 
             data_out[0] = (ulong)chn + ((ulong)function << 16);
 
-            if (Send_Command(8, 15, 255, 27, 1, data_out[0], null, 31, 255, 27, 1, data_in))
+            if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_out[0], null, RPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_in))
             {
               faults_after_reset = (UInt32)data_in[0];
 
@@ -569,13 +569,13 @@ namespace FWLoaderMainForm
 
       data_out[0] = enable_disable;
 
-      Send_Command(8, 15, 0xFF, 1, 1, data_out[0], null, 31, 0xFF, 1, 0, null);
+      Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xFF, 1, 1, data_out[0], null, RPDO1, 0xFF, 1, 0, null);
       System.Threading.Thread.Sleep(20);
 
 
       while (tries < tries_max && retry != false && master_active_version >= 1340)
       {
-        if (Send_Command(8, 15, 0xFF, 0x83, 1, data_out[0], null, 31, 0xFF, 0x83, 1, data_in))
+        if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xFF, 0x83, 1, data_out[0], null, RPDO1, 0xFF, 0x83, 1, data_in))
         {
           some_ans = true;
           if ((data_in[0] & 0x0000000000000001) != enable_disable)
@@ -588,7 +588,7 @@ namespace FWLoaderMainForm
               System.Threading.Thread.Sleep(250);
 
               data_out[0] = enable_disable;
-              Send_Command(8, 15, 0xFF, 1, 1, data_out[0], null, 31, 0xFF, 1, 0, null);
+              Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xFF, 1, 1, data_out[0], null, RPDO1, 0xFF, 1, 0, null);
               System.Threading.Thread.Sleep(20);
             }
           }
@@ -764,7 +764,7 @@ namespace FWLoaderMainForm
         // addr_module CAN_ID
 
         System.Threading.Thread.Sleep(10);
-        Send_Command(8, 15, CAN_ID_temp, 54, 1, data_out[0], null, 31, CAN_ID_temp, 54, 0, null);
+        Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 54, 1, data_out[0], null, RPDO1, CAN_ID_temp, 54, 0, null);
         System.Threading.Thread.Sleep(10);
 
 
@@ -811,7 +811,7 @@ namespace FWLoaderMainForm
 
       while (counter_tries_read < tries_read_flag && retry_read == true)
       {
-        if (!Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null, 31, CAN_ID_temp, cmd, 1, data_in))
+        if (!Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null, RPDO1, CAN_ID_temp, cmd, 1, data_in))
         {
           counter_tries_read++;
           if (counter_tries_read <= 1) Show_and_Save_Log("No answer to read flag status, retrying...\r\n", show_debug_messages);
@@ -986,14 +986,14 @@ namespace FWLoaderMainForm
       System.Threading.Thread.Sleep(15);
       cmd = 0x25;
       data_out[0] = 0x00;
-      Send_Command(8, 15, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+      Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
       System.Threading.Thread.Sleep(15);
 
       if (devices_to_update[index_module].firmware_version != 0)
       {
         data_out[0] = devices_to_update[index_module].serial_number;
-        if (Send_Command(8, 15, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, 31, devices_to_update[index_module].can_id, cmd, 1, data_in))
+        if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, RPDO1, devices_to_update[index_module].can_id, cmd, 1, data_in))
         {
           return true;
         }

@@ -295,7 +295,7 @@ namespace FWLoaderMainForm
                 }
               }
 
-              while (devices_to_update[index_res].flag_update_done == false && counter_tries < 5)
+              while (devices_to_update[index_res].flag_update_done == false && counter_tries < MAX_UPDATE_ATTEMPTS)
               {
                 if (Send_Program(can_id))
                 {
@@ -356,10 +356,10 @@ namespace FWLoaderMainForm
                   // very rare but not had show up
                   Upload_Error();
 
-                  if (counter_tries < 5)
+                  if (counter_tries < MAX_UPDATE_ATTEMPTS)
                   {
                     if (counter_tries <= 1)  Show_and_Save_Log("\r\nRetrying device update...\r\n \r\n", true);
-                    System.Threading.Thread.Sleep(ASD_HIGHVOLT_VERSION_LOW);
+                    System.Threading.Thread.Sleep(2000);
 
 
 
@@ -384,7 +384,7 @@ namespace FWLoaderMainForm
                   }
                   else
                   {
-                    Show_and_Save_Log("\r\nThe device has reached the maximum number of attempts = " + Convert.ToString((uint)5) + " \r\n All device operations cancelled\r\n", true);
+                    Show_and_Save_Log("\r\nThe device has reached the maximum number of attempts = " + Convert.ToString(MAX_UPDATE_ATTEMPTS) + " \r\n All device operations cancelled\r\n", true);
                     i = num_modules;
                     MessageBox.Show("Found problem(s) during update, review the command screen for details about the error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                   }

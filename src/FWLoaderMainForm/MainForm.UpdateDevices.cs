@@ -318,8 +318,7 @@ namespace FWLoaderMainForm
 
                   if (devices_to_update[index_res].flag_main_fixed && !public_folder_exists)
                   {
-                    bool flag = true;
-                    if (!RestoreBackUp(restore_constants_button, flag))
+                    if (!RestoreBackUp(restore_constants_button, true))
                     {
                       devices_to_update[index_res].flag_calibration_done = false;
                       return;
@@ -627,12 +626,12 @@ namespace FWLoaderMainForm
       // save in tracking file upload error
       if (Master_radioButton.Checked)
       {
-        if (!firmware_tracking.Add_Master_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString((long)ID_read, 16), "FirmwareUpdate Failed"))
+        if (!firmware_tracking.Add_Master_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString(ID_read, 16), "FirmwareUpdate Failed"))
           MessageBox.Show("Error adding master tracking entry", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
       else
       {
-        if (!firmware_tracking.Add_Module_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString((long)ID_read, 16), "FirmwareUpdate Failed"))
+        if (!firmware_tracking.Add_Module_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString(ID_read, 16), "FirmwareUpdate Failed"))
           MessageBox.Show("Error adding module tracking entry", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
 
@@ -803,8 +802,6 @@ namespace FWLoaderMainForm
     {
       cmd = 53;
 
-      UInt32 ret;
-
       int tries_read_flag = 10;   
       int counter_tries_read = 0;
       bool retry_read = true;
@@ -826,8 +823,7 @@ namespace FWLoaderMainForm
 
       // save status flags and display; with no answer every flag reads as set, so the callers
       // redo the steps instead of trusting the buffer
-      ret = counter_tries_read >= tries_read_flag ? 0xFFFFFFFF : (UInt32)data_in[0];
-      return ret;
+      return counter_tries_read >= tries_read_flag ? 0xFFFFFFFF : (UInt32)data_in[0];
     }
 
     #endregion
@@ -971,7 +967,7 @@ namespace FWLoaderMainForm
         if (devices_to_update[i].flag_main_fixed) s = "running in boot loader";
         else s = "running in main firmware";
 
-        Show_and_Save_Log("Address_ID: " + string.Format("0x{0:X3}", devices_to_update[i].can_id) + "  Device ID: " + Convert.ToString(devices_to_update[i].device_id) + "  Serial: " + Convert.ToString(devices_to_update[i].serial_number) + "  Firmware: " + string.Format("{0:0.000}", (double)devices_to_update[i].firmware_version / 1000.0) + "  State: " + s + "\r\n", true);
+        Show_and_Save_Log("Address_ID: " + string.Format("0x{0:X3}", devices_to_update[i].can_id) + "  Device ID: " + Convert.ToString(devices_to_update[i].device_id) + "  Serial: " + Convert.ToString(devices_to_update[i].serial_number) + "  Firmware: " + string.Format("{0:0.000}", devices_to_update[i].firmware_version / 1000.0) + "  State: " + s + "\r\n", true);
       }
       Show_and_Save_Log("==========================================================================================\r\n", true);
     }

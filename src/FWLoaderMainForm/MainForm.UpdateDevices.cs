@@ -684,14 +684,14 @@ namespace FWLoaderMainForm
 
     private bool Step3(int CAN_ID_temp)
     {
-      bool ret1 = true;
-      bool ret2 = true;
+      bool defaults_ok = true;
+      bool erase_ok = true;
 
       if (Master_radioButton.Checked)
       {
         // SEND LOAD DEFAULT MB
         toolStripStatus_Op_Label.Text = "Defaults MB";
-        ret1 = Send_Load_Factory_Default_ModBus(CAN_ID_temp);
+        defaults_ok = Send_Load_Factory_Default_ModBus(CAN_ID_temp);
       }
 
       Application.DoEvents();
@@ -701,9 +701,9 @@ namespace FWLoaderMainForm
       if (Erase_FDR_checkBox.Checked)
       {
         toolStripStatus_Op_Label.Text = "Clearing FDR";
-        ret2 = Erase_FDR(CAN_ID_temp);
+        erase_ok = Erase_FDR(CAN_ID_temp);
 
-        if (ret2)
+        if (erase_ok)
         {
           // send reset here in order to assure that FDR erased effects 
           Show_and_Save_Log("Restarting device\r\n", true);
@@ -728,7 +728,7 @@ namespace FWLoaderMainForm
 
 
 
-      if (ret1 && ret2)
+      if (defaults_ok && erase_ok)
       {
         // set flag write step3 completed flag bit 2
         Write_Flags_Fw_Update_Status(CAN_ID_temp, FLAG_FW_STATUS_3);
@@ -856,10 +856,10 @@ namespace FWLoaderMainForm
       {
         currrent_blocks_counter++;
 
-        float tmp = (float)currrent_blocks_counter * (float)100 / (float)total_blocks_operation;
+        float percent = (float)currrent_blocks_counter * (float)100 / (float)total_blocks_operation;
 
-        toolStripStatus_Percent_Label.Text = String.Format("{0:0.0}%", tmp);
-        toolStripProgressBar.Value = (int)tmp;
+        toolStripStatus_Percent_Label.Text = String.Format("{0:0.0}%", percent);
+        toolStripProgressBar.Value = (int)percent;
         Application.DoEvents();
       }
 
@@ -960,14 +960,14 @@ namespace FWLoaderMainForm
       // SHOW INFO DETECTIONS
       Show_and_Save_Log("==========================================================================================\r\n", true);
 
-      string s;
+      string state;
 
       for (int i = 0; i < number_of_modules; i++)
       {
-        if (devices_to_update[i].flag_main_fixed) s = "running in boot loader";
-        else s = "running in main firmware";
+        if (devices_to_update[i].flag_main_fixed) state = "running in boot loader";
+        else state = "running in main firmware";
 
-        Show_and_Save_Log("Address_ID: " + string.Format("0x{0:X3}", devices_to_update[i].can_id) + "  Device ID: " + Convert.ToString(devices_to_update[i].device_id) + "  Serial: " + Convert.ToString(devices_to_update[i].serial_number) + "  Firmware: " + string.Format("{0:0.000}", devices_to_update[i].firmware_version / 1000.0) + "  State: " + s + "\r\n", true);
+        Show_and_Save_Log("Address_ID: " + string.Format("0x{0:X3}", devices_to_update[i].can_id) + "  Device ID: " + Convert.ToString(devices_to_update[i].device_id) + "  Serial: " + Convert.ToString(devices_to_update[i].serial_number) + "  Firmware: " + string.Format("{0:0.000}", devices_to_update[i].firmware_version / 1000.0) + "  State: " + state + "\r\n", true);
       }
       Show_and_Save_Log("==========================================================================================\r\n", true);
     }

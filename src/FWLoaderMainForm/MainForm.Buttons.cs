@@ -727,7 +727,7 @@ namespace FWLoaderMainForm
                 // The CAN USB library is closed from the startup folder; the current directory may
                 // have been moved to a firmware or temp folder earlier.
                 System.IO.Directory.SetCurrentDirectory(Application.StartupPath);
-                int stat = LAWICEL.canusb_Close(handle);
+                LAWICEL.canusb_Close(handle);
             }
             if (_Socket != null)
             {
@@ -842,7 +842,7 @@ namespace FWLoaderMainForm
                             // Ethernet and 256 otherwise.
                             local_canId += ethernet_interface ? 254 : 256;
                         }
-                        Write_Serial_Device((uint)Convert.ToUInt32(DeviceID_texBox.Text), Convert.ToUInt32(Serial_textBox.Text), local_canId);
+                        Write_Serial_Device(Convert.ToUInt32(DeviceID_texBox.Text), Convert.ToUInt32(Serial_textBox.Text), local_canId);
                         new_device_ID_to_wirte = 0;
                         if (MessageBox.Show(String.Format("Do you want to update the constants that are associated with the new ID?\r\n"),
                                                     "Confirm Selection", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)

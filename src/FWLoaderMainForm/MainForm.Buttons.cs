@@ -401,17 +401,17 @@ namespace FWLoaderMainForm
 
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
-                    System.IO.FileInfo x = new FileInfo(openFileDialog1.FileName);
-                    last_directory = x.DirectoryName;
+                    System.IO.FileInfo out_file = new FileInfo(openFileDialog1.FileName);
+                    last_directory = out_file.DirectoryName;
                     // The file name picks the target. SSG_master and SSG_module update the
                     // matching main file name, which later decides the output names and folders.
-                    if (x.Name.Contains("SSG_master") && x.Name.Contains(".out") == true)
+                    if (out_file.Name.Contains("SSG_master") && out_file.Name.Contains(".out") == true)
                     {
-                        master_main_file_name = x.Name.Replace(".out", "");
+                        master_main_file_name = out_file.Name.Replace(".out", "");
                     }
-                    else if (x.Name.Contains("SSG_module") && x.Name.Contains(".out") == true)
+                    else if (out_file.Name.Contains("SSG_module") && out_file.Name.Contains(".out") == true)
                     {
-                        module_main_file_name = x.Name.Replace(".out", "");
+                        module_main_file_name = out_file.Name.Replace(".out", "");
                     }
 
                     string tempdir = "\\documents\\SSG";
@@ -436,14 +436,14 @@ namespace FWLoaderMainForm
                     }
                     System.IO.File.Copy(Application.StartupPath + "\\hex2000.exe", tempdir + "hex2000.exe", true);
                     System.IO.Directory.SetCurrentDirectory(tempdir);
-                    if (x.Name.Contains("SSG_master") && x.Name.Contains(".out") == true)
+                    if (out_file.Name.Contains("SSG_master") && out_file.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(openFileDialog1.FileName, tempdir + master_main_file_name + ".out", true);
                         // The converter is awaited, so its .a00 and .a10 outputs are complete
                         // before they are copied; a missing output throws into the catch.
                         System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + master_main_file_name + ".out\" -gpio16 -a").WaitForExit();
                     }
-                    else if (x.Name.Contains("SSG_module") && x.Name.Contains(".out") == true)
+                    else if (out_file.Name.Contains("SSG_module") && out_file.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(openFileDialog1.FileName, tempdir + module_main_file_name + ".out", true);
                         System.Diagnostics.Process.Start(tempdir + "hex2000.exe", "\"" + tempdir + module_main_file_name + ".out\" -gpio16 -a").WaitForExit();
@@ -457,7 +457,7 @@ namespace FWLoaderMainForm
                     System.Threading.Thread.Sleep(400);
                     string tempdir2 = Application.StartupPath;
 
-                    if (x.Name.Contains("SSG_master") && x.Name.Contains(".out") == true)
+                    if (out_file.Name.Contains("SSG_master") && out_file.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(tempdir + master_main_file_name + ".a00", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a00", true);
                         System.IO.File.Copy(tempdir + master_main_file_name + ".a10", tempdir2 + "\\Master Firmware\\" + master_main_file_name + ".a10", true);
@@ -474,7 +474,7 @@ namespace FWLoaderMainForm
                         // so a failed copy leaves the record unchanged.
                         file_version_control.Update_Latest_Versions_File("master firmware", openFileDialog1.FileName);
                     }
-                    else if (x.Name.Contains("SSG_module") && x.Name.Contains(".out") == true)
+                    else if (out_file.Name.Contains("SSG_module") && out_file.Name.Contains(".out") == true)
                     {
                         System.IO.File.Copy(tempdir + module_main_file_name + ".a00", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a00", true);
                         System.IO.File.Copy(tempdir + module_main_file_name + ".a10", tempdir2 + "\\Module Firmware\\" + module_main_file_name + ".a10", true);
@@ -487,7 +487,7 @@ namespace FWLoaderMainForm
                         file_version_control.Update_Latest_Versions_File("module firmware", openFileDialog1.FileName);
                     }
 
-                    if (x.Name.Contains("SSG_master") && x.Name.Contains(".out") == true)
+                    if (out_file.Name.Contains("SSG_master") && out_file.Name.Contains(".out") == true)
                     {
                         about_form_flag = true;
                         openFileDialog1.InitialDirectory = Application.StartupPath + "\\Master Firmware\\";
@@ -499,7 +499,7 @@ namespace FWLoaderMainForm
                         about_form_flag = false;
                         Show_and_Save_Log("\r\nThe files (*a00 *a10) for master were generated.\r\n", true);
                     }
-                    else if (x.Name.Contains("SSG_module") && x.Name.Contains(".out") == true)
+                    else if (out_file.Name.Contains("SSG_module") && out_file.Name.Contains(".out") == true)
                     {
                         about_form_flag = true;
                         openFileDialog1.InitialDirectory = Application.StartupPath + "\\Module Firmware\\";
@@ -560,26 +560,26 @@ namespace FWLoaderMainForm
                 Application.DoEvents();
                 // Each scan is run twice and only the second count is kept. The first pass acts as
                 // a warm-up, so devices that miss the first request are still counted.
-                int fdToCheck = this.Read_All_Device_Status_Only(256);
-                fdToCheck = this.Read_All_Device_Status_Only(256);
+                int devices_found = this.Read_All_Device_Status_Only(256);
+                devices_found = this.Read_All_Device_Status_Only(256);
 
-                if (fdToCheck == 0) Show_and_Save_Log("No master found\r\n", true);
+                if (devices_found == 0) Show_and_Save_Log("No master found\r\n", true);
                 else
                 {
-                    if (fdToCheck > 1) Show_and_Save_Log("\r\nFound masters:\r\n", true);
+                    if (devices_found > 1) Show_and_Save_Log("\r\nFound masters:\r\n", true);
                     else Show_and_Save_Log("\r\nFound master:\r\n", true);
-                    Show_Info_Devices_Detected(fdToCheck);
+                    Show_Info_Devices_Detected(devices_found);
                 }
 
-                fdToCheck = this.Read_All_Device_Status_Only(0);
-                fdToCheck = this.Read_All_Device_Status_Only(0);
+                devices_found = this.Read_All_Device_Status_Only(0);
+                devices_found = this.Read_All_Device_Status_Only(0);
 
-                if (fdToCheck == 0) Show_and_Save_Log("No module found\r\n", true);
+                if (devices_found == 0) Show_and_Save_Log("No module found\r\n", true);
                 else
                 {
-                    if (fdToCheck > 1) Show_and_Save_Log("\r\nFound modules:\r\n", true);
+                    if (devices_found > 1) Show_and_Save_Log("\r\nFound modules:\r\n", true);
                     else Show_and_Save_Log("\r\nFound module:\r\n", true);
-                    Show_Info_Devices_Detected(fdToCheck);
+                    Show_Info_Devices_Detected(devices_found);
                 }
             }
             catch (Exception ex)

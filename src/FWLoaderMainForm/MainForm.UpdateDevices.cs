@@ -295,7 +295,7 @@ namespace FWLoaderMainForm
                 }
               }
 
-              while (devices_to_update[index_res].flag_update_done == false && counter_tries < 5)
+              while (devices_to_update[index_res].flag_update_done == false && counter_tries < MAX_UPDATE_ATTEMPTS)
               {
                 if (Send_Program(can_id))
                 {
@@ -318,8 +318,7 @@ namespace FWLoaderMainForm
 
                   if (devices_to_update[index_res].flag_main_fixed && !public_folder_exists)
                   {
-                    bool flag = true;
-                    if (!RestoreBackUp(restore_constants_button, flag))
+                    if (!RestoreBackUp(restore_constants_button, true))
                     {
                       devices_to_update[index_res].flag_calibration_done = false;
                       return;
@@ -356,10 +355,10 @@ namespace FWLoaderMainForm
                   // very rare but not had show up
                   Upload_Error();
 
-                  if (counter_tries < 5)
+                  if (counter_tries < MAX_UPDATE_ATTEMPTS)
                   {
                     if (counter_tries <= 1)  Show_and_Save_Log("\r\nRetrying device update...\r\n \r\n", true);
-                    System.Threading.Thread.Sleep(ASD_HIGHVOLT_VERSION_LOW);
+                    System.Threading.Thread.Sleep(2000);
 
 
 
@@ -384,7 +383,7 @@ namespace FWLoaderMainForm
                   }
                   else
                   {
-                    Show_and_Save_Log("\r\nThe device has reached the maximum number of attempts = " + Convert.ToString((uint)5) + " \r\n All device operations cancelled\r\n", true);
+                    Show_and_Save_Log("\r\nThe device has reached the maximum number of attempts = " + Convert.ToString(MAX_UPDATE_ATTEMPTS) + " \r\n All device operations cancelled\r\n", true);
                     i = num_modules;
                     MessageBox.Show("Found problem(s) during update, review the command screen for details about the error", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                   }
@@ -468,7 +467,7 @@ namespace FWLoaderMainForm
 
         data_out[0] = (ulong)chn + ((ulong)function << 16);
 
-        if (Send_Command(8, 15, 255, 27, 1, data_out[0], null, 31, 255, 27, 1, data_in))
+        if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_out[0], null, RPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_in))
         {
           retry_1 = false;
 
@@ -487,7 +486,7 @@ namespace FWLoaderMainForm
             function = 0;
             data_out[0] = (ulong)chn + ((ulong)function << 16) + ((ulong)faults << 32);
 
-            Send_Command(8, 15, 255, 28, 1, data_out[0], null, 31, 255, 28, 0, null);
+            Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 255, CMD_WRITE_MASTER_ACTIVE_STATUS_CONTROL, 1, data_out[0], null, RPDO1, 255, CMD_WRITE_MASTER_ACTIVE_STATUS_CONTROL, 0, null);
 
             System.Threading.Thread.Sleep(20);
 
@@ -497,7 +496,7 @@ namespace FWLoaderMainForm
 
             data_out[0] = (ulong)chn + ((ulong)function << 16);
 
-            if (Send_Command(8, 15, 255, 27, 1, data_out[0], null, 31, 255, 27, 1, data_in))
+            if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_out[0], null, RPDO1, 255, CMD_READ_MASTER_ACTIVE_STATUS_CONTROL, 1, data_in))
             {
               faults_after_reset = (UInt32)data_in[0];
 
@@ -569,13 +568,13 @@ namespace FWLoaderMainForm
 
       data_out[0] = enable_disable;
 
-      Send_Command(8, 15, 0xFF, 1, 1, data_out[0], null, 31, 0xFF, 1, 0, null);
+      Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xFF, 1, 1, data_out[0], null, RPDO1, 0xFF, 1, 0, null);
       System.Threading.Thread.Sleep(20);
 
 
       while (tries < tries_max && retry != false && master_active_version >= 1340)
       {
-        if (Send_Command(8, 15, 0xFF, 0x83, 1, data_out[0], null, 31, 0xFF, 0x83, 1, data_in))
+        if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xFF, 0x83, 1, data_out[0], null, RPDO1, 0xFF, 0x83, 1, data_in))
         {
           some_ans = true;
           if ((data_in[0] & 0x0000000000000001) != enable_disable)
@@ -588,7 +587,7 @@ namespace FWLoaderMainForm
               System.Threading.Thread.Sleep(250);
 
               data_out[0] = enable_disable;
-              Send_Command(8, 15, 0xFF, 1, 1, data_out[0], null, 31, 0xFF, 1, 0, null);
+              Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, 0xFF, 1, 1, data_out[0], null, RPDO1, 0xFF, 1, 0, null);
               System.Threading.Thread.Sleep(20);
             }
           }
@@ -627,12 +626,12 @@ namespace FWLoaderMainForm
       // save in tracking file upload error
       if (Master_radioButton.Checked)
       {
-        if (!firmware_tracking.Add_Master_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString((long)ID_read, 16), "FirmwareUpdate Failed"))
+        if (!firmware_tracking.Add_Master_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString(ID_read, 16), "FirmwareUpdate Failed"))
           MessageBox.Show("Error adding master tracking entry", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
       else
       {
-        if (!firmware_tracking.Add_Module_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString((long)ID_read, 16), "FirmwareUpdate Failed"))
+        if (!firmware_tracking.Add_Module_Entry(Convert.ToString(serial_read), Convert.ToString(FirmwareVersionRead), "0x" + Convert.ToString(ID_read, 16), "FirmwareUpdate Failed"))
           MessageBox.Show("Error adding module tracking entry", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
 
@@ -685,14 +684,14 @@ namespace FWLoaderMainForm
 
     private bool Step3(int CAN_ID_temp)
     {
-      bool ret1 = true;
-      bool ret2 = true;
+      bool defaults_ok = true;
+      bool erase_ok = true;
 
       if (Master_radioButton.Checked)
       {
         // SEND LOAD DEFAULT MB
         toolStripStatus_Op_Label.Text = "Defaults MB";
-        ret1 = Send_Load_Factory_Default_ModBus(CAN_ID_temp);
+        defaults_ok = Send_Load_Factory_Default_ModBus(CAN_ID_temp);
       }
 
       Application.DoEvents();
@@ -702,9 +701,9 @@ namespace FWLoaderMainForm
       if (Erase_FDR_checkBox.Checked)
       {
         toolStripStatus_Op_Label.Text = "Clearing FDR";
-        ret2 = Erase_FDR(CAN_ID_temp);
+        erase_ok = Erase_FDR(CAN_ID_temp);
 
-        if (ret2)
+        if (erase_ok)
         {
           // send reset here in order to assure that FDR erased effects 
           Show_and_Save_Log("Restarting device\r\n", true);
@@ -729,7 +728,7 @@ namespace FWLoaderMainForm
 
 
 
-      if (ret1 && ret2)
+      if (defaults_ok && erase_ok)
       {
         // set flag write step3 completed flag bit 2
         Write_Flags_Fw_Update_Status(CAN_ID_temp, FLAG_FW_STATUS_3);
@@ -764,7 +763,7 @@ namespace FWLoaderMainForm
         // addr_module CAN_ID
 
         System.Threading.Thread.Sleep(10);
-        Send_Command(8, 15, CAN_ID_temp, 54, 1, data_out[0], null, 31, CAN_ID_temp, 54, 0, null);
+        Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, 54, 1, data_out[0], null, RPDO1, CAN_ID_temp, 54, 0, null);
         System.Threading.Thread.Sleep(10);
 
 
@@ -803,15 +802,13 @@ namespace FWLoaderMainForm
     {
       cmd = 53;
 
-      UInt32 ret;
-
       int tries_read_flag = 10;   
       int counter_tries_read = 0;
       bool retry_read = true;
 
       while (counter_tries_read < tries_read_flag && retry_read == true)
       {
-        if (!Send_Command(8, 15, CAN_ID_temp, cmd, 1, 0, null, 31, CAN_ID_temp, cmd, 1, data_in))
+        if (!Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null, RPDO1, CAN_ID_temp, cmd, 1, data_in))
         {
           counter_tries_read++;
           if (counter_tries_read <= 1) Show_and_Save_Log("No answer to read flag status, retrying...\r\n", show_debug_messages);
@@ -826,8 +823,7 @@ namespace FWLoaderMainForm
 
       // save status flags and display; with no answer every flag reads as set, so the callers
       // redo the steps instead of trusting the buffer
-      ret = counter_tries_read >= tries_read_flag ? 0xFFFFFFFF : (UInt32)data_in[0];
-      return ret;
+      return counter_tries_read >= tries_read_flag ? 0xFFFFFFFF : (UInt32)data_in[0];
     }
 
     #endregion
@@ -860,10 +856,10 @@ namespace FWLoaderMainForm
       {
         currrent_blocks_counter++;
 
-        float tmp = (float)currrent_blocks_counter * (float)100 / (float)total_blocks_operation;
+        float percent = (float)currrent_blocks_counter * (float)100 / (float)total_blocks_operation;
 
-        toolStripStatus_Percent_Label.Text = String.Format("{0:0.0}%", tmp);
-        toolStripProgressBar.Value = (int)tmp;
+        toolStripStatus_Percent_Label.Text = String.Format("{0:0.0}%", percent);
+        toolStripProgressBar.Value = (int)percent;
         Application.DoEvents();
       }
 
@@ -964,14 +960,14 @@ namespace FWLoaderMainForm
       // SHOW INFO DETECTIONS
       Show_and_Save_Log("==========================================================================================\r\n", true);
 
-      string s;
+      string state;
 
       for (int i = 0; i < number_of_modules; i++)
       {
-        if (devices_to_update[i].flag_main_fixed) s = "running in boot loader";
-        else s = "running in main firmware";
+        if (devices_to_update[i].flag_main_fixed) state = "running in boot loader";
+        else state = "running in main firmware";
 
-        Show_and_Save_Log("Address_ID: " + string.Format("0x{0:X3}", devices_to_update[i].can_id) + "  Device ID: " + Convert.ToString(devices_to_update[i].device_id) + "  Serial: " + Convert.ToString(devices_to_update[i].serial_number) + "  Firmware: " + string.Format("{0:0.000}", (double)devices_to_update[i].firmware_version / 1000.0) + "  State: " + s + "\r\n", true);
+        Show_and_Save_Log("Address_ID: " + string.Format("0x{0:X3}", devices_to_update[i].can_id) + "  Device ID: " + Convert.ToString(devices_to_update[i].device_id) + "  Serial: " + Convert.ToString(devices_to_update[i].serial_number) + "  Firmware: " + string.Format("{0:0.000}", devices_to_update[i].firmware_version / 1000.0) + "  State: " + state + "\r\n", true);
       }
       Show_and_Save_Log("==========================================================================================\r\n", true);
     }
@@ -986,14 +982,14 @@ namespace FWLoaderMainForm
       System.Threading.Thread.Sleep(15);
       cmd = 0x25;
       data_out[0] = 0x00;
-      Send_Command(8, 15, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
+      Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, 0, 0, 0, 0, null);
 
       System.Threading.Thread.Sleep(15);
 
       if (devices_to_update[index_module].firmware_version != 0)
       {
         data_out[0] = devices_to_update[index_module].serial_number;
-        if (Send_Command(8, 15, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, 31, devices_to_update[index_module].can_id, cmd, 1, data_in))
+        if (Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, devices_to_update[index_module].can_id, cmd, 1, data_out[0], null, RPDO1, devices_to_update[index_module].can_id, cmd, 1, data_in))
         {
           return true;
         }

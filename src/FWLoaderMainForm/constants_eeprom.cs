@@ -155,9 +155,9 @@ namespace FWLoaderMainForm
                     // The low word is masked so its sign does not spread into the high half. For
                     // example, words 0x8000 and 0x0001 give 0x00018000.
                     if (size_in_words == 2)
-                        data = (Int32)(buffer[buffer_index] & 0xFFFF) + ((Int32)buffer[buffer_index + 1] << 16);
+                        data = (buffer[buffer_index] & 0xFFFF) + (buffer[buffer_index + 1] << 16);
                     else
-                        data = (Int32)(buffer[buffer_index] & 0xFFFF);
+                        data = buffer[buffer_index] & 0xFFFF;
                 }
                 else
                 {
@@ -522,7 +522,7 @@ namespace FWLoaderMainForm
                     size_in_words++;
                 // The word count is stored at word 0, so it becomes part of every image.
                 constants_and_cal_buffer[0] = (Int16)(size_in_words);
-                constants_and_cal_buffer[1] = (Int16)(0);
+                constants_and_cal_buffer[1] = 0;
             }
 
             public Boolean Write_Code_File(string filename)
@@ -684,7 +684,7 @@ namespace FWLoaderMainForm
                     else
                     {
                         part++;
-                        text = text = Get_Next_Element(ref line, file_element_separators);
+                        text = Get_Next_Element(ref line, file_element_separators);
                     }
                 }
                 return true;

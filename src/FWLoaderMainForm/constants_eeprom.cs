@@ -529,7 +529,6 @@ namespace FWLoaderMainForm
             {
 
                 int i;
-                string text;
                 string comment_text;
                 StreamWriter Eof_C_Code_File;
                 try
@@ -554,8 +553,7 @@ namespace FWLoaderMainForm
                         comment_text = " // has copy";
                     else
                         comment_text = "";
-                    text = "\t" + elements[i].dsp_type + " " + elements[i].name + ";" + comment_text;
-                    Eof_C_Code_File.WriteLine(text);
+                    Eof_C_Code_File.WriteLine("\t" + elements[i].dsp_type + " " + elements[i].name + ";" + comment_text);
                 }
                 Eof_C_Code_File.WriteLine("} Record_EEPROM;");
                 // The size here is in 16-bit words, not in bytes.
@@ -673,8 +671,7 @@ namespace FWLoaderMainForm
                         text = Get_Next_Element(ref line, file_element_separators);
                         // A size larger than this layout is rejected before any element changes. A
                         // smaller size is accepted.
-                        int wit = Convert.ToInt32(text);
-                        if (wit > size_in_words)
+                        if (Convert.ToInt32(text) > size_in_words)
                         {
                             MessageBox.Show("Data size too big");
                             Program.main_form.Show_and_Save_Log("Update_From_Line data size too big\r\n", Program.main_form.show_debug_messages);

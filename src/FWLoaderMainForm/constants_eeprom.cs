@@ -417,18 +417,18 @@ namespace FWLoaderMainForm
                 string result;
                 int index = 0;
                 int j;
-                bool changed = false;
+                bool found = false;
 
                 for (j = 0; j < separators.Length; j++)
                 {
                     index = line.IndexOf(separators[j]);
                     if (index >= 0)
                     {
-                        changed = true;
+                        found = true;
                         break;
                     }
                 }
-                if (changed == false)
+                if (found == false)
                 {
                     index = line.Length;
                     result = line.Substring(0, index);
@@ -530,35 +530,35 @@ namespace FWLoaderMainForm
 
                 int i;
                 string comment_text;
-                StreamWriter Eof_C_Code_File;
+                StreamWriter code_file;
                 try
                 {
-                    Eof_C_Code_File = File.CreateText(filename);
+                    code_file = File.CreateText(filename);
                 }
                 catch (Exception Ex)
                 {
                     MessageBox.Show(Convert.ToString(Ex), "\r\nWrite_Code_File: problem with the database file");
                     return false;
                 }
-                Eof_C_Code_File.WriteLine("typedef struct");
-                Eof_C_Code_File.WriteLine("{");
-                Eof_C_Code_File.WriteLine("\tint amount_words;");
+                code_file.WriteLine("typedef struct");
+                code_file.WriteLine("{");
+                code_file.WriteLine("\tint amount_words;");
                 // Element 0 is written as the calibrated field, so the header fields follow the
                 // same order and word positions as the buffer.
                 for (i = 0; i < element_qty; i++)
                 {
                     if (elements[i].has_align)
-                        Eof_C_Code_File.WriteLine("\tint align" + Convert.ToString(i) + ";");
+                        code_file.WriteLine("\tint align" + Convert.ToString(i) + ";");
                     if (elements[i].has_copy)
                         comment_text = " // has copy";
                     else
                         comment_text = "";
-                    Eof_C_Code_File.WriteLine("\t" + elements[i].dsp_type + " " + elements[i].name + ";" + comment_text);
+                    code_file.WriteLine("\t" + elements[i].dsp_type + " " + elements[i].name + ";" + comment_text);
                 }
-                Eof_C_Code_File.WriteLine("} Record_EEPROM;");
+                code_file.WriteLine("} Record_EEPROM;");
                 // The size here is in 16-bit words, not in bytes.
-                Eof_C_Code_File.WriteLine("#define EEPROM_STRUCT_SIZE " + Convert.ToString(size_in_words));
-                Eof_C_Code_File.Close();
+                code_file.WriteLine("#define EEPROM_STRUCT_SIZE " + Convert.ToString(size_in_words));
+                code_file.Close();
                 return true;
             }
 

@@ -97,7 +97,7 @@ namespace FWLoaderMainForm
             while (time_counter < 2 && timeout_listening)
             {
                 if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(50);//needed prior to step1
-                if (!Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
+                if (!Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                 {
                     time_counter++;
                     System.Threading.Thread.Sleep(50);
@@ -137,7 +137,7 @@ namespace FWLoaderMainForm
                     {
                         // sends the command to read the first uint32 of calibrtation values
                         if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(20);
-                        if (Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
+                        if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                         {
                             buffer[(global_counter * 4)] = (short)Program.main_form.data_in[0];//16 first bits
                             buffer[global_counter * 4 + 1] = (short)(Program.main_form.data_in[0] >> 16); //next 16 bits
@@ -315,9 +315,9 @@ namespace FWLoaderMainForm
             while (time_counter < 4 && timeout_listening)
             {
 
-                // Command 0x11 returns the device ID in the low 32 bits. A reply proves that the
-                // unit has restarted.
-                if (!Program.main_form.Send_Command(8, 15, CAN_ID_cal, 0x11, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, 0x11, 1, Program.main_form.data_in))
+                // The firmware version and device ID command returns the device ID in the low 32
+                // bits. A reply proves that the unit has restarted.
+                if (!Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, MainForm.CMD_FIRMWARE_VERSION_AND_DEVICE_ID, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, MainForm.CMD_FIRMWARE_VERSION_AND_DEVICE_ID, 1, Program.main_form.data_in))
                 {
                     time_counter++;
                     // Makes 4 attempts about 1 s apart and logs the retry message only once.
@@ -435,8 +435,8 @@ namespace FWLoaderMainForm
 
             // The default key keeps the low 13 bits for a master and the low 10 bits for a module.
             // For example, 0x00012345 gives 0x0345 as a master key and 0x345 as a module key.
-            if (what == "master") dsp_default_ID = dsp_ID & 0x00001FFF;
-            else dsp_default_ID = dsp_ID & 0x000003FF;
+            if (what == "master") dsp_default_ID = dsp_ID & MainForm.MASTER_ID_DB_MASK;
+            else dsp_default_ID = dsp_ID & MainForm.MODULE_ID_DB_MASK;
 
             form_defaults_constants = Open_Constants_Form(form_defaults_constants,
                                      String.Format("Defaults for ID 0x{0:X8}", dsp_default_ID));
@@ -1174,7 +1174,7 @@ namespace FWLoaderMainForm
             // back in the low 16 bits of the reply.
             while (time_counter < 2 && timeout_listening)
             {
-                if (!Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
+                if (!Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                 {
                     time_counter++;
                     System.Threading.Thread.Sleep(50);
@@ -1223,7 +1223,7 @@ namespace FWLoaderMainForm
                 // The loop leaves i at num_rows - 1.
                 for (i = 0; i < num_rows-1; i++)
                 {
-                    Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
+                    Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
                     if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(30);//needed before step2
                 }
 
@@ -1233,7 +1233,7 @@ namespace FWLoaderMainForm
                     CAN_cmd = MASTER_CAN1_WRITE_CONSTANTS_STEP_3;
                 // The last row goes with the closing command. With a single row, only this command
                 // is sent.
-                Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
+                Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
 
                 return true;
 

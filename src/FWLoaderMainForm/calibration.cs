@@ -126,7 +126,7 @@ namespace FWLoaderMainForm
                 {
                     // Rounds up so a partial last row is still fetched. For example, 13 words give
                     // 4 rows and 16 words give 4 rows.
-                    int num_rows = (int)System.Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
+                    int num_rows = System.Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
                     if (what == "master" && (Program.main_form.GetDeviceType(dsp_ID) == MainForm.DeviceType.FlexASD60 || Program.main_form.GetDeviceType(dsp_ID) == MainForm.DeviceType.FlexASD160 || Program.main_form.GetDeviceType(dsp_ID) == MainForm.DeviceType.FlexASD55))
                         CAN_cmd = MASTER_CAN1_READ_CONSTANTS_BLOCK2_STEP_2;
                     else
@@ -363,7 +363,6 @@ namespace FWLoaderMainForm
                 {
                     if ( (Program.main_form.currentWritePage == MainForm.EEPROMPages.Second && Math.Abs((long)ID_at_boot - dsp_ID) > 1))
                     {
-                        long diff = Math.Abs((long)ID_at_boot - dsp_ID);
                         Program.main_form.Show_and_Save_Log("After reboot the dsp_ID read does not match with the previous in PC.\r\n", true);
                     }
                 }
@@ -953,9 +952,9 @@ namespace FWLoaderMainForm
             }
             // The serial number and ID are set after the buffer merge, so the backup row carries
             // the values passed in and not the ones stored in the device.
-            form_memory_constants.constants.Set_Value("serial_number", Convert.ToUInt32(serial_temp));
-            if (what == "module") form_memory_constants.constants.Set_Value("module_id", Convert.ToUInt32(dsp_ID));
-            else if (what == "master") form_memory_constants.constants.Set_Value("master_id", Convert.ToUInt32(dsp_ID));
+            form_memory_constants.constants.Set_Value("serial_number", serial_temp);
+            if (what == "module") form_memory_constants.constants.Set_Value("module_id", dsp_ID);
+            else if (what == "master") form_memory_constants.constants.Set_Value("master_id", dsp_ID);
             return true;
         }//end Read_in_DSP_Calibration
 
@@ -1199,7 +1198,7 @@ namespace FWLoaderMainForm
 
 
                 //num_rows is the number lines of data are going to be sent by the 64 bit Message
-                num_rows = (int)Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
+                num_rows = Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
                 // For example, a count of 13 gives 4 rows, and slots 13 to 15 are sent as padding
                 // from the buffer.
                 date = new ulong[num_rows];

@@ -80,7 +80,7 @@ namespace FWLoaderMainForm
             // the Controller will fills up the CAN queue with 1 + num_cal_data [32 bit] words farther reading the EEPROM
             // the Controller will seng about (1 + num_cal_data)/4 packet of 64 bits
 
-            int global_counter;
+            int row;
             
             bool timeout_listening = true;
 
@@ -133,16 +133,16 @@ namespace FWLoaderMainForm
                         CAN_cmd = MASTER_CAN1_READ_CONSTANTS_STEP_2;
                     // Starts at row 1 because the first reply already filled row 0. One missed
                     // reply aborts the whole read.
-                    for (global_counter = 1; global_counter < num_rows; global_counter++)
+                    for (row = 1; row < num_rows; row++)
                     {
                         // sends the command to read the first uint32 of calibrtation values
                         if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(20);
                         if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                         {
-                            buffer[(global_counter * 4)] = (short)Program.main_form.data_in[0];//16 first bits
-                            buffer[global_counter * 4 + 1] = (short)(Program.main_form.data_in[0] >> 16); //next 16 bits
-                            buffer[global_counter * 4 + 2] = (short)(Program.main_form.data_in[0] >> 32);//next
-                            buffer[global_counter * 4 + 3] = (short)(Program.main_form.data_in[0] >> 48);//next 16 last bits
+                            buffer[(row * 4)] = (short)Program.main_form.data_in[0];//16 first bits
+                            buffer[row * 4 + 1] = (short)(Program.main_form.data_in[0] >> 16); //next 16 bits
+                            buffer[row * 4 + 2] = (short)(Program.main_form.data_in[0] >> 32);//next
+                            buffer[row * 4 + 3] = (short)(Program.main_form.data_in[0] >> 48);//next 16 last bits
                         }
                         else
                         {
@@ -1159,7 +1159,7 @@ namespace FWLoaderMainForm
 
             int i, num_rows;
             // One 64-bit value per row of 4 words, in the order the device reads them.
-            ulong[] date = null;
+            ulong[] row_data = null;
 
             int NumberWordsDsp = 0;//NumberWordsDsp = first 2 bytes in the buffer
             int time_counter = 0;
@@ -1201,16 +1201,16 @@ namespace FWLoaderMainForm
                 num_rows = Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
                 // For example, a count of 13 gives 4 rows, and slots 13 to 15 are sent as padding
                 // from the buffer.
-                date = new ulong[num_rows];
+                row_data = new ulong[num_rows];
                 for (i = 0; i < num_rows; i++)
                 {
                     // The masks are needed because casting a negative short to ulong sign-extends.
                     // For example, -1 becomes 0xFFFF_FFFF_FFFF_FFFF and would overwrite the higher
                     // fields without them.
-                    date[i] = (ulong)buffer[i * 4] & 0x000000000000FFFF;//16 bits
-                    date[i] |= ((ulong)buffer[i * 4 + 1] << 16) & 0x00000000FFFF0000;
-                    date[i] |= ((ulong)buffer[i * 4 + 2] << 32) & 0x0000FFFF00000000;
-                    date[i] |= ((ulong)buffer[i * 4 + 3] << 48) & 0xFFFF000000000000;
+                    row_data[i] = (ulong)buffer[i * 4] & 0x000000000000FFFF;//16 bits
+                    row_data[i] |= ((ulong)buffer[i * 4 + 1] << 16) & 0x00000000FFFF0000;
+                    row_data[i] |= ((ulong)buffer[i * 4 + 2] << 32) & 0x0000FFFF00000000;
+                    row_data[i] |= ((ulong)buffer[i * 4 + 3] << 48) & 0xFFFF000000000000;
                 }
 
                 if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(30);//needed before step2
@@ -1222,7 +1222,7 @@ namespace FWLoaderMainForm
                 // The loop leaves i at num_rows - 1.
                 for (i = 0; i < num_rows-1; i++)
                 {
-                    Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
+                    Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, row_data[i], null, 0, 0, 0, 0, null);
                     if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(30);//needed before step2
                 }
 
@@ -1232,7 +1232,7 @@ namespace FWLoaderMainForm
                     CAN_cmd = MASTER_CAN1_WRITE_CONSTANTS_STEP_3;
                 // The last row goes with the closing command. With a single row, only this command
                 // is sent.
-                Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
+                Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, row_data[i], null, 0, 0, 0, 0, null);
 
                 return true;
 

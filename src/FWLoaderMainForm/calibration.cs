@@ -311,7 +311,7 @@ namespace FWLoaderMainForm
             int time_counter = 0;
             bool timeout_listening = true;
 
-            // look for the answer of DSP after the first step = reading the calibration
+            // look for the answer of DSP after the reboot
             while (time_counter < 4 && timeout_listening)
             {
 
@@ -445,7 +445,7 @@ namespace FWLoaderMainForm
             // still succeeds. Only a failed merge stops it.
             if (is_dsp_calibrated)
             {
-                // open radio_db_form
+                // open form_db_constants
                 form_db_constants = Open_Constants_Form(form_db_constants,
                           String.Format("Database values for s/n: {0:0}", serial_number));
 
@@ -509,7 +509,7 @@ namespace FWLoaderMainForm
             }
             else//Not calibrated yet
             {
-                // open radio_db_form
+                // open form_db_constants
                 form_db_constants = Open_Constants_Form(form_db_constants,
                           String.Format("Database values for s/n: {0:0}", serial_number));
 

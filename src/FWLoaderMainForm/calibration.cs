@@ -80,7 +80,7 @@ namespace FWLoaderMainForm
             // the Controller will fills up the CAN queue with 1 + num_cal_data [32 bit] words farther reading the EEPROM
             // the Controller will seng about (1 + num_cal_data)/4 packet of 64 bits
 
-            int global_counter;
+            int row;
             
             bool timeout_listening = true;
 
@@ -97,7 +97,7 @@ namespace FWLoaderMainForm
             while (time_counter < 2 && timeout_listening)
             {
                 if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(50);//needed prior to step1
-                if (!Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
+                if (!Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                 {
                     time_counter++;
                     System.Threading.Thread.Sleep(50);
@@ -126,23 +126,23 @@ namespace FWLoaderMainForm
                 {
                     // Rounds up so a partial last row is still fetched. For example, 13 words give
                     // 4 rows and 16 words give 4 rows.
-                    int num_rows = (int)System.Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
+                    int num_rows = System.Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
                     if (what == "master" && (Program.main_form.GetDeviceType(dsp_ID) == MainForm.DeviceType.FlexASD60 || Program.main_form.GetDeviceType(dsp_ID) == MainForm.DeviceType.FlexASD160 || Program.main_form.GetDeviceType(dsp_ID) == MainForm.DeviceType.FlexASD55))
                         CAN_cmd = MASTER_CAN1_READ_CONSTANTS_BLOCK2_STEP_2;
                     else
                         CAN_cmd = MASTER_CAN1_READ_CONSTANTS_STEP_2;
                     // Starts at row 1 because the first reply already filled row 0. One missed
                     // reply aborts the whole read.
-                    for (global_counter = 1; global_counter < num_rows; global_counter++)
+                    for (row = 1; row < num_rows; row++)
                     {
                         // sends the command to read the first uint32 of calibrtation values
                         if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(20);
-                        if (Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
+                        if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                         {
-                            buffer[(global_counter * 4)] = (short)Program.main_form.data_in[0];//16 first bits
-                            buffer[global_counter * 4 + 1] = (short)(Program.main_form.data_in[0] >> 16); //next 16 bits
-                            buffer[global_counter * 4 + 2] = (short)(Program.main_form.data_in[0] >> 32);//next
-                            buffer[global_counter * 4 + 3] = (short)(Program.main_form.data_in[0] >> 48);//next 16 last bits
+                            buffer[(row * 4)] = (short)Program.main_form.data_in[0];//16 first bits
+                            buffer[row * 4 + 1] = (short)(Program.main_form.data_in[0] >> 16); //next 16 bits
+                            buffer[row * 4 + 2] = (short)(Program.main_form.data_in[0] >> 32);//next
+                            buffer[row * 4 + 3] = (short)(Program.main_form.data_in[0] >> 48);//next 16 last bits
                         }
                         else
                         {
@@ -311,13 +311,13 @@ namespace FWLoaderMainForm
             int time_counter = 0;
             bool timeout_listening = true;
 
-            // look for the answer of DSP after the first step = reading the calibration
+            // look for the answer of DSP after the reboot
             while (time_counter < 4 && timeout_listening)
             {
 
-                // Command 0x11 returns the device ID in the low 32 bits. A reply proves that the
-                // unit has restarted.
-                if (!Program.main_form.Send_Command(8, 15, CAN_ID_cal, 0x11, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, 0x11, 1, Program.main_form.data_in))
+                // The firmware version and device ID command returns the device ID in the low 32
+                // bits. A reply proves that the unit has restarted.
+                if (!Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, MainForm.CMD_FIRMWARE_VERSION_AND_DEVICE_ID, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, MainForm.CMD_FIRMWARE_VERSION_AND_DEVICE_ID, 1, Program.main_form.data_in))
                 {
                     time_counter++;
                     // Makes 4 attempts about 1 s apart and logs the retry message only once.
@@ -363,7 +363,6 @@ namespace FWLoaderMainForm
                 {
                     if ( (Program.main_form.currentWritePage == MainForm.EEPROMPages.Second && Math.Abs((long)ID_at_boot - dsp_ID) > 1))
                     {
-                        long diff = Math.Abs((long)ID_at_boot - dsp_ID);
                         Program.main_form.Show_and_Save_Log("After reboot the dsp_ID read does not match with the previous in PC.\r\n", true);
                     }
                 }
@@ -435,8 +434,8 @@ namespace FWLoaderMainForm
 
             // The default key keeps the low 13 bits for a master and the low 10 bits for a module.
             // For example, 0x00012345 gives 0x0345 as a master key and 0x345 as a module key.
-            if (what == "master") dsp_default_ID = dsp_ID & 0x00001FFF;
-            else dsp_default_ID = dsp_ID & 0x000003FF;
+            if (what == "master") dsp_default_ID = dsp_ID & MainForm.MASTER_ID_DB_MASK;
+            else dsp_default_ID = dsp_ID & MainForm.MODULE_ID_DB_MASK;
 
             form_defaults_constants = Open_Constants_Form(form_defaults_constants,
                                      String.Format("Defaults for ID 0x{0:X8}", dsp_default_ID));
@@ -446,7 +445,7 @@ namespace FWLoaderMainForm
             // still succeeds. Only a failed merge stops it.
             if (is_dsp_calibrated)
             {
-                // open radio_db_form
+                // open form_db_constants
                 form_db_constants = Open_Constants_Form(form_db_constants,
                           String.Format("Database values for s/n: {0:0}", serial_number));
 
@@ -510,7 +509,7 @@ namespace FWLoaderMainForm
             }
             else//Not calibrated yet
             {
-                // open radio_db_form
+                // open form_db_constants
                 form_db_constants = Open_Constants_Form(form_db_constants,
                           String.Format("Database values for s/n: {0:0}", serial_number));
 
@@ -953,9 +952,9 @@ namespace FWLoaderMainForm
             }
             // The serial number and ID are set after the buffer merge, so the backup row carries
             // the values passed in and not the ones stored in the device.
-            form_memory_constants.constants.Set_Value("serial_number", Convert.ToUInt32(serial_temp));
-            if (what == "module") form_memory_constants.constants.Set_Value("module_id", Convert.ToUInt32(dsp_ID));
-            else if (what == "master") form_memory_constants.constants.Set_Value("master_id", Convert.ToUInt32(dsp_ID));
+            form_memory_constants.constants.Set_Value("serial_number", serial_temp);
+            if (what == "module") form_memory_constants.constants.Set_Value("module_id", dsp_ID);
+            else if (what == "master") form_memory_constants.constants.Set_Value("master_id", dsp_ID);
             return true;
         }//end Read_in_DSP_Calibration
 
@@ -1160,7 +1159,7 @@ namespace FWLoaderMainForm
 
             int i, num_rows;
             // One 64-bit value per row of 4 words, in the order the device reads them.
-            ulong[] date = null;
+            ulong[] row_data = null;
 
             int NumberWordsDsp = 0;//NumberWordsDsp = first 2 bytes in the buffer
             int time_counter = 0;
@@ -1174,7 +1173,7 @@ namespace FWLoaderMainForm
             // back in the low 16 bits of the reply.
             while (time_counter < 2 && timeout_listening)
             {
-                if (!Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, 0, null, MASTER_CAN1_WRITE_CONSTANTS_STEP_2, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
+                if (!Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, 0, null, MainForm.RPDO1, CAN_ID_cal, CAN_cmd, 1, Program.main_form.data_in))
                 {
                     time_counter++;
                     System.Threading.Thread.Sleep(50);
@@ -1199,19 +1198,19 @@ namespace FWLoaderMainForm
 
 
                 //num_rows is the number lines of data are going to be sent by the 64 bit Message
-                num_rows = (int)Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
+                num_rows = Convert.ToInt32(Math.Ceiling((double)NumberWordsDsp / 4.0));
                 // For example, a count of 13 gives 4 rows, and slots 13 to 15 are sent as padding
                 // from the buffer.
-                date = new ulong[num_rows];
+                row_data = new ulong[num_rows];
                 for (i = 0; i < num_rows; i++)
                 {
                     // The masks are needed because casting a negative short to ulong sign-extends.
                     // For example, -1 becomes 0xFFFF_FFFF_FFFF_FFFF and would overwrite the higher
                     // fields without them.
-                    date[i] = (ulong)buffer[i * 4] & 0x000000000000FFFF;//16 bits
-                    date[i] |= ((ulong)buffer[i * 4 + 1] << 16) & 0x00000000FFFF0000;
-                    date[i] |= ((ulong)buffer[i * 4 + 2] << 32) & 0x0000FFFF00000000;
-                    date[i] |= ((ulong)buffer[i * 4 + 3] << 48) & 0xFFFF000000000000;
+                    row_data[i] = (ulong)buffer[i * 4] & 0x000000000000FFFF;//16 bits
+                    row_data[i] |= ((ulong)buffer[i * 4 + 1] << 16) & 0x00000000FFFF0000;
+                    row_data[i] |= ((ulong)buffer[i * 4 + 2] << 32) & 0x0000FFFF00000000;
+                    row_data[i] |= ((ulong)buffer[i * 4 + 3] << 48) & 0xFFFF000000000000;
                 }
 
                 if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(30);//needed before step2
@@ -1223,7 +1222,7 @@ namespace FWLoaderMainForm
                 // The loop leaves i at num_rows - 1.
                 for (i = 0; i < num_rows-1; i++)
                 {
-                    Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
+                    Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, row_data[i], null, 0, 0, 0, 0, null);
                     if (Program.main_form.protocol > 0) System.Threading.Thread.Sleep(30);//needed before step2
                 }
 
@@ -1233,7 +1232,7 @@ namespace FWLoaderMainForm
                     CAN_cmd = MASTER_CAN1_WRITE_CONSTANTS_STEP_3;
                 // The last row goes with the closing command. With a single row, only this command
                 // is sent.
-                Program.main_form.Send_Command(8, 15, CAN_ID_cal, CAN_cmd, 1, date[i], null, 0, 0, 0, 0, null);
+                Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, CAN_ID_cal, CAN_cmd, 1, row_data[i], null, 0, 0, 0, 0, null);
 
                 return true;
 

@@ -155,9 +155,9 @@ namespace FWLoaderMainForm
                     // The low word is masked so its sign does not spread into the high half. For
                     // example, words 0x8000 and 0x0001 give 0x00018000.
                     if (size_in_words == 2)
-                        data = (Int32)(buffer[buffer_index] & 0xFFFF) + ((Int32)buffer[buffer_index + 1] << 16);
+                        data = (buffer[buffer_index] & 0xFFFF) + (buffer[buffer_index + 1] << 16);
                     else
-                        data = (Int32)(buffer[buffer_index] & 0xFFFF);
+                        data = buffer[buffer_index] & 0xFFFF;
                 }
                 else
                 {
@@ -417,18 +417,18 @@ namespace FWLoaderMainForm
                 string result;
                 int index = 0;
                 int j;
-                bool changed = false;
+                bool found = false;
 
                 for (j = 0; j < separators.Length; j++)
                 {
                     index = line.IndexOf(separators[j]);
                     if (index >= 0)
                     {
-                        changed = true;
+                        found = true;
                         break;
                     }
                 }
-                if (changed == false)
+                if (found == false)
                 {
                     index = line.Length;
                     result = line.Substring(0, index);
@@ -522,45 +522,43 @@ namespace FWLoaderMainForm
                     size_in_words++;
                 // The word count is stored at word 0, so it becomes part of every image.
                 constants_and_cal_buffer[0] = (Int16)(size_in_words);
-                constants_and_cal_buffer[1] = (Int16)(0);
+                constants_and_cal_buffer[1] = 0;
             }
 
             public Boolean Write_Code_File(string filename)
             {
 
                 int i;
-                string text;
                 string comment_text;
-                StreamWriter Eof_C_Code_File;
+                StreamWriter code_file;
                 try
                 {
-                    Eof_C_Code_File = File.CreateText(filename);
+                    code_file = File.CreateText(filename);
                 }
                 catch (Exception Ex)
                 {
                     MessageBox.Show(Convert.ToString(Ex), "\r\nWrite_Code_File: problem with the database file");
                     return false;
                 }
-                Eof_C_Code_File.WriteLine("typedef struct");
-                Eof_C_Code_File.WriteLine("{");
-                Eof_C_Code_File.WriteLine("\tint amount_words;");
+                code_file.WriteLine("typedef struct");
+                code_file.WriteLine("{");
+                code_file.WriteLine("\tint amount_words;");
                 // Element 0 is written as the calibrated field, so the header fields follow the
                 // same order and word positions as the buffer.
                 for (i = 0; i < element_qty; i++)
                 {
                     if (elements[i].has_align)
-                        Eof_C_Code_File.WriteLine("\tint align" + Convert.ToString(i) + ";");
+                        code_file.WriteLine("\tint align" + Convert.ToString(i) + ";");
                     if (elements[i].has_copy)
                         comment_text = " // has copy";
                     else
                         comment_text = "";
-                    text = "\t" + elements[i].dsp_type + " " + elements[i].name + ";" + comment_text;
-                    Eof_C_Code_File.WriteLine(text);
+                    code_file.WriteLine("\t" + elements[i].dsp_type + " " + elements[i].name + ";" + comment_text);
                 }
-                Eof_C_Code_File.WriteLine("} Record_EEPROM;");
+                code_file.WriteLine("} Record_EEPROM;");
                 // The size here is in 16-bit words, not in bytes.
-                Eof_C_Code_File.WriteLine("#define EEPROM_STRUCT_SIZE " + Convert.ToString(size_in_words));
-                Eof_C_Code_File.Close();
+                code_file.WriteLine("#define EEPROM_STRUCT_SIZE " + Convert.ToString(size_in_words));
+                code_file.Close();
                 return true;
             }
 
@@ -673,8 +671,7 @@ namespace FWLoaderMainForm
                         text = Get_Next_Element(ref line, file_element_separators);
                         // A size larger than this layout is rejected before any element changes. A
                         // smaller size is accepted.
-                        int wit = Convert.ToInt32(text);
-                        if (wit > size_in_words)
+                        if (Convert.ToInt32(text) > size_in_words)
                         {
                             MessageBox.Show("Data size too big");
                             Program.main_form.Show_and_Save_Log("Update_From_Line data size too big\r\n", Program.main_form.show_debug_messages);
@@ -684,7 +681,7 @@ namespace FWLoaderMainForm
                     else
                     {
                         part++;
-                        text = text = Get_Next_Element(ref line, file_element_separators);
+                        text = Get_Next_Element(ref line, file_element_separators);
                     }
                 }
                 return true;

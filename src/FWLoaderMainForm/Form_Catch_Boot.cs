@@ -197,7 +197,7 @@ namespace FWLoaderMainForm
        {
            UInt64 data_in = 0;
            Int32 command = 0x26;
-           Program.main_form.Send_Command(8, 15, node_ID_out, command, 1, data_in,
+           Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, node_ID_out, command, 1, data_in,
                 null, 0, 0, 0, 0, null);
         }
 
@@ -218,12 +218,12 @@ namespace FWLoaderMainForm
                  Program.main_form.Show_and_Save_Log("\r\n No messages captured.  \r\n================================================\r\n", true);
              }
 
-             Int32 command = 0x27;
+             Int32 command = MainForm.CMD_REQUEST_FIRMWARE_FIXED_VERSION;
 
              for (Int32 i = 0; i < counter; i++)
              {
-                 if (Program.main_form.Send_Command(8, 15, array_boards[i].can_id_catched, command, 1, 0,
-                null, 31, array_boards[i].can_id_catched, command, 1, Program.main_form.data_in))
+                 if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, array_boards[i].can_id_catched, command, 1, 0,
+                null, MainForm.RPDO1, array_boards[i].can_id_catched, command, 1, Program.main_form.data_in))
                  {
 
                      // The version is the upper 32 bits of the first reply word.
@@ -441,7 +441,7 @@ namespace FWLoaderMainForm
            Int32 command = 0x25;
            //Transmit message to specific node ID 
 
-           Program.main_form.Send_Command(8, 15, id, command, 1, data_in,
+           Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, id, command, 1, data_in,
                 null, 0, 0, 0, 0, null);
 
            System.Threading.Thread.Sleep(5);
@@ -464,8 +464,8 @@ namespace FWLoaderMainForm
            // This reply form of Send_Command is the only place data_in[0] is read. The board
            // counts as held only when it answers and the returned word is exactly 0. No answer or
            // any other value gives false.
-           if (Program.main_form.Send_Command(8, 15, id, command, 1, data_in,
-                null, 31, id, command, 1, Program.main_form.data_in))
+           if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, id, command, 1, data_in,
+                null, MainForm.RPDO1, id, command, 1, Program.main_form.data_in))
            {
                if (Program.main_form.data_in[0] == 0)
                {

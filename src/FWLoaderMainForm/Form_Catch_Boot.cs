@@ -34,7 +34,7 @@ namespace FWLoaderMainForm
         {     
              process_capture_button.Enabled = false;
              
-            Int32 i;
+            Int32 status;
             String canStatusReadMsg; // for debug
 
             board_detected[] array_boards = new board_detected [8];
@@ -52,11 +52,11 @@ namespace FWLoaderMainForm
  
             if (Program.main_form.handle != 0)
             {
-                i = LAWICEL.canusb_Close(Program.main_form.handle);
+                status = LAWICEL.canusb_Close(Program.main_form.handle);
 
                     // canusb_Close returns 1 on success. If the close fails, the capture is
                     // abandoned before a second open is tried.
-                    if (1 == i)
+                    if (1 == status)
                     {
                         Program.main_form.Show_and_Save_Log("Closed CAN OK" + "\r\n", true);
                         Program.main_form.handle = 0;
@@ -87,11 +87,11 @@ namespace FWLoaderMainForm
                                
                                 canStatusReadMsg = "";
 
-                                i = LAWICEL.canusb_Read(Program.main_form.handle, out amsg);
+                                status = LAWICEL.canusb_Read(Program.main_form.handle, out amsg);
 
                                 // Only a return of 1 is treated as a received frame, and any other
                                 // result just loops again.
-                                if (i == 1)
+                                if (status == 1)
                                {
 
                                 number_messages++;
@@ -114,16 +114,16 @@ namespace FWLoaderMainForm
                                     canStatusReadMsg +=(" CAN_ID: " + string.Format("0x{0:X3}", CAN_ID_out)); 
                                     canStatusReadMsg += ("\r\n"); 
 
-                                    UInt64 temp_64;
+                                    UInt64 swapped_data;
                                     // Reverses the byte order inside each 32-bit half of the
                                     // payload, and each half keeps its place. Low bytes 11 22 33
                                     // 44, held as 0x44332211, become 0x11223344. The two halves
                                     // share no bits, so adding them gives the same result as OR.
-                                    temp_64 = ((amsg.data & 0x00000000000000FF) << 24) | ((amsg.data & 0x000000000000FF00) << 8) | ((amsg.data & 0x0000000000FF0000) >> 8) | ((amsg.data & 0x00000000FF000000) >> 24);
-                                    temp_64 += ((amsg.data & 0x000000FF00000000) << 24) | ((amsg.data & 0x0000FF0000000000) << 8) | ((amsg.data & 0x00FF000000000000) >> 8) | ((amsg.data & 0xFF00000000000000) >> 24);
-                                    canStatusReadMsg += " dataH: " + string.Format("0x{0:X8}", ((temp_64 >> 32) & 0xFFFFFFFF));
+                                    swapped_data = ((amsg.data & 0x00000000000000FF) << 24) | ((amsg.data & 0x000000000000FF00) << 8) | ((amsg.data & 0x0000000000FF0000) >> 8) | ((amsg.data & 0x00000000FF000000) >> 24);
+                                    swapped_data += ((amsg.data & 0x000000FF00000000) << 24) | ((amsg.data & 0x0000FF0000000000) << 8) | ((amsg.data & 0x00FF000000000000) >> 8) | ((amsg.data & 0xFF00000000000000) >> 24);
+                                    canStatusReadMsg += " dataH: " + string.Format("0x{0:X8}", ((swapped_data >> 32) & 0xFFFFFFFF));
                                     canStatusReadMsg += "\r\n";
-                                    canStatusReadMsg += " dataL: " + string.Format("0x{0:X8}", (temp_64 & 0xFFFFFFFF));
+                                    canStatusReadMsg += " dataL: " + string.Format("0x{0:X8}", (swapped_data & 0xFFFFFFFF));
                                     canStatusReadMsg += "\r\n";  
                                     canStatusReadMsg += " data_length: " + Convert.ToString(amsg.len) + "bytes";
                                     canStatusReadMsg += "\r\n";  
@@ -139,7 +139,7 @@ namespace FWLoaderMainForm
                                         if (counter < array_boards.Length && Array.FindIndex(array_boards, 0, counter, b => b.can_id_catched == CAN_ID_out) < 0)
                                         {
                                         array_boards[counter].can_id_catched = CAN_ID_out;
-                                        array_boards[counter].serial_number_catched = (Int32)Convert.ToUInt32(temp_64 & 0xFFFFFFFF);
+                                        array_boards[counter].serial_number_catched = (Int32)Convert.ToUInt32(swapped_data & 0xFFFFFFFF);
 
                                         counter++;
                                         }
@@ -163,8 +163,8 @@ namespace FWLoaderMainForm
                             check_boards_catched (counter, array_boards);
 
                             // The handle is cleared only when the close succeeds.
-                            i = LAWICEL.canusb_Close(Program.main_form.handle);
-                            if (1 == i)
+                            status = LAWICEL.canusb_Close(Program.main_form.handle);
+                            if (1 == status)
                             {
                                 Program.main_form.handle = 0;
                             }
@@ -175,19 +175,19 @@ namespace FWLoaderMainForm
                         }
         }
 
-        UInt32 Filter_Command1 (UInt32 a)
+        UInt32 Filter_Command1 (UInt32 message_id)
         {
-            return (a & 0x1F);
+            return (message_id & 0x1F);
         }
 
-        UInt32 Filter_Response(UInt32 a)
+        UInt32 Filter_Response(UInt32 message_id)
         {
-            return ((a >> 4) & 0x01);
+            return ((message_id >> 4) & 0x01);
         }
 
-         UInt32 Filter_Command2 (UInt32 a)
+         UInt32 Filter_Command2 (UInt32 message_id)
         {
-             return ((a >> 14) & 0xFF);
+             return ((message_id >> 14) & 0xFF);
         }
                       
         /// <summary>
@@ -227,9 +227,9 @@ namespace FWLoaderMainForm
                  {
 
                      // The version is the upper 32 bits of the first reply word.
-                     UInt32 temp_l = (UInt32)((Program.main_form.data_in[0] >> 32) & 0xFFFFFFFF);
+                     UInt32 fixed_version = (UInt32)((Program.main_form.data_in[0] >> 32) & 0xFFFFFFFF);
                     
-                     Program.main_form.Show_and_Save_Log("CAN_ID :" + string.Format("0x{0:X3}", array_boards[i].can_id_catched) + " Fixed firmware version read!, version: " + Convert.ToString(temp_l) + " \r\n",true);
+                     Program.main_form.Show_and_Save_Log("CAN_ID :" + string.Format("0x{0:X3}", array_boards[i].can_id_catched) + " Fixed firmware version read!, version: " + Convert.ToString(fixed_version) + " \r\n",true);
 
                      array_boards_final[number_boards_cached].can_id_catched = array_boards[i].can_id_catched;
                      array_boards_final[number_boards_cached].serial_number_catched = array_boards[i].serial_number_catched;
@@ -278,7 +278,7 @@ namespace FWLoaderMainForm
 
             Program.main_form.Show_and_Save_Log("\r\n==================== start process catch-update =======================\r\n", true);
 
-             Boolean sel ;
+             Boolean skip_board ;
 
             for (Int32 i = 0; i < number_boards_cached; i++)
             {
@@ -289,7 +289,7 @@ namespace FWLoaderMainForm
                 {
                     if (flag_cancel_master == false)
                     {
-                        sel = false;
+                        skip_board = false;
 
                         if (ask_each_checkBox.Checked)
                         {
@@ -299,13 +299,13 @@ namespace FWLoaderMainForm
                             }
                             else
                             {
-                                // sel set to true means the operator chose Cancel, so only this
+                                // skip_board set to true means the operator chose Cancel, so only this
                                 // board is skipped.
-                                sel = true;
+                                skip_board = true;
                             }
                         }
 
-                        if (sel == false)
+                        if (skip_board == false)
                         {
                             step_label.Text = "processing CAN_ID:" + string.Format("0x{0:X3}", array_boards_final[i].can_id_catched) + "  S/N:" + Convert.ToString(array_boards_final[i].serial_number_catched);
                             Application.DoEvents();
@@ -351,7 +351,7 @@ namespace FWLoaderMainForm
                 {
                     if (flag_cancel_module == false)
                     {
-                        sel = false;
+                        skip_board = false;
                         if (ask_each_checkBox.Checked)
                         {
                             if (MessageBox.Show("Do you want update CAN_ID:" + string.Format("0x{0:X3}", array_boards_final[i].can_id_catched) + " Serial :" + Convert.ToString(array_boards_final[i].serial_number_catched) + " ?", "Catch Boot State", MessageBoxButtons.OKCancel) == DialogResult.OK)
@@ -360,11 +360,11 @@ namespace FWLoaderMainForm
                             }
                             else
                             {
-                                sel = true;
+                                skip_board = true;
                             }
                         }
 
-                        if (sel == false)
+                        if (skip_board == false)
                         {
 
                             step_label.Text = "processing CAN_ID:" + string.Format("0x{0:X3}", array_boards_final[i].can_id_catched) + "  S/N:" + Convert.ToString(array_boards_final[i].serial_number_catched);
@@ -437,11 +437,11 @@ namespace FWLoaderMainForm
        {
            Boolean ack;
 
-           UInt64 data_in = 0;
+           UInt64 data_out = 0;
            Int32 command = 0x25;
            //Transmit message to specific node ID 
 
-           Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, id, command, 1, data_in,
+           Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, id, command, 1, data_out,
                 null, 0, 0, 0, 0, null);
 
            System.Threading.Thread.Sleep(5);
@@ -459,12 +459,12 @@ namespace FWLoaderMainForm
             ack = false;
 
             // The serial is the low 32 bits of the swapped payload stored during capture.
-            data_in = (UInt64)(UInt32)serial;
+            data_out = (UInt64)(UInt32)serial;
 
            // This reply form of Send_Command is the only place data_in[0] is read. The board
            // counts as held only when it answers and the returned word is exactly 0. No answer or
            // any other value gives false.
-           if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, id, command, 1, data_in,
+           if (Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, id, command, 1, data_out,
                 null, MainForm.RPDO1, id, command, 1, Program.main_form.data_in))
            {
                if (Program.main_form.data_in[0] == 0)
@@ -483,10 +483,10 @@ namespace FWLoaderMainForm
 
             if (Program.main_form.handle != 0)
             {
-                    int i = LAWICEL.canusb_Close(Program.main_form.handle);
+                    int status = LAWICEL.canusb_Close(Program.main_form.handle);
                     // As the main form's own close does, a closed handle is cleared and the
                     // interface counted as disconnected, so the next use opens it again.
-                    if (1 == i)
+                    if (1 == status)
                     {
                         Program.main_form.handle = 0;
                         Program.main_form.interface_connected = false;

@@ -195,9 +195,8 @@ namespace FWLoaderMainForm
         /// </summary>
         private void send_message_to_catch(Int32 node_ID_out)
        {
-           UInt64 data_in = 0;
            Int32 command = 0x26;
-           Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, node_ID_out, command, 1, data_in,
+           Program.main_form.Send_Command(MainForm.COB_SERIAL_DEVICE_CMD, MainForm.TPDO1, node_ID_out, command, 1, 0,
                 null, 0, 0, 0, 0, null);
         }
 

@@ -453,8 +453,6 @@ namespace FWLoaderMainForm
 
            System.Threading.Thread.Sleep(5);
 
-            command = 0x25;
-
             ack = false;
 
             // The serial is the low 32 bits of the swapped payload stored during capture.
@@ -477,7 +475,6 @@ namespace FWLoaderMainForm
         private void Form_Catch_Boot_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Clearing the flag ends the capture loop on its next pass.
-            if (flag_catch) 
             flag_catch = false;
 
             if (Program.main_form.handle != 0)

@@ -182,7 +182,7 @@ namespace FWLoaderMainForm
         /// </summary>
         private bool CopyFiles(string dest_dir)
         {
-            string str = "";
+            string missing_files = "";
 
             try
             {
@@ -198,56 +198,56 @@ namespace FWLoaderMainForm
 
                 if (!File.Exists(dest_dir + MainForm.master_main_file_name + ".a00"))
                 {
-                    str += "\r\n" + dest_dir + MainForm.master_main_file_name + ".a00";
+                    missing_files += "\r\n" + dest_dir + MainForm.master_main_file_name + ".a00";
                 }
 
                 File.Delete(dest_dir + MainForm.master_main_file_name + ".a10");
                 File.Copy(Application.StartupPath + "\\Master Firmware\\" + MainForm.master_main_file_name + ".a10", dest_dir + MainForm.master_main_file_name + ".a10", true);
                 if (!File.Exists(dest_dir + MainForm.master_main_file_name + ".a10"))
                 {
-                    str += "\r\n" + dest_dir + MainForm.master_main_file_name + ".a10";
+                    missing_files += "\r\n" + dest_dir + MainForm.master_main_file_name + ".a10";
                 }
 
                 File.Delete(dest_dir + MainForm.module_main_file_name + ".a00");
                 File.Copy(Application.StartupPath + "\\Module Firmware\\" + MainForm.module_main_file_name + ".a00", dest_dir + MainForm.module_main_file_name + ".a00", true);
                 if (!File.Exists(dest_dir + MainForm.module_main_file_name + ".a00"))
                 {
-                    str += "\r\n" + dest_dir + MainForm.module_main_file_name + ".a00";
+                    missing_files += "\r\n" + dest_dir + MainForm.module_main_file_name + ".a00";
                 }
 
                 File.Delete(dest_dir + MainForm.module_main_file_name + ".a10");
                 File.Copy(Application.StartupPath + "\\Module Firmware\\" + MainForm.module_main_file_name + ".a10", dest_dir + MainForm.module_main_file_name + ".a10", true);
                 if (!File.Exists(dest_dir + MainForm.module_main_file_name + ".a10"))
                 {
-                    str += "\r\n" + dest_dir + MainForm.module_main_file_name + ".a10";
+                    missing_files += "\r\n" + dest_dir + MainForm.module_main_file_name + ".a10";
                 }
 
                 File.Delete(dest_dir + "database_defaults_master.csv");
                 File.Copy(Application.StartupPath + "\\Calibration Files\\database_defaults_master.csv", dest_dir + "database_defaults_master.csv", true);
                 if (!File.Exists(dest_dir + "database_defaults_master.csv"))
                 {
-                    str += "\r\n" + dest_dir + "database_defaults_master.csv";
+                    missing_files += "\r\n" + dest_dir + "database_defaults_master.csv";
                 }
 
                 File.Delete(dest_dir + "master_eeprom_struct.csv");
                 File.Copy(Application.StartupPath + "\\Calibration Files\\master_eeprom_struct.csv", dest_dir + "master_eeprom_struct.csv", true);
                 if (!File.Exists(dest_dir + "master_eeprom_struct.csv"))
                 {
-                    str += "\r\n" + dest_dir + "master_eeprom_struct.csv";
+                    missing_files += "\r\n" + dest_dir + "master_eeprom_struct.csv";
                 }
 
                 File.Delete(dest_dir + "database_defaults_modules.csv");
                 File.Copy(Application.StartupPath + "\\Calibration Files\\database_defaults_modules.csv", dest_dir + "database_defaults_modules.csv", true);
                 if (!File.Exists(dest_dir + "database_defaults_modules.csv"))
                 {
-                    str += "\r\n" + dest_dir + "database_defaults_modules.csv";
+                    missing_files += "\r\n" + dest_dir + "database_defaults_modules.csv";
                 }
 
                 File.Delete(dest_dir + "modules_eeprom_struct.csv");
                 File.Copy(Application.StartupPath + "\\Calibration Files\\modules_eeprom_struct.csv", dest_dir + "modules_eeprom_struct.csv", true);
                 if (!File.Exists(dest_dir + "modules_eeprom_struct.csv"))
                 {
-                    str += "\r\n" + dest_dir + "modules_eeprom_struct.csv";
+                    missing_files += "\r\n" + dest_dir + "modules_eeprom_struct.csv";
                 }
 
             }
@@ -255,12 +255,12 @@ namespace FWLoaderMainForm
             {
                 // The exception message replaces any paths collected so far, and it is shown under
                 // the same "Missing file(s)" heading.
-                str = ex.Message;
+                missing_files = ex.Message;
             }
 
-            if (str != "")
+            if (missing_files != "")
             {
-                MessageBox.Show("Missing file(s):" + str);
+                MessageBox.Show("Missing file(s):" + missing_files);
                 return false;
             }
             else
@@ -276,7 +276,7 @@ namespace FWLoaderMainForm
         /// </summary>
         private bool UpdateFiles(string src_dir)
         {
-            string str = "";
+            string missing_files = "";
 
             try
             {
@@ -287,60 +287,60 @@ namespace FWLoaderMainForm
                 File.Copy(src_dir + MainForm.master_main_file_name + ".a00", Application.StartupPath + "\\Master Firmware\\" + MainForm.master_main_file_name + ".a00", true);
                 if (!File.Exists(src_dir + MainForm.master_main_file_name + ".a00"))
                 {
-                    str += "\r\n" + src_dir + MainForm.master_main_file_name + ".a00";
+                    missing_files += "\r\n" + src_dir + MainForm.master_main_file_name + ".a00";
                 }
 
                 File.Copy(src_dir + MainForm.master_main_file_name + ".a10", Application.StartupPath + "\\Master Firmware\\" + MainForm.master_main_file_name + ".a10", true);
                 if (!File.Exists(src_dir + MainForm.master_main_file_name + ".a10"))
                 {
-                    str += "\r\n" + src_dir + MainForm.master_main_file_name + ".a10";
+                    missing_files += "\r\n" + src_dir + MainForm.master_main_file_name + ".a10";
                 }
 
                 File.Copy(src_dir + MainForm.module_main_file_name + ".a00", Application.StartupPath + "\\Module Firmware\\" + MainForm.module_main_file_name + ".a00", true);
                 if (!File.Exists(src_dir + MainForm.module_main_file_name + ".a00"))
                 {
-                    str += "\r\n" + src_dir + MainForm.module_main_file_name + ".a00";
+                    missing_files += "\r\n" + src_dir + MainForm.module_main_file_name + ".a00";
                 }
 
                 File.Copy(src_dir + MainForm.module_main_file_name + ".a10", Application.StartupPath + "\\Module Firmware\\" + MainForm.module_main_file_name + ".a10", true);
                 if (!File.Exists(src_dir + MainForm.module_main_file_name + ".a10"))
                 {
-                    str += "\r\n" + src_dir + MainForm.module_main_file_name + ".a10";
+                    missing_files += "\r\n" + src_dir + MainForm.module_main_file_name + ".a10";
                 }
 
                 File.Copy(src_dir + "database_defaults_master.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_master.csv", true);
                 if (!File.Exists(src_dir + "database_defaults_master.csv"))
                 {
-                    str += "\r\n" + src_dir + "database_defaults_master.csv";
+                    missing_files += "\r\n" + src_dir + "database_defaults_master.csv";
                 }
 
                 File.Copy(src_dir + "master_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\master_eeprom_struct.csv", true);
                 if (!File.Exists(src_dir + "master_eeprom_struct.csv"))
                 {
-                    str += "\r\n" + src_dir + "master_eeprom_struct.csv";
+                    missing_files += "\r\n" + src_dir + "master_eeprom_struct.csv";
                 }
 
                 File.Copy(src_dir + "database_defaults_modules.csv", Application.StartupPath + "\\Calibration Files\\database_defaults_modules.csv", true);
                 if (!File.Exists(src_dir + "database_defaults_modules.csv"))
                 {
-                    str += "\r\n" + src_dir + "database_defaults_modules.csv";
+                    missing_files += "\r\n" + src_dir + "database_defaults_modules.csv";
                 }
 
                 File.Copy(src_dir + "modules_eeprom_struct.csv", Application.StartupPath + "\\Calibration Files\\modules_eeprom_struct.csv", true);
                 if (!File.Exists(src_dir + "modules_eeprom_struct.csv"))
                 {
-                    str += "\r\n" + src_dir + "modules_eeprom_struct.csv";
+                    missing_files += "\r\n" + src_dir + "modules_eeprom_struct.csv";
                 }
 
             }
             catch (Exception ex) 
             {
-                str = ex.Message; 
+                missing_files = ex.Message; 
             }
 
-            if (str != "")
+            if (missing_files != "")
             {
-                MessageBox.Show("Missing file(s):" + str);
+                MessageBox.Show("Missing file(s):" + missing_files);
                 return false;
             }
             else

@@ -210,7 +210,7 @@ namespace FWLoaderMainForm
             ButtonsEnable(this, true, ((Button)sender).Text);
         }
 
-        private void aToolStripMenuItem_Click(object sender, EventArgs e)
+        private void aboutToolStripMenuItem_Click(object sender, EventArgs e)
         {
             int module_new_version = 0, master_new_version = 0;
             // about_form_flag is set while the archives are processed here and cleared afterwards.
@@ -720,7 +720,7 @@ namespace FWLoaderMainForm
             source_lines_before = source.Lines.Count();
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (handle != 0)
             {

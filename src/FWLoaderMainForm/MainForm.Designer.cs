@@ -70,8 +70,8 @@ namespace FWLoaderMainForm
       this.interfaceSettingToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.manageProjectsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.catchBootMenuToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-      this.menuToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-      this.aToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+      this.helpToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+      this.aboutToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
       this.Clear_Log_button = new System.Windows.Forms.Button();
       this.statusStrip1 = new System.Windows.Forms.StatusStrip();
       this.toolStripStatus_Op_Label = new System.Windows.Forms.ToolStripStatusLabel();
@@ -708,7 +708,7 @@ namespace FWLoaderMainForm
       // 
       this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.advancedToolStripMenuItem,
-            this.menuToolStripMenuItem});
+            this.helpToolStripMenuItem});
       this.menuStrip1.Location = new System.Drawing.Point(0, 0);
       this.menuStrip1.Name = "menuStrip1";
       this.menuStrip1.Size = new System.Drawing.Size(804, 24);
@@ -756,20 +756,20 @@ namespace FWLoaderMainForm
       this.catchBootMenuToolStripMenuItem.Visible = false;
       this.catchBootMenuToolStripMenuItem.Click += new System.EventHandler(this.catchBootMenuToolStripMenuItem_Click);
       // 
-      // menuToolStripMenuItem
+      // helpToolStripMenuItem
       // 
-      this.menuToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.aToolStripMenuItem});
-      this.menuToolStripMenuItem.Name = "menuToolStripMenuItem";
-      this.menuToolStripMenuItem.Size = new System.Drawing.Size(44, 20);
-      this.menuToolStripMenuItem.Text = "&Help";
+      this.helpToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.aboutToolStripMenuItem});
+      this.helpToolStripMenuItem.Name = "helpToolStripMenuItem";
+      this.helpToolStripMenuItem.Size = new System.Drawing.Size(44, 20);
+      this.helpToolStripMenuItem.Text = "&Help";
       // 
-      // aToolStripMenuItem
+      // aboutToolStripMenuItem
       // 
-      this.aToolStripMenuItem.Name = "aToolStripMenuItem";
-      this.aToolStripMenuItem.Size = new System.Drawing.Size(107, 22);
-      this.aToolStripMenuItem.Text = "About";
-      this.aToolStripMenuItem.Click += new System.EventHandler(this.aToolStripMenuItem_Click);
+      this.aboutToolStripMenuItem.Name = "aboutToolStripMenuItem";
+      this.aboutToolStripMenuItem.Size = new System.Drawing.Size(107, 22);
+      this.aboutToolStripMenuItem.Text = "About";
+      this.aboutToolStripMenuItem.Click += new System.EventHandler(this.aboutToolStripMenuItem_Click);
       // 
       // Clear_Log_button
       // 
@@ -923,8 +923,8 @@ namespace FWLoaderMainForm
       this.Name = "MainForm";
       this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
       this.Text = "SOLRADEX Firmware Update Tool";
-      this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
-      this.Load += new System.EventHandler(this.Form1_Load);
+      this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
+      this.Load += new System.EventHandler(this.MainForm_Load);
       this.Shown += new System.EventHandler(this.MainForm_Shown);
       this.Manual_Update_groupBox.ResumeLayout(false);
       this.groupBox1.ResumeLayout(false);

@@ -96,7 +96,7 @@ namespace FWLoaderMainForm
 		#region Form load
 
 
-			private void Form1_Load(object sender, EventArgs e)
+			private void MainForm_Load(object sender, EventArgs e)
 		{
 		}
 

@@ -387,8 +387,8 @@ namespace FWLoaderMainForm
         private GroupBox Local_serial_id_groupBox;
         private SaveFileDialog saveFileDialog1;
         private MenuStrip menuStrip1;
-        private ToolStripMenuItem menuToolStripMenuItem;
-        private ToolStripMenuItem aToolStripMenuItem;
+        private ToolStripMenuItem helpToolStripMenuItem;
+        private ToolStripMenuItem aboutToolStripMenuItem;
         private ToolStripMenuItem advancedToolStripMenuItem;
         private ToolStripMenuItem showAdvancedToolStripMenuItem;
         private Button Clear_Log_button;

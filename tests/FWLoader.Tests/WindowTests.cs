@@ -17,7 +17,7 @@ namespace FWLoader.Tests
         [Fact]
         public void About_shows_the_master_and_module_versions_of_the_shipped_files()
         {
-            p.Click("aToolStripMenuItem");
+            p.Click("aboutToolStripMenuItem");
             string version = p.Ui(() =>
             {
                 Form about = Application.OpenForms.Cast<Form>().First(f => f.GetType().Name == "AboutBox1");

@@ -181,7 +181,7 @@ namespace FWLoaderMainForm
 					if( (bufferRx[2] & 0xc0)!=0x00) NBytesRx = (byte)((bufferRx[2] & 0x3f) + 8);
 					if(packets_in > 0)
 					{
-						if(!ProcessModusFrame(packets_in))
+						if(!ProcessModbusFrame(packets_in))
 						{
 							return false;
 						}
@@ -283,7 +283,7 @@ namespace FWLoaderMainForm
 		/// Decodes a Modbus RTU reply into data_in. Over serial, the CRC must match first. Over TCP
 		/// there is no CRC, and 6 extra header bytes shift the payload to offset 12.
 		/// </summary>
-		private unsafe bool ProcessModusFrame(int total_CAN_data_expected)
+		private unsafe bool ProcessModbusFrame(int total_CAN_data_expected)
 		{
 			ushort crc;
 			bool flag_crc=false;

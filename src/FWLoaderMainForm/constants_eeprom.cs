@@ -761,7 +761,7 @@ namespace FWLoaderMainForm
             }
         }
 
-        private void button_download_Click(object sender, EventArgs e)
+        private void button_refresh_Click(object sender, EventArgs e)
         {
             constants.Refresh_Grid();
         }
@@ -775,7 +775,7 @@ namespace FWLoaderMainForm
         private DataGridView datagrid_EEPROM;
         private DataGridViewTextBoxColumn Register;
         private DataGridViewTextBoxColumn Value;
-        private Button button_download;
+        private Button button_refresh;
 
         protected override void Dispose(bool disposing)
         {
@@ -791,7 +791,7 @@ namespace FWLoaderMainForm
             this.datagrid_EEPROM = new System.Windows.Forms.DataGridView();
             this.Register = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.Value = new System.Windows.Forms.DataGridViewTextBoxColumn();
-            this.button_download = new System.Windows.Forms.Button();
+            this.button_refresh = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.datagrid_EEPROM)).BeginInit();
             this.SuspendLayout();
             // 
@@ -821,23 +821,23 @@ namespace FWLoaderMainForm
             this.Value.HeaderText = "Value";
             this.Value.Name = "Value";
             // 
-            // button_download
+            // button_refresh
             // 
-            this.button_download.Location = new System.Drawing.Point(9, 401);
-            this.button_download.Margin = new System.Windows.Forms.Padding(2);
-            this.button_download.Name = "button_download";
-            this.button_download.Size = new System.Drawing.Size(94, 24);
-            this.button_download.TabIndex = 38;
-            this.button_download.Text = "Refresh";
-            this.button_download.UseVisualStyleBackColor = true;
-            this.button_download.Click += new System.EventHandler(this.button_download_Click);
+            this.button_refresh.Location = new System.Drawing.Point(9, 401);
+            this.button_refresh.Margin = new System.Windows.Forms.Padding(2);
+            this.button_refresh.Name = "button_refresh";
+            this.button_refresh.Size = new System.Drawing.Size(94, 24);
+            this.button_refresh.TabIndex = 38;
+            this.button_refresh.Text = "Refresh";
+            this.button_refresh.UseVisualStyleBackColor = true;
+            this.button_refresh.Click += new System.EventHandler(this.button_refresh_Click);
             // 
             // constants_eeprom
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(446, 434);
-            this.Controls.Add(this.button_download);
+            this.Controls.Add(this.button_refresh);
             this.Controls.Add(this.datagrid_EEPROM);
             this.Margin = new System.Windows.Forms.Padding(2);
             this.Name = "constants_eeprom";

@@ -28,7 +28,6 @@ namespace FWLoaderMainForm
 
         public constants_eeprom form_defaults_constants, form_db_constants, form_dsp_constants, form_memory_constants;
 
-        public int var;
         short[] memory_buffer, db_buffer, dsp_buffer, default_buffer;
 
         int CAN_ID_cal, CAN_cmd;

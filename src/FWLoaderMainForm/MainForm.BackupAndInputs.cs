@@ -331,7 +331,7 @@ namespace FWLoaderMainForm
         }
         #endregion
 
-        #region Button Download_CAL Click
+        #region Button restore_constants Click
         private void restore_constants_button_Click(object sender, EventArgs e)
         {
             // auto_use_file is always false here, so the restore always asks for a file through the

@@ -14,9 +14,9 @@ namespace FWLoaderMainForm
 
             int protocol = Program.main_form.protocol;
             CANUSB_radioButton.Checked = (protocol == 0);
-            Serial_radioButton.Checked = (protocol == 1);
-            Ethernet_TCP_radioButton.Checked = (protocol == 2);
-            Ethernet_RTU_radioButton.Checked = (protocol == 3);
+            Serial_radioButton.Checked = (protocol == MainForm.PROTOCOLO_MOD_RS232);
+            Ethernet_TCP_radioButton.Checked = (protocol == MainForm.PROTOCOLO_STANDARD_CANU2);
+            Ethernet_RTU_radioButton.Checked = (protocol == MainForm.PROTOCOLO_CAN_NATIVE);
         }
 
         /// <summary>
@@ -27,9 +27,9 @@ namespace FWLoaderMainForm
         {
             int protocol;
             if (CANUSB_radioButton.Checked) protocol = 0;
-            else if (Serial_radioButton.Checked) protocol = 1;
-            else if (Ethernet_TCP_radioButton.Checked) protocol = 2;
-            else if (Ethernet_RTU_radioButton.Checked) protocol = 3;
+            else if (Serial_radioButton.Checked) protocol = MainForm.PROTOCOLO_MOD_RS232;
+            else if (Ethernet_TCP_radioButton.Checked) protocol = MainForm.PROTOCOLO_STANDARD_CANU2;
+            else if (Ethernet_RTU_radioButton.Checked) protocol = MainForm.PROTOCOLO_CAN_NATIVE;
             else
             {
                 MessageBox.Show("Please select an interface");
@@ -37,7 +37,7 @@ namespace FWLoaderMainForm
             }
 
             Program.main_form.protocol = protocol;
-            Program.main_form.ethernet_interface = (protocol == 2) || (protocol == 3);
+            Program.main_form.ethernet_interface = (protocol == MainForm.PROTOCOLO_STANDARD_CANU2) || (protocol == MainForm.PROTOCOLO_CAN_NATIVE);
             this.DialogResult = DialogResult.OK;
         }
     }

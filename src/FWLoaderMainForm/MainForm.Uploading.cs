@@ -731,8 +731,8 @@ namespace FWLoaderMainForm
 				if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null,RPDO1, CAN_ID_temp, cmd, 1, data_in))
 				{	// OK
 					// The version is bits 32 to 47 of the first reply word.
-					UInt32 version_temp = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
-					if(version_temp < last_version_module)
+					UInt32 module_version = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
+					if(module_version < last_version_module)
 					{
 						return false;
 					}
@@ -756,8 +756,8 @@ namespace FWLoaderMainForm
 				Thread.Sleep(10);
 				if(Send_Command(COB_SERIAL_DEVICE_CMD, TPDO1, CAN_ID_temp, cmd, 1, 0, null,RPDO1, CAN_ID_temp, cmd, 1, data_in))
 				{	// OK
-					UInt32 version_temp = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
-					if(version_temp < last_version_master)
+					UInt32 master_version = (UInt32)(data_in[0]>>32 & 0x0000FFFF);
+					if(master_version < last_version_master)
 					{
 						return false;
 					}
